@@ -50,7 +50,7 @@ public class ConfirmationManager : MonoBehaviour
     /// Listeners are added on every call, so calling Init twice on one panel runs each action
     /// twice.
     /// </summary>
-    public void Init(string message, UnityEngine.Events.UnityAction action, string currencyType, int cost, string buttonName="")
+    public void Init(string message, UnityEngine.Events.UnityAction action, string currencyType="", int cost=0, string buttonName="")
     {
         Util.AddCloseDialogToBackButton(DestroyPanel);
         // An empty message keeps the text already on the prefab.

@@ -64,6 +64,7 @@ public class GetCard : MonoBehaviour {
 		// static fields.
 		GrabCardInfo(cardMetaObjectID,cardDataObjectID);
 		openCardDetail = FindObjectOfType (typeof(OpenCardDetail)) as OpenCardDetail;
+		cardEvoDisplay = FindObjectOfType (typeof(CardEvolutionDisplay)) as CardEvolutionDisplay;
 		orgOrientation = Screen.orientation;
 		CardLayout();
 		Debug.Log ("DeckBuilder.isRefillTutorialOn: " + DeckBuilder.isRefillTutorialOn);

@@ -184,7 +184,7 @@ IEndDragHandler , IPointerUpHandler
     /// Sets the headline from the numeric type; types 19 and 20 also keep cardId. A null action
     /// leaves the row inert and styles the text as a red centred notice.
     /// </summary>
-    public void CreateNormalNewsFeed(string message, UnityAction action, int newsType,string cardId = "" )
+    public void CreateNormalNewsFeed(string message, UnityAction action, int newsType = 0,string cardId = "" )
     {
 
         newsFeedType = newsType;

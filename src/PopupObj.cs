@@ -40,6 +40,8 @@ public class PopupObj : MonoBehaviour {
 	private int curPageIdx;
 
 	private GameSound sounds;
+	private RewardsPF rewardsWindow;
+	private RewardsPF RewardsWindow { get { if (rewardsWindow == null) rewardsWindow = ((GameObject)Instantiate(Resources.Load("Prefabs/Reward/rewardWindow"))).GetComponent<RewardsPF>(); return rewardsWindow; } }
 
 	void Start ()
 	{

@@ -279,7 +279,7 @@ public class RewardsPF : MonoBehaviour {
 		}
 	}
 
-	public void init (int silverAmout, int goldAmt, int xpAmt, bool showUserBar, string cardMetaId)
+	public void init (int silverAmout, int goldAmt, int xpAmt, bool showUserBar, string cardMetaId = null)
 	{
 		gameObject.SetActive(true);
 		srvr = ServerData.Instance;

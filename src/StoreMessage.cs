@@ -54,7 +54,7 @@ public class StoreMessage : MonoBehaviour
 			buttonText.text = myCardText;
 		}
 
-		if(_storePackType == storePackType.nothing)
+		if(_storePackType == storePackType.cardpack)
 		{
 			text.gameObject.SetActive(false);
 			altText.gameObject.SetActive(true);

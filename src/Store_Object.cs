@@ -101,7 +101,7 @@ public class Store_Object : MonoBehaviour
 		// Reset first so a reused tile does not keep a previous sale state.
 		ActivateSale (false);
 		titleText.text = data.packName;
-		if (data.storeType == storePackType.power) {
+		if (data.storeType == storePackType.powerUp) {
 			descText.text = data.packDesc;
 		} else {
 			descText.text = data.bundleName;
@@ -169,7 +169,7 @@ public class Store_Object : MonoBehaviour
 				storeCanvas.genericMessage.close ();
 			}
 			storeCanvas.yesNoTitleText.text = "DO YOU WANT TO PURCHASE";
-			if (storeData.storeType != storePackType.power) {
+			if (storeData.storeType != storePackType.powerUp) {
 				storeCanvas.yesNoTitleText.text += Environment.NewLine + storeData.bundleName + Environment.NewLine;
 			}
 			if (isSale) {

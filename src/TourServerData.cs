@@ -29,7 +29,7 @@ public class TourServerData {
 	public List<LeaderMeta> abovePlayer = new List<LeaderMeta>();
 	public List<LeaderMeta> belowPlayer = new List<LeaderMeta>();
 
-	public List<FriendsRankMeta> friendsRanks = new List<FriendsRankMeta>();
+	public List<LeaderMeta> friendsRanks = new List<LeaderMeta>();
 
     List<PVPHistoryData> pvpHistoryData = new List<PVPHistoryData>();
     public string registeredMessage = string.Empty;
@@ -665,7 +665,7 @@ public class TourServerData {
 				for (int i = 0; i < _attrs.Count; i++)
 				{
 				    Dictionary<string, object> _entry = _attrs[i] as Dictionary<string, object>;
-				    FriendsRankMeta frM = new FriendsRankMeta();
+				    LeaderMeta frM = new LeaderMeta();
 					if (_entry.ContainsKey("userId"))
 					{
 						frM.userId = _entry["userId"].ToString();

@@ -16,6 +16,8 @@ public class Values : MonoBehaviour
 {
 	// Page References
 	public const int c_character = 1, c_abilities = 2, c_artifacts = 3, c_charCreature = 4, c_charMinions = 5;
+	public const int c_singular = c_character, c_ability = c_abilities, c_backup = c_artifacts;
+	public enum CARD_TYPE { CARD_COIN, CARD_COLLECTION, CARD_EVOLVE, CARD_ENHANCE, CARD_SEASON }
 
 	public static string parseDevAppID = "YOUR_PARSE_DEV_APP_ID";
 	public static string parseDevDotNetKey = "YOUR_PARSE_DEV_DOTNET_KEY";

@@ -1,0 +1,140 @@
+// The start's typed commands (scene, tap, wait, show, quit): what a player's taps would do, also used by the tests.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Commands
+{
+	const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
+	// Runs one command line and writes its output; false when the command was quit.
+	public static bool Execute(string line, TextWriter output)
+	{
+		List<string> words = Split(line);
+		if (words.Count == 0) return true;
+		try
+		{
+			switch (words[0])
+			{
+				case "quit": return false;
+				case "scene": LoadScene(words[1]); break;
+				case "wait": EngineHost.RunFor(float.Parse(words[1], CultureInfo.InvariantCulture)); break;
+				case "show": foreach (string s in Show()) output.WriteLine(s); break;
+				case "tap":
+					int dot = words[1].LastIndexOf('.');
+					if (dot < 0) throw new ArgumentException("usage: tap TYPE.METHOD [ARG...]");
+					object result = Tap(words[1].Substring(0, dot), words[1].Substring(dot + 1), words.Skip(2).ToArray());
+					if (result != null) output.WriteLine(result);
+					break;
+				default: throw new ArgumentException("unknown command '" + words[0] + "' (scene, tap, wait, show, quit)");
+			}
+		}
+		catch (Exception e)
+		{
+			if (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
+			output.WriteLine("error: " + e.Message);
+		}
+		return true;
+	}
+
+	public static void LoadScene(string name)
+	{
+		if (Array.IndexOf(Values.scenes, name) < 0) throw new ArgumentException("unknown scene '" + name + "'");
+		if (!Scenes.Table.ContainsKey(name)) throw new ArgumentException("scene '" + name + "' is not in the start's scene table yet");
+		int frame = Time.frameCount;
+		SceneManager.LoadScene(name);
+		EngineHost.RunUntil(() => Time.frameCount > frame && Application.loadedLevelName == name, 10f);
+	}
+
+	// Calls TYPE.METHOD on the first active component of TYPE (static methods need none), as a wired button would.
+	public static object Tap(string typeName, string method, params string[] args)
+	{
+		Type type = GameType(typeName);
+		MethodInfo[] named = type.GetMethods(All).Where(m => m.Name == method).OrderBy(m => m.IsPublic ? 0 : 1).ToArray();
+		if (named.Length == 0) throw new ArgumentException("no method " + typeName + "." + method);
+		foreach (MethodInfo m in named)
+		{
+			ParameterInfo[] ps = m.GetParameters();
+			if (args.Length > ps.Length || args.Length < ps.Count(p => !p.IsOptional)) continue;
+			object[] values = new object[ps.Length];
+			bool ok = true;
+			for (int i = 0; i < ps.Length && ok; i++)
+			{
+				if (i < args.Length) ok = Convert(args[i], ps[i].ParameterType, out values[i]);
+				else values[i] = ps[i].DefaultValue;
+			}
+			if (!ok) continue;
+			object target = null;
+			if (!m.IsStatic)
+			{
+				target = UnityEngine.Object.FindObjectOfType(type);
+				if (target == null) throw new ArgumentException("no active " + typeName);
+			}
+			return m.Invoke(target, values);
+		}
+		throw new ArgumentException("no " + typeName + "." + method + " takes (" + string.Join(", ", args) + ")");
+	}
+
+	static Type GameType(string name)
+	{
+		Assembly game = typeof(Values).Assembly;
+		Type t = game.GetType(name) ?? game.GetTypes().FirstOrDefault(x => x.Name == name);
+		if (t == null) throw new ArgumentException("unknown type '" + name + "'");
+		return t;
+	}
+
+	static bool Convert(string arg, Type type, out object value)
+	{
+		value = null;
+		if (arg == "null") return !type.IsValueType;
+		if (type == typeof(string)) { value = arg; return true; }
+		if (type == typeof(bool)) { bool b; bool ok = bool.TryParse(arg, out b); value = b; return ok; }
+		if (type.IsEnum)
+		{
+			try { value = Enum.Parse(type, arg, true); return true; } catch (ArgumentException) { return false; }
+		}
+		if (type.IsPrimitive)
+		{
+			double d;
+			if (!double.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out d)) return false;
+			value = System.Convert.ChangeType(d, type, CultureInfo.InvariantCulture);
+			return true;
+		}
+		GameObject go = GameObject.Find(arg);
+		if (go == null) return false;
+		if (type == typeof(GameObject) || type == typeof(UnityEngine.Object)) { value = go; return true; }
+		if (!typeof(Component).IsAssignableFrom(type)) return false;
+		value = go.GetComponent(type);
+		return value != null;
+	}
+
+	// The active scene and every active, non-empty Text and TextMesh as "objectName: text".
+	public static List<string> Show()
+	{
+		var lines = new List<string> { "scene: " + SceneManager.GetActiveScene().name };
+		// The engine keeps its live objects in creation order; Unity offers no public list of them.
+		var objects = (IList)typeof(EngineHost).GetField("objects", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+		foreach (GameObject root in objects.Cast<GameObject>().Where(g => g.transform.parent == null).ToArray())
+			foreach (Component c in root.GetComponentsInChildren<Component>())
+			{
+				string s = c is Text && ((Text)c).enabled ? ((Text)c).text : c is TextMesh ? ((TextMesh)c).text : null;
+				if (!string.IsNullOrEmpty(s)) lines.Add(c.name + ": " + s.Replace("\n", " "));
+			}
+		return lines;
+	}
+
+	// Words split on spaces; "quoted text" stays one word.
+	public static List<string> Split(string line)
+	{
+		return Regex.Matches(line ?? "", "\"([^\"]*)\"|(\\S+)").Cast<Match>()
+			.Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value).ToList();
+	}
+}

@@ -1,0 +1,30 @@
+// The start program: boots the game, then runs frames while reading typed commands from standard input.
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using UnityEngine;
+
+public static class Program
+{
+	public static int Main()
+	{
+		Boot.Start();
+		var lines = new BlockingCollection<string>();
+		new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+		while (!EngineHost.QuitRequested)
+		{
+			string line;
+			if (!lines.TryTake(out line, 15))
+			{
+				if (lines.IsCompleted) break;
+				EngineHost.Step();
+				continue;
+			}
+			Console.WriteLine("> " + line);
+			if (!Commands.Execute(line, Console.Out)) break;
+			EngineHost.RunFor(0.2f);
+		}
+		Boot.Stop();
+		return 0;
+	}
+}

@@ -1,0 +1,7 @@
+public enum CollectionState
+{
+	LOCKED,
+	AVAILABLE,
+	COMPLETED,
+	CLAIMED
+};

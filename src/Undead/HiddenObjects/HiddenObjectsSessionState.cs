@@ -1,0 +1,9 @@
+namespace Undead.HiddenObjects
+{
+    public enum HiddenObjectsSessionState
+    {
+        Won,
+        Lost,
+        Abandoned
+    }
+}

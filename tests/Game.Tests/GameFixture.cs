@@ -1,0 +1,31 @@
+// Test harness: each test boots the game (server stand-in, persistent objects, first scene) and drives it as the start's commands do.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class GameTest : IDisposable
+{
+	protected readonly GameServer.Server Server;
+
+	protected GameTest(string firstScene = "ChooseAvatar") { Server = Boot.Start(firstScene); }
+
+	public virtual void Dispose() { Boot.Stop(); EngineHost.Reset(); }
+
+	protected static bool RunUntil(Func<bool> done, float timeoutSeconds = 20f) { return EngineHost.RunUntil(done, timeoutSeconds); }
+
+	protected static bool StartupLoaded(float timeoutSeconds = 30f) { return RunUntil(() => ServerData.Instance != null && ServerData.Instance.allStartupDataLoaded, timeoutSeconds); }
+
+	protected static void LoadScene(string name) { Commands.LoadScene(name); }
+
+	protected static object Tap(string type, string method, params string[] args)
+	{
+		object result = Commands.Tap(type, method, args);
+		EngineHost.RunFor(0.2f);
+		return result;
+	}
+
+	protected static List<string> Show() { return Commands.Show(); }
+}
