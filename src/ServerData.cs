@@ -822,7 +822,7 @@ public class ServerData : MonoBehaviour
 	/// </summary>
 	public void FakeAttacker ()
 	{
-		CardMeta avatar = cardsMetaCharsList.Find (m => m.name.Contains ("Vanessa")) ?? cardsMetaCharsList [0];
+		CardMeta avatar = cardsMetaCharsList [0];
 		PVPHistoryData attack = new PVPHistoryData ();
 		attack.attackerObjectId = Values.vIvesPlayerID;
 		attack.attackerName = "V.Ives";
