@@ -13,24 +13,32 @@ public static class Scenes
 	static Obj O(string name, params Type[] types) { return new Obj { name = name, types = types }; }
 	static Obj O(string name, Obj[] children, params Type[] types) { return new Obj { name = name, types = types, children = children }; }
 	static Obj TopBar() { return O("TopBar_Canvas", typeof(Canvas), typeof(TopBar_Canvas)); }
+	// Evolve/enhance screens: the two card slots, and the timer texts inside panels (the managers hide a timer's parent).
+	static Obj[] CardSlots(string slot, string mainSlot, Type info)
+	{
+		return new[]{ O(slot, typeof(Image), typeof(Button), info), O(mainSlot, typeof(Image), typeof(Button), info),
+			O("timerPanel", new[]{ O("timerText", typeof(Text)) }), O("hourPanel", new[]{ O("hour", typeof(Text)) }) };
+	}
 
-	// Scenes showing a reward window also need O("levelUp", typeof(LevelUp)) once LevelUp exists.
+	static Obj BackBtn() { return O("backBtn", typeof(Button), typeof(BackButton)); }
+
+	// "levelUp" belongs to the reward window: a scene object where the window is one (Match3, mg3d, Battle).
 	public static readonly Dictionary<string, Obj[]> Table = new Dictionary<string, Obj[]>
 	{
-		// "Match3": needs Match3Mode
-		{"mg3d", new[]{ O("GameBoard", typeof(GameboardController), typeof(MemoryController)) }}, // + O("backBtn", typeof(BackButton)) once it exists
-		// "Battle": needs BattleMode
+		{"Match3", new[]{ O("Script", typeof(Match3Mode)), BackBtn(), O("levelUp", typeof(LevelUp)) }},
+		{"mg3d", new[]{ O("GameBoard", typeof(GameboardController), typeof(MemoryController)), BackBtn(), O("levelUp", typeof(LevelUp)) }},
+		{"Battle", new[]{ O("Script", typeof(BattleMode)), O("AIBtn", typeof(BoxCollider2D), typeof(AIBtnScript)), BackBtn(), O("levelUp", typeof(LevelUp)) }},
 		{"Quests", new[]{ O("Scripts", typeof(Quests)), TopBar() }},
 		{"MainMenu", new[]{ O("Script", typeof(MainMenu)) }},
 		{"EpisodeSelection", new[]{ O("Script", typeof(GenerateEpisodes)), O("ChatButton", typeof(Button), typeof(ChatButton)) }},
-		// "DeckBuilder": needs DeckBuilder, CardEvolutionDisplay (on "Script" with OpenCardDetail)
+		{"DeckBuilder", new[]{ O("Script", typeof(DeckBuilder), typeof(TabSelecting), typeof(MyCardTutorial), typeof(OpenCardDetail), typeof(CardEvolutionDisplay), typeof(EnhanceStatusDisplay), typeof(DeckSorting)), O("Canvas", typeof(Canvas)), TopBar() }},
 		{"Debug", new[]{ O("Script", typeof(Test)) }},
 		{"PVPMenu", new[]{ O("PVPMain_Canvas", new[]{ O("blocker") }, typeof(PVPMain_Canvas)), TopBar() }},
-		{"CardCollections", new[]{ O("Script", typeof(CardCollectionsManager), typeof(OpenCardDetail)), O("Canvas", new[]{ O("Background") }, typeof(Canvas)), TopBar() }},
-		{"EvolveScreen", new[]{ O("Script", typeof(EvolutionManager)), TopBar() }},
+		{"CardCollections", new[]{ O("Script", typeof(CardCollectionsManager), typeof(CardCollectionTutorial), typeof(OpenCardDetail)), O("Canvas", new[]{ O("Background") }, typeof(Canvas)), TopBar() }},
+		{"EvolveScreen", new[]{ O("Script", CardSlots("evolveCardInfo", "evolvingCardInfo", typeof(EvolveCardInfo)), typeof(EvolutionManager), typeof(EvolutionTutorial)), TopBar() }},
 		{"LeaderBoards", new[]{ O("Script", typeof(leaderboards_UI)) }},
-		{"WheelOfFortune", new[]{ O("Script", typeof(WheelOfFortune_Main)), TopBar() }}, // + O("backBtn", typeof(Button), typeof(BackButton)) once it exists
-		{"EnhanceScreen", new[]{ O("Script", typeof(EnhancementManager), typeof(EnhancementTutorial)), TopBar() }},
+		{"WheelOfFortune", new[]{ O("Script", typeof(WheelOfFortune_Main)), TopBar(), BackBtn() }},
+		{"EnhanceScreen", new[]{ O("Script", CardSlots("enhanceCardInfo", "enhancingCardInfo", typeof(EnhanceCardInfo)), typeof(EnhancementManager), typeof(EnhancementTutorial)), TopBar() }},
 		{"ChooseAvatar", new[]{ O("Script", typeof(ChooseAvatar)) }},
 		{"TestScreen", new Obj[0]},
 		{"HomeScreen", new[]{ O("Script", typeof(HomeScreenManager), typeof(OpenCardDetail)), O("Canvas", typeof(Canvas)), TopBar(), O("SettingsWindow", typeof(SettingsWindow)) }},

@@ -4,9 +4,8 @@ using UnityEngine.EventSystems;
 using System.Collections.Generic;
 
 /// <summary>
-/// A card on the My Cards screen. A tap opens its details, or selects it in sell mode; an upward or
-/// downward drag carries it to the other panel of its tab (deck or inventory), a sideways drag
-/// scrolls the list it is in.
+/// A card on the My Cards screen. A tap goes to DeckBuilder.OpenCard; an upward or downward drag
+/// carries it to the other panel of its tab (deck or inventory), a sideways drag scrolls its list.
 /// </summary>
 public class CardMover : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
@@ -38,26 +37,7 @@ public class CardMover : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
 		health.SetActive(card.defense != 0);
 		selectedMark.SetActive(false);
 
-		GetComponent<Button>().onClick.AddListener(() => OpenCard());
-	}
-
-	public void OpenCard()
-	{
-		if (deckBuilder.isInSellMode)
-		{
-			deckBuilder.SelectCard(this);
-			return;
-		}
-		// Opening a new card marks it as seen.
-		if (cardData.isNew)
-		{
-			cardData.isNew = false;
-			cardData.saveToServerObject();
-			ServerData.Instance.my_player.newCards.Remove(cardData);
-		}
-		OpenCardDetail.cardMetaObjectID = cardData.cardMetaId;
-		OpenCardDetail.cardDataObjectID = cardData.cardDataObjectId;
-		deckBuilder.GetComponent<OpenCardDetail>().OpenCardDetailPanel(this, null);
+		GetComponent<Button>().onClick.AddListener(() => deckBuilder.OpenCard(this));
 	}
 
 	public void SetSelected(bool selected)

@@ -221,6 +221,26 @@ public class DeckBuilder : MonoBehaviour {
 		if (sounds) { sounds.PlayButtonSound(); }
 	}
 
+	/// <summary>
+	/// A tapped card: its details open, or in sell mode it is selected.
+	/// </summary>
+	public void OpenCard (CardMover card) {
+		if (isInSellMode) {
+			SelectCard(card);
+			return;
+		}
+		// Opening a new card marks it as seen.
+		CardData data = card.cardData;
+		if (data.isNew) {
+			data.isNew = false;
+			data.saveToServerObject();
+			player.newCards.Remove(data);
+		}
+		OpenCardDetail.cardMetaObjectID = data.cardMetaId;
+		OpenCardDetail.cardDataObjectID = data.cardDataObjectId;
+		GetComponent<OpenCardDetail>().OpenCardDetailPanel(card, null);
+	}
+
 	public CardMover FindEmptyArtifact () {
 		foreach (Transform panel in new Transform[] { artifactsDeckPanel, artifactsInventoryPanel }) {
 			foreach (CardMover card in panel.GetComponentsInChildren<CardMover>(true)) {

@@ -405,20 +405,18 @@ namespace UnityEngine
             bool list = ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>);
             if (ft.IsArray || list) return !Copyable(ft) ? null : list ? Activator.CreateInstance(ft) : Array.CreateInstance(ft.GetElementType(), 0);
             if (!typeof(Object).IsAssignableFrom(ft) || ft.IsAbstract) return null;
-            if (ft == typeof(GameObject)) return Child(name, owner);
+            if (ft == typeof(GameObject)) return NewPlaceholder(name, owner);
             if (!typeof(Component).IsAssignableFrom(ft)) return Blank(ft, name);
-            if (typeof(MonoBehaviour).IsAssignableFrom(ft) && ft.Assembly != engine)
+            if (ft.Assembly != engine)
             {
                 var live = FindLive(ft, false);
-                if (live != null) return live;
+                if (live != null || owner.depth >= 3) return live;
             }
-            var g = Child(name, owner);
-            return g == null ? null : g.GetComponent(ft);
+            return NewPlaceholder(name, owner).GetComponent(ft);
         }
 
-        static GameObject Child(string name, GameObject owner)
+        internal static GameObject NewPlaceholder(string name, GameObject owner)
         {
-            if (owner.depth >= 3) return null;
             var g = new GameObject(name, owner.live) { placeholder = true, depth = owner.depth + 1 };
             g.transform.SetParent(owner.transform, false);
             return g;

@@ -72,7 +72,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             if (typeof(Transform).IsAssignableFrom(type)) return transform;
-            var c = (Component)Activator.CreateInstance(type, true);
+            var c = (Component)Activator.CreateInstance(Concrete(type), true);
             c.go = this;
             components.Add(c);
             var mb = c as MonoBehaviour;
@@ -85,7 +85,8 @@ namespace UnityEngine
         }
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
-        internal bool CanAdd(Type t) { return IsPlaceholder && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface; }
+        internal bool CanAdd(Type t) { return IsPlaceholder && typeof(Component).IsAssignableFrom(Concrete(t)) && !Concrete(t).IsAbstract; }
+        static Type Concrete(Type t) { return t == typeof(Renderer) ? typeof(SpriteRenderer) : t == typeof(UI.Graphic) ? typeof(UI.Image) : t; }
         Component Own(Type t)
         {
             foreach (var c in components) if (t.IsInstanceOfType(c)) return c;
@@ -116,7 +117,7 @@ namespace UnityEngine
                 var c = t.go.activeInHierarchy ? t.go.Own(type) : null;
                 if (c != null) return c;
             }
-            return null;
+            return CanAdd(type) ? AddComponent(type) : null;
         }
         public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
 
@@ -168,7 +169,11 @@ namespace UnityEngine
         public Transform parent { get { return parentT; } set { SetParent(value); } }
         public Transform root { get { return parentT == null ? this : parentT.root; } }
         public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
+        public Transform GetChild(int index)
+        {
+            while (index >= children.Count && go.IsPlaceholder) EngineHost.NewPlaceholder("Child" + children.Count, go);
+            return children[index];
+        }
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
         public Vector3 position
@@ -200,7 +205,14 @@ namespace UnityEngine
             EngineHost.ActiveChanged(go, was);
         }
 
-        public Transform Find(string name) { return FindPath(name.Split('/'), 0); }
+        public Transform Find(string name)
+        {
+            var r = FindPath(name.Split('/'), 0);
+            if (r != null || !go.IsPlaceholder) return r;
+            r = this;
+            foreach (var part in name.Split('/')) r = r.FindPath(new[] { part }, 0) ?? EngineHost.NewPlaceholder(part, r.go).transform;
+            return r;
+        }
         public Transform FindChild(string name) { return Find(name); }
         Transform FindPath(string[] parts, int i)
         {

@@ -88,7 +88,7 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
     }
 
-    public class Renderer : Component
+    public abstract class Renderer : Component
     {
         Material mat;
         public bool enabled { get; set; } = true;
