@@ -22,6 +22,7 @@ public static class Commands
 		if (words.Count == 0) return true;
 		try
 		{
+			if (words.Count < 2 && (words[0] == "scene" || words[0] == "wait" || words[0] == "tap")) throw new ArgumentException(words[0] + " needs an argument");
 			switch (words[0])
 			{
 				case "quit": return false;

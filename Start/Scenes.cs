@@ -6,9 +6,15 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
-public static class Scenes
+public static partial class Scenes
 {
-	public class Obj { public string name; public Type[] types; public Obj[] children = new Obj[0]; }
+	public class Obj
+	{
+		public string name; public Type[] types; public Obj[] children = new Obj[0];
+		public Dictionary<string, int> lists = new Dictionary<string, int>();
+		// An inspector list or array of this object's components holds that many placeholder entries.
+		public Obj List(string field, int count) { lists[field] = count; return this; }
+	}
 
 	static Obj O(string name, params Type[] types) { return new Obj { name = name, types = types }; }
 	static Obj O(string name, Obj[] children, params Type[] types) { return new Obj { name = name, types = types, children = children }; }
@@ -23,28 +29,16 @@ public static class Scenes
 	static Obj BackBtn() { return O("backBtn", typeof(Button), typeof(BackButton)); }
 
 	// "levelUp" belongs to the reward window: a scene object where the window is one (Match3, mg3d, Battle).
-	public static readonly Dictionary<string, Obj[]> Table = new Dictionary<string, Obj[]>
+	static Dictionary<string, Obj[]> table;
+	public static Dictionary<string, Obj[]> Table { get { return table ?? (table = Merge(Home, Store, Cards, Quests, Pvp)); } }
+
+	static Dictionary<string, Obj[]> Merge(params Dictionary<string, Obj[]>[] parts)
 	{
-		{"Match3", new[]{ O("Script", typeof(Match3Mode)), BackBtn(), O("levelUp", typeof(LevelUp)) }},
-		{"mg3d", new[]{ O("GameBoard", typeof(GameboardController), typeof(MemoryController)), BackBtn(), O("levelUp", typeof(LevelUp)) }},
-		{"Battle", new[]{ O("Script", typeof(BattleMode)), O("AIBtn", typeof(BoxCollider2D), typeof(AIBtnScript)), BackBtn(), O("levelUp", typeof(LevelUp)) }},
-		{"Quests", new[]{ O("Scripts", typeof(Quests)), TopBar() }},
-		{"MainMenu", new[]{ O("Script", typeof(MainMenu)) }},
-		{"EpisodeSelection", new[]{ O("Script", typeof(GenerateEpisodes)), O("ChatButton", typeof(Button), typeof(ChatButton)) }},
-		{"DeckBuilder", new[]{ O("Script", typeof(DeckBuilder), typeof(TabSelecting), typeof(MyCardTutorial), typeof(OpenCardDetail), typeof(CardEvolutionDisplay), typeof(EnhanceStatusDisplay), typeof(DeckSorting)), O("Canvas", typeof(Canvas)), TopBar() }},
-		{"Debug", new[]{ O("Script", typeof(Test)) }},
-		{"PVPMenu", new[]{ O("PVPMain_Canvas", new[]{ O("blocker") }, typeof(PVPMain_Canvas)), TopBar() }},
-		{"CardCollections", new[]{ O("Script", typeof(CardCollectionsManager), typeof(CardCollectionTutorial), typeof(OpenCardDetail)), O("Canvas", new[]{ O("Background") }, typeof(Canvas)), TopBar() }},
-		{"EvolveScreen", new[]{ O("Script", CardSlots("evolveCardInfo", "evolvingCardInfo", typeof(EvolveCardInfo)), typeof(EvolutionManager), typeof(EvolutionTutorial)), TopBar() }},
-		{"LeaderBoards", new[]{ O("Script", typeof(leaderboards_UI)) }},
-		{"WheelOfFortune", new[]{ O("Script", typeof(WheelOfFortune_Main)), TopBar(), BackBtn() }},
-		{"EnhanceScreen", new[]{ O("Script", CardSlots("enhanceCardInfo", "enhancingCardInfo", typeof(EnhanceCardInfo)), typeof(EnhancementManager), typeof(EnhancementTutorial)), TopBar() }},
-		{"ChooseAvatar", new[]{ O("Script", typeof(ChooseAvatar)) }},
-		{"TestScreen", new Obj[0]},
-		{"HomeScreen", new[]{ O("Script", typeof(HomeScreenManager), typeof(OpenCardDetail)), O("Canvas", typeof(Canvas)), TopBar(), O("SettingsWindow", typeof(SettingsWindow)) }},
-		{"Store", new[]{ O("Canvas", typeof(Canvas), typeof(Store_Canvas)), TopBar() }},
-		{"TourMenu", new[]{ O("Scripts", typeof(TournamentScene)), O("Tournament_Canvas", new[]{ O("blocker") }), TopBar() }},
-	};
+		var all = new Dictionary<string, Obj[]>();
+		foreach (var part in parts) foreach (var row in part) all[row.Key] = row.Value;
+		return all;
+	}
+
 
 	// Builds the scene as a loaded scene file would: every object exists before any of them wakes.
 	public static void Build(string scene)
@@ -65,6 +59,7 @@ public static class Scenes
 		if (parent != null) go.transform.SetParent(parent, false);
 		else go.SetActive(false);
 		foreach (Type t in o.types) parts.Add(go.AddComponent(t));
+		foreach (var list in o.lists) foreach (Type t in o.types) FillList(go.GetComponent(t), list.Key, list.Value);
 		built.Add(go);
 		foreach (Obj c in o.children) Make(c, go.transform, built, parts);
 		return go;
@@ -86,6 +81,24 @@ public static class Scenes
 							break;
 						}
 				}
+	}
+
+	static void FillList(Component c, string field, int count)
+	{
+		FieldInfo f = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		if (f != null)
+		{
+			GameObject go = c.gameObject;
+			Type item = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.GetGenericArguments()[0];
+			Array items = Array.CreateInstance(item, count);
+			for (int i = 0; i < count; i++)
+			{
+				GameObject child = new GameObject(field + i);
+				child.transform.SetParent(go.transform, false);
+				items.SetValue(item == typeof(GameObject) ? (object)child : child.AddComponent(item), i);
+			}
+			f.SetValue(c, f.FieldType.IsArray ? (object)items : Activator.CreateInstance(f.FieldType, items));
+		}
 	}
 
 	static string Norm(string s) { return s.Replace("_", "").Replace(" ", "").ToLowerInvariant(); }

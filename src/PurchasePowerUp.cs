@@ -4,9 +4,9 @@ using System.Collections.Generic;
 
 /// <summary>
 /// In-game offer for a power-up that has run out: buys the store's power-up pack (itemValue of the
-/// named power-up, or random ones when no name is given) for the current mini-game. Too little
-/// gold or silver brings up the top bar's store prompt; totalGoldOwned follows real-money gold
-/// bought meanwhile.
+/// named power-up, or random ones when no name is given) for the current mini-game with gold or
+/// silver. Too little brings up the top bar's store prompt; a real-money pack is bought through
+/// InAppStore.
 /// </summary>
 public class PurchasePowerUp : MonoBehaviour {
 
@@ -28,9 +28,9 @@ public class PurchasePowerUp : MonoBehaviour {
 		this.powerUpName = powerUpName;
 		this.isElite = isElite;
 
-		titleText.text = string.IsNullOrEmpty(powerUpName) ? data.packName : powerUpName + " x" + Amount();
+		titleText.text = string.IsNullOrEmpty(powerUpName) || data.priceType == storePriceTypes.realMoney ? data.packName : powerUpName + " x" + Amount();
 		descText.text = data.onSale ? data.saleDesc : data.packDesc;
-		priceText.text = ((int)data.price).ToString();
+		priceText.text = data.priceType == storePriceTypes.realMoney ? "$" + data.price : ((int)data.price).ToString();
 		totalGoldOwned.text = ServerData.Instance.my_player.gold.ToString();
 		if (!string.IsNullOrEmpty(powerUpName))
 		{
@@ -45,6 +45,13 @@ public class PurchasePowerUp : MonoBehaviour {
 
 	public void OnButtonBuy()
 	{
+		// A real-money pack goes through the phone store; the dialog stays open and InAppStore
+		// updates totalGoldOwned once it is paid.
+		if (storeData.priceType == storePriceTypes.realMoney)
+		{
+			InAppStore.BuyProduct(storeData);
+			return;
+		}
 		PlayerData player = ServerData.Instance.my_player;
 		int price = (int)storeData.price;
 		bool silver = storeData.priceType == storePriceTypes.silver;
@@ -59,11 +66,11 @@ public class PurchasePowerUp : MonoBehaviour {
 		}
 
 		PowerUpMenu menu = FindObjectOfType(typeof(PowerUpMenu)) as PowerUpMenu;
-		Values.miniGameType gameType = menu != null && menu.match3 == null ? Values.miniGameType.memoryMatch : Values.miniGameType.match3;
+		Values.miniGameType gameType = Application.loadedLevelName == Values.scenes[Values.scn_memory] ? Values.miniGameType.memoryMatch : Values.miniGameType.match3;
 		string[] names = gameType == Values.miniGameType.match3
 			? (isElite ? Values.match3ElitePowerUp : Values.match3CommonPowerUp)
 			: (isElite ? Values.memoryElitePowerUp : Values.memoryCommonPowerUp);
-		int index = string.IsNullOrEmpty(powerUpName) ? -1 : new List<string>(names).FindIndex(n => n.ToLower() == powerUpName.ToLower());
+		int index = string.IsNullOrEmpty(powerUpName) ? -1 : System.Array.FindIndex(names, n => n.ToLower() == powerUpName.ToLower());
 
 		if (silver) player.SubtractSilver(price); else player.SubtractGold(price);
 		if (topBar && silver) topBar.ChangeSilver();

@@ -150,12 +150,11 @@ namespace UnityEngine
 
         static void LogException(Exception e) { Debug.LogError(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace); }
 
-        internal static bool CallByName(MonoBehaviour b, string name, object value)
+        static bool CallByName(MonoBehaviour b, string name)
         {
-            var m = FindMethod(b.GetType(), name, 0) ?? FindMethod(b.GetType(), name, 1);
-            if (m == null) return false;
-            Run(m, b, m.GetParameters().Length == 0 ? null : new[] { value });
-            return true;
+            var m = FindMethod(b.GetType(), name);
+            if (m != null) Run(m, b, null);
+            return m != null;
         }
 
         // ---- life cycle ----
@@ -315,7 +314,7 @@ namespace UnityEngine
                 if (i.rate > 0f) i.due += i.rate;
                 else invokes.Remove(i);
                 i.frame = Time.frameCount;
-                if (!CallByName(i.owner, i.method, null))
+                if (!CallByName(i.owner, i.method))
                     Debug.LogError("Trying to Invoke method: " + i.owner.GetType().Name + "." + i.method + " couldn't be called.");
             }
         }
@@ -576,7 +575,6 @@ namespace UnityEngine
         public static bool HasKey(string key) { return store.ContainsKey(key); }
         public static void DeleteKey(string key) { store.Remove(key); }
         public static void DeleteAll() { store.Clear(); }
-        public static void Save() { }
     }
 
     public static class Debug
@@ -599,7 +597,6 @@ namespace UnityEngine.SceneManagement
     {
         public static void LoadScene(string sceneName) { EngineHost.RequestScene(sceneName); }
         public static void LoadScene(int sceneBuildIndex) { EngineHost.RequestScene(EngineHost.SceneNames[sceneBuildIndex]); }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return EngineHost.RequestScene(sceneName); }
         public static Scene GetActiveScene() { return new Scene { name = Application.loadedLevelName, buildIndex = Application.loadedLevel }; }
     }
 }

@@ -134,12 +134,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public void SendMessage(string methodName, object value = null)
-        {
-            foreach (var c in components.ToArray())
-                if (c is MonoBehaviour) EngineHost.CallByName((MonoBehaviour)c, methodName, value);
-        }
-
         public static GameObject Find(string name) { return EngineHost.FindGameObject(name); }
         public static GameObject CreatePrimitive(PrimitiveType type) { return new GameObject(type.ToString()); }
     }

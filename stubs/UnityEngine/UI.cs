@@ -17,14 +17,12 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
         public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
     }
 
     public abstract class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in listeners.ToArray()) a(arg0); }
     }
 }
@@ -106,7 +104,7 @@ namespace UnityEngine.UI
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
         public bool interactable { get; set; } = true;
         public Transition transition { get; set; } = Transition.ColorTint;
-        public Graphic targetGraphic { get; set; }
+        Graphic targetGraphic;
         public Image image
         {
             get { if (targetGraphic == null && gameObject != null && gameObject.IsPlaceholder) targetGraphic = GetComponent<Image>(); return targetGraphic as Image; }
@@ -128,9 +126,8 @@ namespace UnityEngine.UI
     public class Slider : Selectable
     {
         float val;
-        public float minValue { get; set; }
         public float maxValue { get; set; } = 1f;
-        public float value { get { return val; } set { val = Mathf.Clamp(value, minValue, maxValue); } }
+        public float value { get { return val; } set { val = Mathf.Clamp(value, 0f, maxValue); } }
     }
 
     public class Scrollbar : Selectable
