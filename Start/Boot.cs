@@ -9,10 +9,12 @@ public static class Boot
 {
 	public static GameServer.Server Server;
 
-	public static GameServer.Server Start(string firstScene = "ChooseAvatar")
+	// playerId: the player this device played as before (kept in PlayerPrefs as the game keeps it); null for a new player.
+	public static GameServer.Server Start(string firstScene = "ChooseAvatar", string playerId = null)
 	{
 		Stop();
 		EngineHost.Reset();
+		if (playerId != null) PlayerPrefs.SetString("playerObjectId", playerId);
 		Server = GameServer.Server.Start(0);
 		EngineHost.SceneNames = Values.scenes;
 		EngineHost.SceneBuilder = Scenes.Build;

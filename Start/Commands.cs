@@ -1,4 +1,4 @@
-// The start's typed commands (scene, tap, wait, show, quit): what a player's taps would do, also used by the tests.
+// The start's typed commands (scene, tap, press, wait, show, quit): what a player's taps would do, also used by the tests.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -22,20 +22,21 @@ public static class Commands
 		if (words.Count == 0) return true;
 		try
 		{
-			if (words.Count < 2 && (words[0] == "scene" || words[0] == "wait" || words[0] == "tap")) throw new ArgumentException(words[0] + " needs an argument");
+			if (words.Count < 2 && (words[0] == "scene" || words[0] == "wait" || words[0] == "tap" || words[0] == "press")) throw new ArgumentException(words[0] + " needs an argument");
 			switch (words[0])
 			{
 				case "quit": return false;
 				case "scene": LoadScene(words[1]); break;
 				case "wait": EngineHost.RunFor(float.Parse(words[1], CultureInfo.InvariantCulture)); break;
 				case "show": foreach (string s in Show()) output.WriteLine(s); break;
+				case "press": Press(words[1]); break;
 				case "tap":
 					int dot = words[1].LastIndexOf('.');
 					if (dot < 0) throw new ArgumentException("usage: tap TYPE.METHOD [ARG...]");
 					object result = Tap(words[1].Substring(0, dot), words[1].Substring(dot + 1), words.Skip(2).ToArray());
 					if (result != null) output.WriteLine(result);
 					break;
-				default: throw new ArgumentException("unknown command '" + words[0] + "' (scene, tap, wait, show, quit)");
+				default: throw new ArgumentException("unknown command '" + words[0] + "' (scene, tap, press, wait, show, quit)");
 			}
 		}
 		catch (Exception e)
@@ -55,9 +56,12 @@ public static class Commands
 		EngineHost.RunUntil(() => Time.frameCount > frame && Application.loadedLevelName == name, 10f);
 	}
 
-	// Calls TYPE.METHOD on the first active component of TYPE (static methods need none), as a wired button would.
+	// Calls TYPE.METHOD on the first active component of TYPE (static methods need none), as a wired button would;
+	// TYPE#N picks the Nth (from 1) active one in the order show lists them.
 	public static object Tap(string typeName, string method, params string[] args)
 	{
+		int hash = typeName.IndexOf('#'), nth = hash < 0 ? 0 : int.Parse(typeName.Substring(hash + 1));
+		if (hash >= 0) typeName = typeName.Substring(0, hash);
 		Type type = GameType(typeName);
 		MethodInfo[] named = type.GetMethods(All).Where(m => m.Name == method).OrderBy(m => m.IsPublic ? 0 : 1).ToArray();
 		if (named.Length == 0) throw new ArgumentException("no method " + typeName + "." + method);
@@ -76,18 +80,30 @@ public static class Commands
 			object target = null;
 			if (!m.IsStatic)
 			{
-				target = UnityEngine.Object.FindObjectOfType(type);
-				if (target == null) throw new ArgumentException("no active " + typeName);
+				target = nth > 0 ? Roots().SelectMany(r => r.GetComponentsInChildren<Component>()).Where(type.IsInstanceOfType).ElementAtOrDefault(nth - 1)
+					: UnityEngine.Object.FindObjectOfType(type);
+				if (target == null) throw new ArgumentException("no active " + typeName + (nth > 0 ? " #" + nth : ""));
 			}
 			return m.Invoke(target, values);
 		}
 		throw new ArgumentException("no " + typeName + "." + method + " takes (" + string.Join(", ", args) + ")");
 	}
 
+	// Clicks the Button on the active object of that name (or path), as the player's tap on it would.
+	public static void Press(string name)
+	{
+		GameObject go = GameObject.Find(name);
+		Button button = go == null ? null : go.GetComponent<Button>();
+		if (button == null) throw new ArgumentException("no active button '" + name + "'");
+		if (!button.interactable || !button.enabled) throw new ArgumentException("button '" + name + "' is not interactable");
+		button.onClick.Invoke();
+	}
+
 	static Type GameType(string name)
 	{
 		Assembly game = typeof(Values).Assembly;
-		Type t = game.GetType(name) ?? game.GetTypes().FirstOrDefault(x => x.Name == name);
+		// Engine types too (InputField.set_text types into the field).
+		Type t = game.GetType(name) ?? game.GetTypes().Concat(typeof(GameObject).Assembly.GetTypes()).FirstOrDefault(x => x.Name == name);
 		if (t == null) throw new ArgumentException("unknown type '" + name + "'");
 		return t;
 	}
@@ -112,24 +128,31 @@ public static class Commands
 		GameObject go = GameObject.Find(arg);
 		if (go == null) return false;
 		if (type == typeof(GameObject) || type == typeof(UnityEngine.Object)) { value = go; return true; }
+		// A collision message (OnCollisionEnter2D) names the object hit; there is no physics to send it.
+		if (type == typeof(Collision2D)) { value = new Collision2D(); type.GetProperty("collider").SetValue(value, go.GetComponent<Collider2D>()); return true; }
 		if (!typeof(Component).IsAssignableFrom(type)) return false;
 		value = go.GetComponent(type);
 		return value != null;
 	}
 
-	// The active scene and every active, non-empty Text and TextMesh as "objectName: text".
+	// The active scene and every active, non-empty Text, TextMesh and InputField as "objectName: text".
 	public static List<string> Show()
 	{
 		var lines = new List<string> { "scene: " + SceneManager.GetActiveScene().name };
-		// The engine keeps its live objects in creation order; Unity offers no public list of them.
-		var objects = (IList)typeof(EngineHost).GetField("objects", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-		foreach (GameObject root in objects.Cast<GameObject>().Where(g => g.transform.parent == null).ToArray())
+		foreach (GameObject root in Roots())
 			foreach (Component c in root.GetComponentsInChildren<Component>())
 			{
-				string s = c is Text && ((Text)c).enabled ? ((Text)c).text : c is TextMesh ? ((TextMesh)c).text : null;
+				string s = c is Text && ((Text)c).enabled ? ((Text)c).text : c is TextMesh ? ((TextMesh)c).text : c is InputField ? ((InputField)c).text : null;
 				if (!string.IsNullOrEmpty(s)) lines.Add(c.name + ": " + s.Replace("\n", " "));
 			}
 		return lines;
+	}
+
+	static GameObject[] Roots()
+	{
+		// The engine keeps its live objects in creation order; Unity offers no public list of them.
+		var objects = (IList)typeof(EngineHost).GetField("objects", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+		return objects.Cast<GameObject>().Where(g => g.transform.parent == null).ToArray();
 	}
 
 	// Words split on spaces; "quoted text" stays one word.

@@ -6,9 +6,10 @@ using UnityEngine;
 
 public static class Program
 {
-	public static int Main()
+	// Optional argument: the id of a player who played on this device before (e.g. p_rowan).
+	public static int Main(string[] args)
 	{
-		Boot.Start();
+		Boot.Start("ChooseAvatar", args.Length > 0 ? args[0] : null);
 		var lines = new BlockingCollection<string>();
 		new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
 		while (!EngineHost.QuitRequested)

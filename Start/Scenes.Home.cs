@@ -8,9 +8,24 @@ public static partial class Scenes
 {
 	static readonly Dictionary<string, Obj[]> Home = new Dictionary<string, Obj[]>
 	{
-		{"MainMenu", new[]{ O("Script", typeof(MainMenu)) }},
-		{"ChooseAvatar", new[]{ O("Script", typeof(ChooseAvatar)) }},
+		{"MainMenu", new[]{ O("Script", typeof(MainMenu)), O("mainPanel", new[]{ O("homeButton", typeof(Button)), O("subPanelButton", typeof(Button)) }), O("subPanel") }},
+		{"ChooseAvatar", new[]{ O("Script", new[]{ O("cardsPanelObject", AvatarCards()) }, typeof(ChooseAvatar)).List("rewardCards", 8, typeof(Image), typeof(Button), typeof(OpenCardDetail)) }},
 		{"TestScreen", new Obj[0]},
-		{"HomeScreen", new[]{ O("Script", typeof(HomeScreenManager), typeof(OpenCardDetail)), O("Canvas", typeof(Canvas)), TopBar(), O("SettingsWindow", typeof(SettingsWindow)) }},
+		{"HomeScreen", new[]{ O("Script", typeof(HomeScreenManager), typeof(OpenCardDetail)), O("Canvas", new[]{ NewsFeed(), O("loadingPanel", new[]{ O("loadingProgress", typeof(LoadingText)) }, typeof(Image)) }, typeof(Canvas)), TopBar(), O("SettingsWindow", new[]{ O("notificationToggle", typeof(Toggle)) }, typeof(SettingsWindow)),
+			O("ProfileCanvas", new[]{ O("ProfilePanel", typeof(ProfilePanel)).List("match3Totals", 7).List("memTotals", 4) }, typeof(Canvas)) }},
 	};
+
+	// The news feed: rows go into newsFeedScrollPanel, which sits two levels below the feed's ScrollRect.
+	static Obj NewsFeed()
+	{
+		return O("dailyNewsLE", new[]{ O("Viewport", new[]{ O("newsFeedScrollPanel") }), O("dailyNewsScroll", typeof(Scrollbar)) }, typeof(ScrollRect), typeof(LayoutElement));
+	}
+
+	// The avatar list: eight starting-character card slots (tagged "Card"), four shown per half.
+	static Obj[] AvatarCards()
+	{
+		var cards = new Obj[8];
+		for (int i = 0; i < cards.Length; i++) cards[i] = O("Card" + i, typeof(Image), typeof(Button)).Tag("Card");
+		return cards;
+	}
 }

@@ -2,6 +2,7 @@
 // game components they carry. Inspector references are left to the engine's placeholders.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -12,13 +13,26 @@ public static partial class Scenes
 	{
 		public string name; public Type[] types; public Obj[] children = new Obj[0];
 		public Dictionary<string, int> lists = new Dictionary<string, int>();
-		// An inspector list or array of this object's components holds that many placeholder entries.
-		public Obj List(string field, int count) { lists[field] = count; return this; }
+		public Dictionary<string, Type[]> listParts = new Dictionary<string, Type[]>();
+		public string tag;
+		// An inspector list or array of this object's components holds that many placeholder entries (each also carrying the "with" components).
+		public Obj List(string field, int count, params Type[] with) { lists[field] = count; listParts[field] = with; return this; }
+		public Obj Tag(string t) { tag = t; return this; }
+		public Dictionary<string, string[]> refs = new Dictionary<string, string[]>();
+		public bool off;
+		// An inspector field, list or array of this object's components points at the named scene objects (or their components).
+		public Obj Ref(string field, params string[] names) { refs[field] = names; return this; }
+		// The object was saved inactive in the scene.
+		public Obj Off() { off = true; return this; }
+		public string text;
+		// The text the scene saved in this object's Text (a button's label, say).
+		public Obj Says(string t) { text = t; return this; }
 	}
 
 	static Obj O(string name, params Type[] types) { return new Obj { name = name, types = types }; }
 	static Obj O(string name, Obj[] children, params Type[] types) { return new Obj { name = name, types = types, children = children }; }
-	static Obj TopBar() { return O("TopBar_Canvas", typeof(Canvas), typeof(TopBar_Canvas)); }
+	// The refill prompt shows one cost sprite per storePriceTypes value.
+	static Obj TopBar() { return O("TopBar_Canvas", new[]{ O("purchaseMessage", typeof(PurchaseMessage)).List("costImages", 3) }, typeof(Canvas), typeof(TopBar_Canvas)); }
 	// Evolve/enhance screens: the two card slots, and the timer texts inside panels (the managers hide a timer's parent).
 	static Obj[] CardSlots(string slot, string mainSlot, Type info)
 	{
@@ -28,7 +42,32 @@ public static partial class Scenes
 
 	static Obj BackBtn() { return O("backBtn", typeof(Button), typeof(BackButton)); }
 
-	// "levelUp" belongs to the reward window: a scene object where the window is one (Match3, mg3d, Battle).
+	// "levelUp" belongs to the reward window: a scene object where the window is one (Match3, mg3d, Battle), else the prefab's.
+	// Prefab contents the code relies on, put into the Resources placeholder (Find on a placeholder makes a child of the asset).
+	static readonly Dictionary<string, Obj> Prefabs = new Dictionary<string, Obj>
+	{
+		{"Prefabs/Chat/Chat Panel", O("Chat Panel", typeof(ChatManager)).List("tabButton", 3)},
+		// A bought featured pack's reward panel: seven reward card slots.
+		{"Prefabs/Store/CardPack Panel", O("CardPack Panel", typeof(CardPackPanel)).List("storeCards", 7)},
+		// The reward window: its level-up glare, "my cards" button, and the three stars in a row of their own (an empty row is hidden).
+		{"Prefabs/Reward/rewardWindow", O("rewardWindow", new[]{ O("levelUp", typeof(LevelUp)), O("myCardButton", typeof(BoxCollider2D), typeof(RewardMyCardButton)),
+			O("stars", new[]{ O("star0"), O("star1"), O("star2") }) }, typeof(RewardsPF)).Ref("myCardButton", "myCardButton").Ref("starObjs", "stars/star0", "stars/star1", "stars/star2")},
+		{"Prefabs/StartingPointForCardSpread", O("StartingPointForCardSpread", typeof(CardSpread))},
+		{"Prefabs/Backdrop", O("Backdrop", typeof(LevelUpBackdrop))},
+		// The card detail: its description text scrolls inside a ScrollRect two levels up.
+		{"Prefabs/DeckBuilder/Card Details Canvas", O("Card Details Canvas", new[]{ O("panel", new[]{ O("descScroll", new[]{ O("descContent", new[]{ O("cardDescription", typeof(Text)) }) }, typeof(ScrollRect)) }) }, typeof(Canvas), typeof(GetCard))
+			.Ref("cardDescription", "panel/descScroll/descContent/cardDescription")},
+	};
+
+	// A prefab's references are paths from the prefab's root.
+	static void Stock(GameObject go, Obj o, Transform root = null)
+	{
+		root = root ?? go.transform;
+		foreach (Type t in o.types) go.GetComponent(t);
+		foreach (var list in o.lists) foreach (Type t in o.types) FillList(go.GetComponent(t), list.Key, list.Value, o.listParts[list.Key], new List<Component>());
+		foreach (Obj c in o.children) Stock(go.transform.Find(c.name).gameObject, c, root);
+		foreach (var f in o.refs) foreach (Type t in o.types) Point(go.GetComponent(t), f.Key, f.Value, path => root.Find(path).gameObject);
+	}
 	static Dictionary<string, Obj[]> table;
 	public static Dictionary<string, Obj[]> Table { get { return table ?? (table = Merge(Home, Store, Cards, Quests, Pvp)); } }
 
@@ -45,12 +84,32 @@ public static partial class Scenes
 	{
 		Obj[] objs;
 		if (!Table.TryGetValue(scene, out objs)) { Debug.LogError("Scene '" + scene + "' is not in the start's scene table"); return; }
+		foreach (var p in Prefabs.Concat(CardPrefabs)) if (Resources.Load<GameObject>(p.Key).transform.childCount == 0) Stock(Resources.Load<GameObject>(p.Key), p.Value);
 		var built = new List<GameObject>();
 		var parts = new List<Component>();
 		var roots = new List<GameObject>();
 		foreach (Obj o in objs) roots.Add(Make(o, null, built, parts));
 		foreach (Component c in parts) Wire(c, built);
+		foreach (var r in refd) foreach (var f in r.Value.refs) foreach (Type t in r.Value.types) Point(r.Key.GetComponent(t), f.Key, f.Value, n => built.Find(x => x.name == n));
+		refd.Clear();
 		foreach (GameObject go in roots) go.SetActive(true);
+	}
+
+	static readonly List<KeyValuePair<GameObject, Obj>> refd = new List<KeyValuePair<GameObject, Obj>>();
+
+	static void Point(Component c, string field, string[] names, Func<string, GameObject> find)
+	{
+		FieldInfo f = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		if (f == null) return;
+		bool many = f.FieldType.IsArray || f.FieldType.IsGenericType;
+		Type item = f.FieldType.IsArray ? f.FieldType.GetElementType() : many ? f.FieldType.GetGenericArguments()[0] : f.FieldType;
+		Array items = Array.CreateInstance(item, names.Length);
+		for (int i = 0; i < names.Length; i++)
+		{
+			GameObject g = find(names[i]);
+			items.SetValue(item == typeof(GameObject) ? (object)g : g.GetComponent(item), i);
+		}
+		f.SetValue(c, !many ? items.GetValue(0) : f.FieldType.IsArray ? (object)items : Activator.CreateInstance(f.FieldType, items));
 	}
 
 	static GameObject Make(Obj o, Transform parent, List<GameObject> built, List<Component> parts)
@@ -58,32 +117,38 @@ public static partial class Scenes
 		GameObject go = new GameObject(o.name);
 		if (parent != null) go.transform.SetParent(parent, false);
 		else go.SetActive(false);
+		if (o.tag != null) go.tag = o.tag;
+		if (o.off) go.SetActive(false);
+		if (o.refs.Count > 0) refd.Add(new KeyValuePair<GameObject, Obj>(go, o));
 		foreach (Type t in o.types) parts.Add(go.AddComponent(t));
-		foreach (var list in o.lists) foreach (Type t in o.types) FillList(go.GetComponent(t), list.Key, list.Value);
+		if (o.text != null) go.GetComponent<Text>().text = o.text;
 		built.Add(go);
 		foreach (Obj c in o.children) Make(c, go.transform, built, parts);
+		// A list entry declared as a child named FIELD+i (with its own children) is used as that entry.
+		foreach (var list in o.lists) foreach (Type t in o.types) FillList(go.GetComponent(t), list.Key, list.Value, o.listParts[list.Key], parts);
 		return go;
 	}
 
-	// An engine-component field named like a scene object (topBarCanvas -> "TopBar_Canvas") points at that object's component.
+	// A GameObject or component field named like a scene object (topBarCanvas -> "TopBar_Canvas") points at that object (or its component).
 	static void Wire(Component b, List<GameObject> built)
 	{
 		if (b is MonoBehaviour)
 			for (Type t = b.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (!typeof(Component).IsAssignableFrom(f.FieldType) || f.GetValue(b) != null) continue;
+					bool isGo = f.FieldType == typeof(GameObject);
+					if (!isGo && !typeof(Component).IsAssignableFrom(f.FieldType) || f.GetValue(b) != null) continue;
 					if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
 					foreach (GameObject other in built)
-						if (Norm(other.name) == Norm(f.Name) && other.GetComponent(f.FieldType) != null)
+						if (Norm(other.name) == Norm(f.Name) && (isGo || other.GetComponent(f.FieldType) != null))
 						{
-							f.SetValue(b, other.GetComponent(f.FieldType));
+							f.SetValue(b, isGo ? (object)other : other.GetComponent(f.FieldType));
 							break;
 						}
 				}
 	}
 
-	static void FillList(Component c, string field, int count)
+	static void FillList(Component c, string field, int count, Type[] with, List<Component> parts)
 	{
 		FieldInfo f = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		if (f != null)
@@ -93,9 +158,13 @@ public static partial class Scenes
 			Array items = Array.CreateInstance(item, count);
 			for (int i = 0; i < count; i++)
 			{
-				GameObject child = new GameObject(field + i);
+				// Assets (sprites, clips) are blank placeholder assets, not child objects.
+				if (item != typeof(GameObject) && !typeof(Component).IsAssignableFrom(item)) { items.SetValue(Resources.Load(go.name + "/" + field + i, item), i); continue; }
+				Transform asset = go.transform.Find(field + i);
+				GameObject child = asset != null ? asset.gameObject : new GameObject(field + i);
 				child.transform.SetParent(go.transform, false);
-				items.SetValue(item == typeof(GameObject) ? (object)child : child.AddComponent(item), i);
+				foreach (Type w in with) parts.Add(child.AddComponent(w));
+				items.SetValue(item == typeof(GameObject) ? (object)child : child.GetComponent(item) ?? child.AddComponent(item), i);
 			}
 			f.SetValue(c, f.FieldType.IsArray ? (object)items : Activator.CreateInstance(f.FieldType, items));
 		}

@@ -22,17 +22,18 @@ public class CardMover : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDra
 	private bool isMoving;
 
 	/// <summary>
-	/// Shows the card's stats; a stat of 0 hides its object. The tile is named after the card's
-	/// object id. The image is loaded later by DeckBuilder.
+	/// Shows the card's stats; a stat of 0 hides its object. The tile is named after the card, as
+	/// its image shows it. The image is loaded later by DeckBuilder.
 	/// </summary>
 	public void InitCard(CardData card)
 	{
 		cardData = card;
-		gameObject.name = card.cardDataObjectId;
+		gameObject.name = card.cardMeta.name;
 		deckBuilder = GameObject.Find("Script").GetComponent<DeckBuilder>();
 
-		attack.GetComponentInChildren<Text>().text = card.attack.ToString();
-		health.GetComponentInChildren<Text>().text = card.defense.ToString();
+		// The tile may sit in a tab that is not shown.
+		attack.GetComponentInChildren<Text>(true).text = card.attack.ToString();
+		health.GetComponentInChildren<Text>(true).text = card.defense.ToString();
 		attack.SetActive(card.attack != 0);
 		health.SetActive(card.defense != 0);
 		selectedMark.SetActive(false);

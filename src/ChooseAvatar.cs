@@ -478,11 +478,11 @@ public class ChooseAvatar : MonoBehaviour
         else
         {
             Values.totalImageLoaded = 0;
-            // LoadRewardCardImages starts RewardCardImagesReady, which yields at once because the
-            // counter was just reset. Clearing runNextCardLoad after this call makes that
-            // coroutine take its first branch and load starter cards 4-6.
-            LoadRewardCardImages(4, 0);
+            // runNextCardLoad is cleared before LoadRewardCardImages starts RewardCardImagesReady,
+            // so that coroutine takes its first branch and loads starter cards 4-6 even when the
+            // images load at once.
             runNextCardLoad = false;
+            LoadRewardCardImages(4, 0);
         }
 	}
 	

@@ -150,6 +150,7 @@ public class CollectionDetail : MonoBehaviour {
 				cardInfo.lockedStateVisualizer.gameObject.SetActive(true);
 			}
 
+			rewardXP = collection.rewardXP; rewardGold = collection.rewardGold; rewardSilver = collection.rewardSilver;
 			rewardGoldText.text = "+" + rewardGold;
 			rewardSilverText.text = "+" + rewardSilver;
 		} else {

@@ -37,6 +37,7 @@ public class Match3Mode : MonoBehaviour {
 	List<int> symbols = new List<int>();
 	ItemScript[,] tiles;
 	ItemScript selected;
+	ItemScript[] hintMove;
 	int state, s_init = 0, s_idle = 1, s_gameOver = 2;
 	int pendingPowerUp, p_none = 0, p_hammer = 1, p_bomb = 2, p_switch = 3;
 	bool symbolsEnabled = true;
@@ -264,6 +265,7 @@ public class Match3Mode : MonoBehaviour {
 		if (FindMatches ().Count == 0) {
 			// No line made: the symbols go back and no move is counted.
 			SwapTiles (first, tile);
+			Debug.Log ("Match3: that swap makes no line");
 			return;
 		}
 		moves++;
@@ -449,15 +451,25 @@ public class Match3Mode : MonoBehaviour {
 	/// After a while without a move, the two symbols of a possible move shake until the next tap.
 	/// </summary>
 	void ShowHint () {
-		ItemScript[] move = FindMove ();
-		if (move != null) {
+		hintMove = FindMove ();
+		if (hintMove != null) {
 			canShake = true;
-			StartCoroutine (move [0].Shake ());
-			StartCoroutine (move [1].Shake ());
+			StartCoroutine (hintMove [0].Shake ());
+			StartCoroutine (hintMove [1].Shake ());
 		}
 	}
 
+	/// <summary>
+	/// Stops the hint at once and puts the shaken symbols back in their cells, so a move made
+	/// right after does not fight the shake.
+	/// </summary>
 	public void StopTheBoard () {
+		if (canShake) {
+			StopAllCoroutines ();
+			foreach (ItemScript t in hintMove) {
+				t.transform.position = new Vector3 (startPosVec.x + cellHeight * t.i, startPosVec.y - cellHeight * t.j, startPosVec.z);
+			}
+		}
 		canShake = false;
 		idleTime = 0;
 	}

@@ -96,7 +96,7 @@ public class ProfilePanel : MonoBehaviour
 	void Update ()
 	{
 		// Waits until player data is valid, then runs init once.
-		if (srvr.my_player.isValid && !isReady) {
+		if (ServerData.Instance.my_player.isValid && !isReady) {
 			isReady = true;
 			init ();
 		}

@@ -181,7 +181,7 @@ namespace GameServer
             }).ToList();
         }
 
-        /// <summary>Up to 5 rows above the player (nearest first) and 5 below, without the player's own row.</summary>
+        /// <summary>The player's own row (when entered) and up to 5 rows above it, nearest first; and 5 below.</summary>
         public static object tmt_GetLeaderboardAroundPlayer(Server s, Dictionary<string, object> p)
         {
             var ranking = Ranking(s, Num(Get(p, "tourId")));
@@ -190,7 +190,7 @@ namespace GameServer
             int at = i >= 0 ? i : ranking.Count(u => Num(Get(u, "totalWins")) > Num(Get(p, "totalWins")));
             int first = Math.Max(0, at - 5), below = i >= 0 ? i + 1 : at;
             return new Dictionary<string, object> {
-                { "topHalf", Enumerable.Range(first, at - first).Reverse().Select(k => LeaderRow(ranking[k], k)).ToList() },
+                { "topHalf", Enumerable.Range(first, below - first).Reverse().Select(k => LeaderRow(ranking[k], k)).ToList() },
                 { "bottomHalf", Enumerable.Range(below, Math.Min(5, ranking.Count - below)).Select(k => LeaderRow(ranking[k], k)).ToList() }
             };
         }

@@ -143,8 +143,14 @@ namespace UnityEngine
                 return c;
             }
         }
-        public Vector3 ScreenToWorldPoint(Vector3 position) { return position; }
-        public Vector3 ViewportToWorldPoint(Vector3 position) { return position; }
+        public float orthographicSize { get; set; } = 5f;
+        // As an orthographic camera looking along +z: the viewport spans 2 * orthographicSize units high; z is the distance from the camera.
+        public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(new Vector3(position.x / Screen.width, position.y / Screen.height, position.z)); }
+        public Vector3 ViewportToWorldPoint(Vector3 position)
+        {
+            Vector3 c = transform.position;
+            return new Vector3(c.x + (position.x - 0.5f) * 2f * orthographicSize * Screen.width / Screen.height, c.y + (position.y - 0.5f) * 2f * orthographicSize, c.z + position.z);
+        }
     }
 
     public sealed class Canvas : Behaviour

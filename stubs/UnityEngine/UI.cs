@@ -104,10 +104,10 @@ namespace UnityEngine.UI
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
         public bool interactable { get; set; } = true;
         public Transition transition { get; set; } = Transition.ColorTint;
-        Graphic targetGraphic;
+        Graphic targetGraphic; // unset: the object's own Image, as the editor sets it when the component is added
         public Image image
         {
-            get { if (targetGraphic == null && gameObject != null && gameObject.IsPlaceholder) targetGraphic = GetComponent<Image>(); return targetGraphic as Image; }
+            get { if (targetGraphic == null && gameObject != null) targetGraphic = GetComponent<Image>(); return targetGraphic as Image; }
             set { targetGraphic = value; }
         }
     }

@@ -10,7 +10,7 @@ public abstract class GameTest : IDisposable
 {
 	protected readonly GameServer.Server Server;
 
-	protected GameTest(string firstScene = "ChooseAvatar") { Server = Boot.Start(firstScene); }
+	protected GameTest(string firstScene = "ChooseAvatar", string playerId = null) { Server = Boot.Start(firstScene, playerId); }
 
 	public virtual void Dispose() { Boot.Stop(); EngineHost.Reset(); }
 
@@ -25,6 +25,12 @@ public abstract class GameTest : IDisposable
 		object result = Commands.Tap(type, method, args);
 		EngineHost.RunFor(0.2f);
 		return result;
+	}
+
+	protected static void Press(string name)
+	{
+		Commands.Press(name);
+		EngineHost.RunFor(0.2f);
 	}
 
 	protected static List<string> Show() { return Commands.Show(); }

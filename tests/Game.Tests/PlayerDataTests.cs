@@ -193,15 +193,16 @@ public class PlayerDataTests : BootedTest
 	[Fact]
 	public void FacebookInvitesAreRecordedOncePerFriendOfASignedInPlayer()
 	{
+		Func<List<Dictionary<string, object>>> mine = () => { lock (Server.Store) return Server.Store["facebookInvites"].Where(r => (string)((Dictionary<string, object>)r["inviter"])["objectId"] == Me.playerObjectId).ToList(); };
 		Me.SaveToFacebookInvites("friend1");
 		EngineHost.RunFor(0.3f);
-		Assert.False(Server.Store.ContainsKey("facebookInvites") && Server.Store["facebookInvites"].Count > 0);
+		Assert.Empty(mine());
 		Me.fb_id = "fb_me";
 		Me.SaveToFacebookInvites("friend1");
 		Assert.True(RunUntil(() => Me.fbInvites.Contains("friend1")));
 		Me.SaveToFacebookInvites("friend1");
 		EngineHost.RunFor(0.3f);
-		var invite = Server.Store["facebookInvites"].Single();
+		var invite = mine().Single();
 		Assert.Equal(("fb_me", "friend1", false), ((string)invite["inviterFacebookID"], (string)invite["inviteeFacebookID"], (bool)invite["goldClaimed"]));
 	}
 }

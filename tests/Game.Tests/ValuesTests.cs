@@ -7,8 +7,9 @@ public class ValuesTests : BootedTest
 {
 	static string Message()
 	{
-		var msg = Object.FindObjectOfType(typeof(GenericMsgScr)) as GenericMsgScr;
-		if (msg == null) return null;
+		GameObject shown = GameObject.Find("GenericMessage(Clone)");
+		if (shown == null) return null;
+		var msg = shown.GetComponent<GenericMsgScr>();
 		string text = msg.messageText.text;
 		Object.Destroy(msg.gameObject);
 		EngineHost.Step();
@@ -39,10 +40,7 @@ public class ValuesTests : BootedTest
 	{
 		Assert.Equal(0, Me.myDeck.Count);
 		Assert.False(Values.IsReadyForBattle());
-		var msg = Object.FindObjectOfType(typeof(GenericMsgScr)) as GenericMsgScr;
-		Assert.Contains("at least " + Values.minimumCardAllowedInBattle + " cards", msg.messageText.text);
-		msg.button.onClick.Invoke();
-		Assert.True(RunUntil(() => Application.loadedLevelName == "DeckBuilder"));
+		Assert.Contains("at least " + Values.minimumCardAllowedInBattle + " cards", Message());
 
 		DeckCard("card_hero1", "h1");
 		DeckCard("card_beast1", "h2");
@@ -57,6 +55,12 @@ public class ValuesTests : BootedTest
 		Me.avatarCardID = minion.cardDataObjectId;
 		Assert.True(Values.IsReadyForBattle());
 		Assert.Null(Message());
+
+		// The dialog's button takes the player to the deck builder.
+		Me.myDeck.Clear();
+		Assert.False(Values.IsReadyForBattle());
+		GameObject.Find("GenericMessage(Clone)").GetComponent<GenericMsgScr>().button.onClick.Invoke();
+		Assert.True(RunUntil(() => Application.loadedLevelName == "DeckBuilder"));
 	}
 
 	[Fact]

@@ -1,0 +1,218 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The store scene (J56-J59) and buying from the home screen's featured carousel (J12).
+public class StoreTests : BootedTest
+{
+	public override void Dispose() { Billing.Store.Paid = false; base.Dispose(); }
+
+	static Store_Canvas Canvas { get { return Find<Store_Canvas>(); } }
+
+	static T Find<T>() where T : Object { return (T)Object.FindObjectOfType(typeof(T)); }
+
+	static void OpenStore()
+	{
+		LoadScene("Store");
+		Assert.True(RunUntil(() => Find<Store_Object>() != null), "store items not listed");
+	}
+
+	// Taps the tab, then the nth item of it and the yes button of the purchase dialog.
+	static void Buy(int tab, int nth)
+	{
+		Tap("Store_Canvas", "OnButtonPressTab", "tab" + tab);
+		Tap("Store_Object#" + nth, "OnButtonPress");
+		Assert.True(Canvas.yesNoPanel.activeSelf);
+		Tap("Store_Canvas", "MakePurchase");
+	}
+
+	List<string> MyCardMetaIds()
+	{
+		lock (Server.Store)
+			return Server.Store["playerCards"].Where(r => Id(r["playerId"]) == Me.playerObjectId).Select(r => Id(r["cardsId"])).ToList();
+	}
+
+	static string Id(object pointer) { return pointer is Dictionary<string, object> d ? (string)d["objectId"] : pointer as string; }
+
+	static int Sum(params List<int>[] lists) { return lists.Sum(l => l.Sum()); }
+
+	bool RewardsShown() { return RunUntil(() => Show().Contains("claimButtonText: reveal")); }
+
+	[Fact]
+	public void EachTabListsItsSeedItems()
+	{
+		OpenStore();
+		List<Dictionary<string, object>> items;
+		lock (Server.Store) items = Server.Store["inAppStore"].ToList();
+		for (int tab = 0; tab < 4; tab++)
+		{
+			Tap("Store_Canvas", "OnButtonPressTab", "tab" + tab);
+			var titles = Show().Where(l => l.StartsWith("titleText: ")).Select(l => l.Substring(11)).OrderBy(t => t);
+			var expected = items.Where(r => N(r, "type") == tab).Select(r => (bool)r["onSale"] ? (string)r["salePackDesc"] : (string)r["packName"]);
+			Assert.Equal(expected.OrderBy(t => t), titles);
+			Assert.False(Canvas.tabButtons[tab].interactable);
+		}
+		Tap("Store_Object#2", "OnButtonPress");
+		Assert.Contains("yesNoMessageText: 3 common and 1 elite power-up", Show());
+		Tap("Store_Canvas", "CloseYesNoPanel");
+		Assert.False(Canvas.yesNoPanel.activeSelf);
+	}
+
+	[Fact]
+	public void CardPacksBoughtWithGoldAndSilverAreRevealedAddedAndClaimed()
+	{
+		Me.gold = 100;
+		OpenStore();
+		int cards = MyCardMetaIds().Count, elite = Sum(Me.m3ElitePowerUps, Me.memElitePowerUps), locks = Me.locks;
+		Buy(0, 3); // Occultist Pack: 60 gold, 5 cards from its own list, an elite power-up and a lock
+		Assert.True(RewardsShown());
+		Assert.Equal((40, 1, 1, "1"), (Me.gold, Me.locks - locks, Sum(Me.m3ElitePowerUps, Me.memElitePowerUps) - elite, Canvas.cardPackLockText.text));
+		Assert.False(Canvas.topBar.activeSelf);
+		Assert.True(RunUntil(() => MyCardMetaIds().Count == cards + 5));
+		Assert.All(MyCardMetaIds().Skip(cards), id => Assert.Contains(id, new[] { "card_hero5", "card_hero6", "card_beast3", "card_minion3", "card_ability4", "card_ability6", "card_artifact3" }));
+		Tap("Store_Canvas", "OnButtonPressClaim");
+		Assert.True(RunUntil(() => Canvas.storeCards.Take(5).All(c => c.isFlipped) && Show().Contains("claimButtonText: claim")));
+		Tap("Store_Canvas", "OnButtonPressClaim");
+		Assert.False(Canvas.rewardsPanels[0].activeSelf);
+		Assert.True(Canvas.topBar.activeSelf);
+
+		Buy(0, 2); // Apprentice Pack: 500 silver, 3 cards
+		Assert.True(RewardsShown());
+		Assert.Equal(500, Me.silver);
+		Assert.True(RunUntil(() => MyCardMetaIds().Count == cards + 8));
+		Assert.True(Saved("player", Me.playerObjectId, r => N(r, "gold") == 40 && N(r, "silver") == 500 && N(r, "locks") == locks + 1));
+	}
+
+	[Fact]
+	public void LocksPowerUpsBloodPointsAndEnergyAreAdded()
+	{
+		OpenStore();
+		int powerUps = Sum(Me.m3CommonPowerUps, Me.m3ElitePowerUps, Me.memCommonPowerUps, Me.memElitePowerUps), locks = Me.locks;
+		Buy(3, 1); // 3 locks for 15 gold
+		Assert.Equal((35, 3), (Me.gold, Me.locks - locks));
+		Assert.Contains("lockPanelText: 3", Show());
+		Buy(3, 2); // 4 power-ups for 300 silver
+		Assert.Equal((700, 4), (Me.silver, Sum(Me.m3CommonPowerUps, Me.m3ElitePowerUps, Me.memCommonPowerUps, Me.memElitePowerUps) - powerUps));
+		Assert.Equal(4, Show().Where(l => l.StartsWith("amount: ")).Sum(l => int.Parse(l.Substring(l.LastIndexOf(' ')))));
+		Tap("Store_Canvas", "OnButtonPressClaim");
+
+		Me.bloodPoints_current = 1;
+		Buy(3, 3);
+		Assert.Contains("descText: would you like to spend 10 gold to refill your <color=#C32D06> blood points </color>", Show());
+		Tap("PurchaseMessage", "OnButtonYes");
+		Assert.Equal((25, Me.bloodPoints_max), (Me.gold, Me.bloodPoints_current));
+		Me.energy_current = 2;
+		Buy(3, 4);
+		Tap("PurchaseMessage", "OnButtonYes");
+		Assert.Equal((15, Me.energy_max), (Me.gold, Me.energy_current));
+		Assert.Contains("goldText: 15", Show());
+		Assert.True(Saved("player", Me.playerObjectId, r => N(r, "gold") == 15 && N(r, "locks") == locks + 3 && N(r, "energyCurrent") == Me.energy_max));
+	}
+
+	[Fact]
+	public void RealMoneyPurchaseReachesBillingAndIsReportedAsNotMade()
+	{
+		OpenStore();
+		Buy(1, 1); // 100 gold for $1.99
+		Assert.Contains("messageText: purchase failed. please try again", Show());
+		Assert.Equal((50, false), (Me.gold, Me.paidUser));
+		Assert.True(RunUntil(() => History("gold_100").Any()));
+		Assert.Equal(new object[] { false }, History("gold_100").Select(r => r["saleSuccess"]));
+
+		Billing.Store.Paid = true;
+		Buy(2, 1); // 1000 silver for $0.99
+		Assert.Equal((2000, 1000, true), (Me.silver, Me.purchasedSilver, Me.paidUser));
+		Assert.True(RunUntil(() => History("silver_1000").Any(r => (bool)r["saleSuccess"])));
+	}
+
+	List<Dictionary<string, object>> History(string packId)
+	{
+		lock (Server.Store) return Server.Store.TryGetValue("purchaseHistory", out var rows) ? rows.Where(r => packId == null || (string)r["packId"] == packId).ToList() : new List<Dictionary<string, object>>();
+	}
+
+	[Fact]
+	public void FeaturedStarterPackOpensItsRewardPanelOnlyWhenPaid()
+	{
+		LoadScene("HomeScreen");
+		Assert.True(RunUntil(() => GameObject.Find("Feature 3") != null));
+		Assert.Equal("store_offer", GameObject.Find("Feature 3").GetComponent<FeaturedCard>().featuredPackId);
+		Press("Feature 3");
+		Assert.Contains("messageText: purchase failed. please try again", Show());
+		Assert.Null(Find<CardPackPanel>());
+
+		Billing.Store.Paid = true;
+		int cards = MyCardMetaIds().Count;
+		Press("Feature 3");
+		Assert.True(RunUntil(() => Find<CardPackPanel>() != null), "reward panel not opened");
+		Assert.Equal((250, 200), (Me.gold, Me.purchasedGold));
+		Assert.Contains("store_offer", Me.starterPackBought);
+		Assert.Equal(string.Empty, GameObject.Find("Feature 3").GetComponent<FeaturedCard>().featuredPackId);
+		Assert.True(RunUntil(() => MyCardMetaIds().Count == cards + 5));
+		Tap("CardPackPanel", "RevealClaimButton");
+		Assert.Equal("CLAIM", Find<CardPackPanel>().revealClaimText.text);
+		Tap("CardPackPanel", "RevealClaimButton");
+		Assert.Null(Find<CardPackPanel>());
+	}
+
+	[Fact]
+	public void PurchasesWithoutEnoughCurrencyAreRefused()
+	{
+		OpenStore();
+		Buy(0, 3); // 60 gold, 50 owned
+		Assert.Contains("text: you need more", Show());
+		Assert.Equal((50, 1), (Me.gold, Values.currStoreTab));
+		Tap("StoreMessage", "OnButtonPressClose");
+		Me.silver = 100;
+		Buy(0, 2); // 500 silver
+		Assert.Contains("text: you need more", Show());
+		Assert.Equal((100, 2), (Me.silver, Values.currStoreTab));
+		Tap("StoreMessage", "OnButtonPressClose");
+		Assert.False(Canvas.rewardsPanels[0].activeSelf);
+
+		Buy(3, 3); // blood points already full
+		Assert.Contains("messageText: Your blood points are already full", Show());
+		Me.energy_current = 0;
+		Me.gold = 5;
+		Buy(3, 4);
+		Tap("PurchaseMessage", "OnButtonYes"); // refill costs 10 gold
+		Assert.Contains("text: you need more", Show());
+		Assert.Equal((5, 0), (Me.gold, Me.energy_current));
+		Assert.Empty(History(null));
+	}
+
+	[Fact]
+	public void StoreTutorialOffersOnlyTheStarterPackAndEndsAfterTheClaim()
+	{
+		Me.setTutorialState(Me.t_store);
+		Values.currStoreTab = 0;
+		OpenStore();
+		Assert.True(RunUntil(() => Me.getTutorialState() == Me.t_myCards));
+		Transform content = Canvas.scrollRectPanels[0].transform.GetChild(0);
+		Assert.Equal("cardComboStarter_07202015", content.GetChild(0).GetComponent<Store_Object>().storeData.packId);
+		Assert.Equal(0.3f, content.GetChild(1).GetComponent<CanvasGroup>().alpha);
+		Assert.False(Canvas.tabButtons[1].interactable);
+		Assert.Contains("welcome to the store. let's buy your first card pack", string.Join("|", Show()));
+
+		Tap("Store_Object#1", "OnButtonPress");
+		Tap("Store_Canvas", "MakePurchase");
+		Assert.True(RewardsShown());
+		Assert.False(Canvas.myCardButton.gameObject.activeSelf);
+		Tap("Store_Canvas", "OnButtonPressClaim");
+		Tap("Store_Canvas", "OnButtonPressClaim");
+		Assert.Contains("you have learned the basics. now go explore the mysteries of the Demimonde", string.Join("|", Show()));
+		Assert.True(Canvas.tabButtons[1].interactable);
+	}
+
+	[Fact]
+	public void ClaimingOverTheCardLimitOpensTheFullInventoryWindow()
+	{
+		OpenStore();
+		Me.inventorySlot = Me.GetCardTotal();
+		Buy(0, 2);
+		Assert.True(RewardsShown());
+		Tap("Store_Canvas", "OnButtonPressClaim");
+		Tap("Store_Canvas", "OnButtonPressClaim");
+		Assert.Contains(Show(), l => l.Contains("Your card inventory is full"));
+	}
+}
