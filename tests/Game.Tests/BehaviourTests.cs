@@ -209,4 +209,27 @@ public class BehaviourTests : IDisposable
 		EngineHost.Step();
 		Assert.Equal(Vector3.zero, go.transform.position);
 	}
+
+	[Fact]
+	public void EffectsMoveToTheirSortingLayersAndSpentParticlesGo()
+	{
+		GameObject sparks = Obj("sparks", null, typeof(ParticleSystem), typeof(SpriteRenderer), typeof(ParticleSortingFix));
+		sparks.GetComponent<ParticleSortingFix>().setLayer("Layer3", 4);
+		GameObject smoke = Obj("particleSmokeCardDrop(Clone)", null, typeof(ParticleSystem), typeof(SpriteRenderer), typeof(ParticleSortingFix));
+		smoke.GetComponent<ParticleSortingFix>().selfDestruct = false;
+		GameObject trail = Obj("trail", null, typeof(TrailRenderer), typeof(trailEffectLayerFix));
+		foreach (GameObject g in new[] { sparks, smoke, trail }) g.SetActive(true);
+		EngineHost.Step();
+		Assert.True(sparks == null);
+		Assert.Equal(("Default", 0), (smoke.GetComponent<SpriteRenderer>().sortingLayerName, smoke.GetComponent<SpriteRenderer>().sortingOrder));
+		Assert.Equal(("Layer9", 0), (trail.GetComponent<TrailRenderer>().sortingLayerName, trail.GetComponent<TrailRenderer>().sortingOrder));
+
+		GameObject kept = Obj("glow", null, typeof(ParticleSystem), typeof(SpriteRenderer), typeof(ParticleSortingFix));
+		kept.GetComponent<ParticleSortingFix>().selfDestruct = false;
+		kept.SetActive(true);
+		EngineHost.Step();
+		EngineHost.Step();
+		Assert.False(kept == null);
+		Assert.Equal(("Particles", -1), (kept.GetComponent<SpriteRenderer>().sortingLayerName, kept.GetComponent<SpriteRenderer>().sortingOrder));
+	}
 }

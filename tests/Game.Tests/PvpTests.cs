@@ -18,6 +18,7 @@ public class PvpTests : GameTest
 	static TourServerData Tour { get { return ServerData.Instance.tourServerData; } }
 	static T Live<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType(typeof(T)) as T; }
 	static string Id(object pointer) { return pointer is Dictionary<string, object> d ? d["objectId"] as string : pointer as string; }
+	static Dictionary<string, object> Date(DateTime t) { return new Dictionary<string, object> { { "__type", "Date" }, { "iso", t.ToString("o") } }; }
 	static Dictionary<string, object> Ptr(string className, string id) { return new Dictionary<string, object> { { "__type", "Pointer" }, { "className", className }, { "objectId", id } }; }
 
 	List<Dictionary<string, object>> Rows(string className, Func<Dictionary<string, object>, bool> where = null)
@@ -128,7 +129,7 @@ public class PvpTests : GameTest
 		Insert("PVPHistory", new Dictionary<string, object> {
 			{ "objectId", "pvp_tobias_vesper" }, { "userId", Ptr("player", "p_tobias") }, { "playerCardMetaId", Ptr("cards", "card_hero4") }, { "userName", "Tobias" },
 			{ "attackerPlayerCardId", "pc_tobias_1" }, { "enemyId", Ptr("player", Vesper) }, { "cardMetaId", Ptr("cards", "card_hero2") }, { "enemyName", "Vesper" },
-			{ "avatarCardId", "pc_vesper_1" }, { "userWon", true }, { "isComplete", true }, { "isNPC", false }, { "timeCompleted", DateTime.UtcNow.AddHours(-1) } });
+			{ "avatarCardId", "pc_vesper_1" }, { "userWon", true }, { "isComplete", true }, { "isNPC", false }, { "timeCompleted", Date(DateTime.UtcNow.AddHours(-1)) } });
 		OpenPvp();
 		Tap("PVPMain_Canvas", "Battle_Recent_OnPress");
 		Assert.True(RunUntil(() => Live<Recent_cardUI>() != null), "recent battles not listed");
@@ -293,7 +294,8 @@ public class PvpTests : GameTest
 	{
 		Me.wheelCardSelectedId = cardId;
 		LoadScene("WheelOfFortune");
-		Assert.True(RunUntil(() => Live<WheelOfFortune_Main>().useGoldButton.interactable), "wheel not ready");
+		// The cards show once their images are in; the buttons are set up on that frame.
+		Assert.True(RunUntil(() => Live<WheelOfFortune_Main>().wheelObject.GetComponentsInChildren<SpriteRenderer>().Count(r => r.color.a > 0f) == 8), "wheel not ready");
 	}
 
 	[Fact]
@@ -351,7 +353,7 @@ public class PvpTests : GameTest
 	{
 		foreach (string winner in new[]{ "p_rowan", "p_greta", "p_greta" })
 			Insert("PVPHistory", new Dictionary<string, object> { { "objectId", "win_" + Guid.NewGuid() }, { "userId", Ptr("player", winner) },
-				{ "userWon", true }, { "isComplete", true }, { "timeCompleted", DateTime.UtcNow } });
+				{ "userWon", true }, { "isComplete", true }, { "timeCompleted", Date(DateTime.UtcNow) } });
 		LoadScene("LeaderBoards");
 		Assert.True(RunUntil(() => Shows("playerNameText: Rowan")), "leaderboard not listed");
 		var rows = Under<leaderboard_PlayerPanel>("Script").Select(p => p.rankText.text + " " + p.playerNameText.text + " " + p.winsText.text).ToList();

@@ -71,6 +71,10 @@ public class StoreTests : BootedTest
 		Assert.False(Canvas.topBar.activeSelf);
 		Assert.True(RunUntil(() => MyCardMetaIds().Count == cards + 5));
 		Assert.All(MyCardMetaIds().Skip(cards), id => Assert.Contains(id, new[] { "card_hero5", "card_hero6", "card_beast3", "card_minion3", "card_ability4", "card_ability6", "card_artifact3" }));
+		Tap("Store_Card#1", "OnButtonPressed"); // a card tapped alone turns over; tapped again, it opens its card detail
+		Assert.True(RunUntil(() => Canvas.storeCards[0].isFlipped) && !Canvas.storeCards[1].isFlipped);
+		Tap("Store_Card#1", "OnButtonPressed");
+		Assert.Contains(OpenCardDetail.cardMetaObjectID, MyCardMetaIds().Skip(cards));
 		Tap("Store_Canvas", "OnButtonPressClaim");
 		Assert.True(RunUntil(() => Canvas.storeCards.Take(5).All(c => c.isFlipped) && Show().Contains("claimButtonText: claim")));
 		Tap("Store_Canvas", "OnButtonPressClaim");
