@@ -42,6 +42,13 @@ public class PvpTests : GameTest
 		return Under<T>(root).First(c => c.GetComponentsInChildren<Text>().Any(t => t.text.StartsWith(name) || t.text.Contains(">" + name + "<")));
 	}
 
+	// All spent just now, so the refill clock gives none back yet.
+	static void NoBloodPoints()
+	{
+		Me.bloodPoints_current = 0;
+		Me.lastBPUsedDate = ServerData.Instance.GetCurrentServerTime();
+	}
+
 	void OpenPvp()
 	{
 		LoadScene("PVPMenu");
@@ -88,7 +95,7 @@ public class PvpTests : GameTest
 	public void AnAttackIsRefusedWithoutBloodPointsOrWithADeckTooSmall()
 	{
 		OpenPvp();
-		Me.bloodPoints_current = 0;
+		NoBloodPoints();
 		Entry<PVP_cardUI>("PVPMain_Canvas", "Elsie").OnClick();
 		Tap("Rematch_panel", "OnButtonYes");
 		Assert.True(Shows("to refill your <color=#C32D06> blood points"), "no refill offered");
@@ -187,7 +194,7 @@ public class PvpTests : GameTest
 	public void TheTutorialRevengeFightsTheScriptedAttackerForFree()
 	{
 		Me.tutorialMode = Me.t_pvpAttacked;
-		Me.bloodPoints_current = 0;
+		NoBloodPoints();
 		LoadScene("PVPMenu");
 		Assert.True(RunUntil(() => Live<Recent_cardUI>() != null), "scripted attacker not listed");
 		Assert.True(Shows("you were attacked by <color=#C12B05ff>V.Ives</color>") && Shows("select REMATCH to get revenge"));
