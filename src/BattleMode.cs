@@ -71,7 +71,7 @@ public class BattleMode : MonoBehaviour {
 			turnTimer -= Time.deltaTime;
 		} else if (gameState == s_enemyTurn) {
 			AIMove (enemy);
-		} else if (gameState == s_playerTurn && isAIOn && tutorialState <= t_idle) {
+		} else if (gameState == s_playerTurn && isAIOn) {
 			AIMove (me);
 		}
 	}
@@ -150,8 +150,10 @@ public class BattleMode : MonoBehaviour {
 			Values.replayTutorial = false;
 			tutorialState = t_intro;
 			battleMessage.init (tutorialText1, "OK", delegate {
-				tutorialState = t_tutorialStats;
-				battleMessage.init (tutorialText2);
+				if (tutorialState == t_intro) {
+					tutorialState = t_tutorialStats;
+					battleMessage.init (tutorialText2);
+				}
 			});
 		}
 		StartTurn (me);
@@ -262,11 +264,15 @@ public class BattleMode : MonoBehaviour {
 			Debug.Log ("Battle: that card cannot act on that target");
 			return;
 		}
+		EndTutorial ();
+		Act (me, card, target);
+	}
+
+	void EndTutorial () {
 		if (tutorialState > t_idle) {
 			tutorialState = t_idle;
 			battleMessage.close ();
 		}
-		Act (me, card, target);
 	}
 
 	/// <summary>
@@ -278,6 +284,7 @@ public class BattleMode : MonoBehaviour {
 		}
 		isAIOn = !isAIOn;
 		if (isAIOn) {
+			EndTutorial ();
 			Util.LogEvents (Values.al_AIbattleOn);
 		}
 	}

@@ -108,6 +108,13 @@ public class OverlayTests : BootedTest
 		Tap("HomeScreenManager", "AchievementButton");
 		Assert.False(Social.localUser.authenticated);
 		Assert.Equal("scene: HomeScreen", Show()[0]);
+
+		GameCenterUtil.reportedAchievements.Clear();
+		Me.level = 9;
+		Me.xp = (int)Me.getXpFromLevel(9) - 1;
+		Tap("HomeScreenManager", "CreateRewardWindow", "0", "0", "1", "false", "null");
+		Assert.Equal(10, Me.level);
+		Assert.Equal(new[] { Values.ach_level10Android }, GameCenterUtil.reportedAchievements.Select(a => a.Key));
 	}
 
 	[Fact]

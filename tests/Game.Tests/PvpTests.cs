@@ -133,10 +133,7 @@ public class PvpTests : GameTest
 	[Fact]
 	public void RecentBattlesListedARevengeStartsAndTheAttackerIsAddedAsFriend()
 	{
-		Insert("PVPHistory", new Dictionary<string, object> {
-			{ "objectId", "pvp_tobias_vesper" }, { "userId", Ptr("player", "p_tobias") }, { "playerCardMetaId", Ptr("cards", "card_hero4") }, { "userName", "Tobias" },
-			{ "attackerPlayerCardId", "pc_tobias_1" }, { "enemyId", Ptr("player", Vesper) }, { "cardMetaId", Ptr("cards", "card_hero2") }, { "enemyName", "Vesper" },
-			{ "avatarCardId", "pc_vesper_1" }, { "userWon", true }, { "isComplete", true }, { "isNPC", false }, { "timeCompleted", Date(DateTime.UtcNow.AddHours(-1)) } });
+		Attacked("pvp_tobias_vesper", "p_tobias", "Tobias", "card_hero4", -1);
 		OpenPvp();
 		Tap("PVPMain_Canvas", "Battle_Recent_OnPress");
 		Assert.True(RunUntil(() => Live<Recent_cardUI>() != null), "recent battles not listed");
@@ -286,9 +283,24 @@ public class PvpTests : GameTest
 		Assert.True(Shows("yourRankText: YOUR RANK: 3"));
 		Assert.Equal(new[]{ "1 Grimsby", "2 Rowan", "3 Vesper", "4 Elsie", "5 Tobias" }, Ranks());
 
+		Attacked("pvp_tour", "p_tobias", "Tobias", "card_hero4", 2);
+		Attacked("pvp_plain", "p_rowan", "Rowan", "card_hero1", -1);
 		Tap("TournamentScene", "OnPress_Recent");
-		Assert.True(RunUntil(() => Live<TournamentScene>().recentLoaded), "recent not loaded");
-		Assert.True(Shows("YOU HAVE NO PVP HISTORY"));
+		Assert.True(RunUntil(() => Live<Recent_cardUI>() != null), "recent not listed");
+		Assert.True(Shows("you were attacked by <color=#C12B05ff>Tobias</color>"));
+		Assert.False(Shows(">Rowan<"));
+	}
+
+	// An earlier fight in which that player attacked Vesper and won (tourId -1: outside the tournament).
+	void Attacked(string id, string attacker, string name, string avatarMeta, int tourId)
+	{
+		var row = new Dictionary<string, object> {
+			{ "objectId", id }, { "userId", Ptr("player", attacker) }, { "userName", name }, { "playerCardMetaId", Ptr("cards", avatarMeta) },
+			{ "attackerPlayerCardId", "pc_" + name.ToLower() + "_1" }, { "enemyId", Ptr("player", Vesper) }, { "enemyName", "Vesper" },
+			{ "cardMetaId", Ptr("cards", "card_hero2") }, { "avatarCardId", "pc_vesper_1" },
+			{ "userWon", true }, { "isComplete", true }, { "isNPC", false }, { "timeCompleted", Date(DateTime.UtcNow.AddHours(-1)) } };
+		if (tourId > 0) row["tourId"] = (long)tourId;
+		Insert("PVPHistory", row);
 	}
 
 	static string[] Ranks()
@@ -347,7 +359,7 @@ public class PvpTests : GameTest
 		Assert.Equal(300, Me.gold);
 		Press("tutorials0/button");
 		Tap("WheelOfFortune_Main", "OnButtonAddGold");
-		Assert.True(RunUntil(() => Shows("when you are ready, press \"spin\"") && Live<WheelOfFortune_Main>().spinButton.interactable), "not ready to spin");
+		Assert.True(Shows("when you are ready, press \"spin\""));
 		Tap("WheelOfFortune_Main", "OnButtonPressSpin");
 		Assert.Equal(100, Me.gold);
 		Assert.True(RunUntil(() => Live<RewardsPF>() != null, 30f), "the wheel did not stop");

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
+using Facebook.MiniJSON;
 
 namespace Undead.HiddenObjects
 {
     /// <summary>
-    /// A scene read from a quest's miscellaneousData, "background;object,object,...;seconds;misses",
-    /// for example "0;1,2,3,4;90;5": background sprite 0, objects drawn with sprites 1 to 4 (all to
-    /// find), 90 seconds and 5 missed clicks. Seconds and misses may be left out.
+    /// A scene read from a quest's miscellaneousData, a JSON object such as
+    /// {"scene":0,"objects":[1,2,3,4],"seconds":90,"misses":5}: background sprite 0, objects drawn
+    /// with sprites 1 to 4 (all to find), 90 seconds and 5 missed clicks. Seconds and misses may be
+    /// left out.
     /// </summary>
     public class HiddenObjectsScene
     {
@@ -17,31 +19,28 @@ namespace Undead.HiddenObjects
 
         public static HiddenObjectsScene Parse(string data)
         {
-            string[] parts = data.Split(';');
-            if (parts.Length < 2)
+            Dictionary<string, object> json = Json.Deserialize(data) as Dictionary<string, object>;
+            if (json == null || !json.ContainsKey("scene") || !(json.ContainsKey("objects") && json["objects"] is List<object>))
             {
-                throw new FormatException("Hidden objects data needs \"background;object,object,...\": " + data);
+                throw new FormatException("Hidden objects data needs {\"scene\":n,\"objects\":[n,...]}: " + data);
             }
 
             HiddenObjectsScene scene = new HiddenObjectsScene();
-            scene.SpriteIndex = int.Parse(parts[0].Trim());
+            scene.SpriteIndex = Convert.ToInt32(json["scene"]);
 
-            foreach (string item in parts[1].Split(','))
+            foreach (object spriteIndex in (List<object>)json["objects"])
             {
-                if (item.Trim().Length > 0)
-                {
-                    scene.HiddenObjects.Add(new HiddenObject(int.Parse(item.Trim())));
-                }
+                scene.HiddenObjects.Add(new HiddenObject(Convert.ToInt32(spriteIndex)));
             }
 
-            if (parts.Length > 2 && parts[2].Trim().Length > 0)
+            if (json.ContainsKey("seconds"))
             {
-                scene.TimeLimit = float.Parse(parts[2].Trim(), System.Globalization.CultureInfo.InvariantCulture);
+                scene.TimeLimit = Convert.ToSingle(json["seconds"]);
             }
 
-            if (parts.Length > 3 && parts[3].Trim().Length > 0)
+            if (json.ContainsKey("misses"))
             {
-                scene.MaxMisses = int.Parse(parts[3].Trim());
+                scene.MaxMisses = Convert.ToInt32(json["misses"]);
             }
 
             return scene;
