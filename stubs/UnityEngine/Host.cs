@@ -408,8 +408,9 @@ namespace UnityEngine
             if (!typeof(Component).IsAssignableFrom(ft)) return Blank(ft, name);
             if (ft.Assembly != engine)
             {
+                // A blank placeholder holds no references to the game's own scripts: only a scene object gets one.
                 var live = FindLive(ft, false);
-                if (live != null || owner.depth >= 3) return live;
+                if (live != null || owner.depth >= 3 || owner.placeholder) return live;
             }
             return NewPlaceholder(name, owner).GetComponent(ft);
         }

@@ -111,7 +111,7 @@ public class OverlayTests : BootedTest
 
 		GameCenterUtil.reportedAchievements.Clear();
 		Me.level = 9;
-		Me.xp = (int)Me.getXpFromLevel(9) - 1;
+		Me.xp = (int)Math.Ceiling(Me.getXpFromLevel(9)) - 1;
 		Tap("HomeScreenManager", "CreateRewardWindow", "0", "0", "1", "false", "null");
 		Assert.Equal(10, Me.level);
 		Assert.Equal(new[] { Values.ach_level10Android }, GameCenterUtil.reportedAchievements.Select(a => a.Key));

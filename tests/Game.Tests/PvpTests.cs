@@ -269,7 +269,7 @@ public class PvpTests : GameTest
 	}
 
 	[Fact]
-	public void RanksShowTheLeaderboardAroundThePlayerAndTheTopList()
+	public void RanksShowTheBoardAroundThePlayerAndTheTopListAndRecentKeepsTheTournamentsFights()
 	{
 		OpenTournament();
 		Register();
