@@ -18,6 +18,7 @@ public static class Boot
 		Server = GameServer.Server.Start(0);
 		EngineHost.SceneNames = Values.scenes;
 		EngineHost.SceneBuilder = Scenes.Build;
+		EngineHost.SceneOnly = Scenes.InScene;
 
 		// The scene's music object holds its one built-in clip; the others are downloaded later.
 		GameObject music = Make("musicObj", typeof(AudioSource), typeof(GameMusic));

@@ -71,6 +71,20 @@ public static partial class Scenes
 	static Dictionary<string, Obj[]> table;
 	public static Dictionary<string, Obj[]> Table { get { return table ?? (table = Merge(Home, Store, Cards, Quests, Pvp)); } }
 
+	// Whether a scene row (not a prefab) carries that script.
+	public static bool InScene(Type t)
+	{
+		if (sceneTypes == null)
+		{
+			sceneTypes = new HashSet<Type>();
+			foreach (Obj[] row in Table.Values) AddTypes(row);
+		}
+		return sceneTypes.Contains(t);
+	}
+
+	static HashSet<Type> sceneTypes;
+	static void AddTypes(Obj[] objs) { foreach (Obj o in objs) { sceneTypes.UnionWith(o.types); AddTypes(o.children); } }
+
 	static Dictionary<string, Obj[]> Merge(params Dictionary<string, Obj[]>[] parts)
 	{
 		var all = new Dictionary<string, Obj[]>();

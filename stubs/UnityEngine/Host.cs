@@ -14,6 +14,7 @@ namespace UnityEngine
     public static class EngineHost
     {
         public static Action<string> SceneBuilder;
+        public static Func<Type, bool> SceneOnly;   // set by the start: the scripts that only scene objects carry
         public static string[] SceneNames = new string[0];
         public static bool QuitRequested { get; internal set; }
 
@@ -408,9 +409,9 @@ namespace UnityEngine
             if (!typeof(Component).IsAssignableFrom(ft)) return Blank(ft, name);
             if (ft.Assembly != engine)
             {
-                // A blank placeholder holds no references to the game's own scripts: only a scene object gets one.
+                // A prefab cannot hold a scene's object: on a blank placeholder, a scene-only script stays unset.
                 var live = FindLive(ft, false);
-                if (live != null || owner.depth >= 3 || owner.placeholder) return live;
+                if (live != null || owner.depth >= 3 || (owner.placeholder && SceneOnly != null && SceneOnly(ft))) return live;
             }
             return NewPlaceholder(name, owner).GetComponent(ft);
         }
