@@ -17,8 +17,8 @@ public class BattleMode : MonoBehaviour {
 
 	public int gameState;
 	public int s_init = 0, s_playerTurn = 1, s_enemyTurn = 2, s_resolving = 3, s_gameOver = 4, s_help = 5;
-	public int tutorialState;
-	public int t_off = 0, t_idle = 1, t_intro = 2, t_tutorialStats = 3;
+	public int tutorialState;	// 0 while no tutorial runs
+	public int t_idle = 1, t_intro = 2, t_tutorialStats = 3;
 	public bool helpPageOpened;
 	public bool repositionCards;
 	public CardObj cardMiniDetailObj { get; set; }

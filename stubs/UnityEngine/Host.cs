@@ -409,9 +409,9 @@ namespace UnityEngine
             if (!typeof(Component).IsAssignableFrom(ft)) return Blank(ft, name);
             if (ft.Assembly != engine)
             {
-                // A prefab cannot hold a scene's object: on a blank placeholder, a scene-only script stays unset.
+                // A script that only scene objects carry is the scene's own: without it in the scene, the field stays unset.
                 var live = FindLive(ft, false);
-                if (live != null || owner.depth >= 3 || (owner.placeholder && SceneOnly != null && SceneOnly(ft))) return live;
+                if (live != null || owner.depth >= 3 || (SceneOnly != null && SceneOnly(ft))) return live;
             }
             return NewPlaceholder(name, owner).GetComponent(ft);
         }
