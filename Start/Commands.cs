@@ -1,4 +1,4 @@
-// The start's typed commands (scene, tap, press, wait, show, quit): what a player's taps would do, also used by the tests.
+// The start's typed commands (scene, tap, press, touch, wait, show, quit): what a player's taps would do, also used by the tests.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -30,13 +30,14 @@ public static class Commands
 				case "wait": EngineHost.RunFor(float.Parse(words[1], CultureInfo.InvariantCulture)); break;
 				case "show": foreach (string s in Show()) output.WriteLine(s); break;
 				case "press": Press(words[1]); break;
+				case "touch": Touch(words.Count > 1 ? words[1] : null); break;
 				case "tap":
 					int dot = words[1].LastIndexOf('.');
 					if (dot < 0) throw new ArgumentException("usage: tap TYPE.METHOD [ARG...]");
 					object result = Tap(words[1].Substring(0, dot), words[1].Substring(dot + 1), words.Skip(2).ToArray());
 					if (result != null) output.WriteLine(result);
 					break;
-				default: throw new ArgumentException("unknown command '" + words[0] + "' (scene, tap, press, wait, show, quit)");
+				default: throw new ArgumentException("unknown command '" + words[0] + "' (scene, tap, press, touch, wait, show, quit)");
 			}
 		}
 		catch (Exception e)
@@ -97,6 +98,24 @@ public static class Commands
 		if (button == null) throw new ArgumentException("no active button '" + name + "'");
 		if (!button.interactable || !button.enabled) throw new ArgumentException("button '" + name + "' is not interactable");
 		button.onClick.Invoke();
+	}
+
+	// A touch on the live object NAME (none: on empty space) for one frame, as the game's touch handlers read it; a disabled collider is not hit.
+	public static void Touch(string name)
+	{
+		object hit = new RaycastHit();
+		if (name != null)
+		{
+			GameObject go = GameObject.Find(name);
+			if (go == null) throw new ArgumentException("no active object '" + name + "'");
+			Collider c = go.GetComponent<Collider>();
+			if (c != null && c.enabled) typeof(RaycastHit).GetProperty("collider").SetValue(hit, c);
+		}
+		Util.tapHit = (RaycastHit)hit;
+		Util.tapPressed = true;
+		EngineHost.Step();
+		Util.tapPressed = false;
+		Util.tapHit = new RaycastHit();
 	}
 
 	static Type GameType(string name)

@@ -11,7 +11,8 @@ public static partial class Scenes
 		{"MainMenu", new[]{ O("Script", typeof(MainMenu)), O("mainPanel", new[]{ O("homeButton", typeof(Button)), O("subPanelButton", typeof(Button)) }), O("subPanel") }},
 		{"ChooseAvatar", new[]{ O("Script", new[]{ O("cardsPanelObject", AvatarCards()) }, typeof(ChooseAvatar)).List("rewardCards", 8, typeof(Image), typeof(Button), typeof(OpenCardDetail)) }},
 		{"TestScreen", new Obj[0]},
-		{"HomeScreen", new[]{ O("Script", typeof(HomeScreenManager), typeof(OpenCardDetail)), O("Canvas", new[]{ NewsFeed(), O("loadingPanel", new[]{ O("loadingProgress", typeof(LoadingText)) }, typeof(Image)) }, typeof(Canvas)), TopBar(), O("SettingsWindow", new[]{ O("notificationToggle", typeof(Toggle)) }, typeof(SettingsWindow)),
+		{"HomeScreen", new[]{ O("Script", typeof(HomeScreenManager), typeof(OpenCardDetail)), O("Canvas", new[]{ NewsFeed(), O("loadingPanel", new[]{ O("loadingProgress", typeof(LoadingText)) }, typeof(Image)),
+			O("InvalidTokenPanel", new[]{ O("restartButton", typeof(Button)) }, typeof(InvalidTokenPanel)).Off() }, typeof(Canvas)), TopBar(), O("SettingsWindow", new[]{ O("notificationToggle", typeof(Toggle)) }, typeof(SettingsWindow)),
 			O("ProfileCanvas", new[]{ O("ProfilePanel", new[]{ O("nameTakenObject", typeof(Text)).Says("that name is taken").Off() }, typeof(ProfilePanel)).List("match3Totals", 7).List("memTotals", 4) }, typeof(Canvas)) }},
 	};
 

@@ -20,7 +20,7 @@ public static partial class Scenes
 		public Obj Tag(string t) { tag = t; return this; }
 		public Dictionary<string, string[]> refs = new Dictionary<string, string[]>();
 		public bool off;
-		// An inspector field, list or array of this object's components points at the named scene objects (or their components).
+		// An inspector field, list or array of this object's components points at the named scene objects (or their components); no names: left empty.
 		public Obj Ref(string field, params string[] names) { refs[field] = names; return this; }
 		// The object was saved inactive in the scene.
 		public Obj Off() { off = true; return this; }
@@ -64,6 +64,7 @@ public static partial class Scenes
 	{
 		root = root ?? go.transform;
 		foreach (Type t in o.types) go.GetComponent(t);
+		if (o.tag != null) go.tag = o.tag;
 		foreach (var list in o.lists) foreach (Type t in o.types) FillList(go.GetComponent(t), list.Key, list.Value, o.listParts[list.Key], new List<Component>());
 		foreach (Obj c in o.children) Stock(go.transform.Find(c.name).gameObject, c, root);
 		foreach (var f in o.refs) foreach (Type t in o.types) Point(go.GetComponent(t), f.Key, f.Value, path => root.Find(path).gameObject);
@@ -98,7 +99,7 @@ public static partial class Scenes
 	{
 		Obj[] objs;
 		if (!Table.TryGetValue(scene, out objs)) { Debug.LogError("Scene '" + scene + "' is not in the start's scene table"); return; }
-		foreach (var p in Prefabs.Concat(CardPrefabs)) if (Resources.Load<GameObject>(p.Key).transform.childCount == 0) Stock(Resources.Load<GameObject>(p.Key), p.Value);
+		foreach (var p in Prefabs.Concat(CardPrefabs).Concat(QuestPrefabs)) if (Resources.Load<GameObject>(p.Key).transform.childCount == 0) Stock(Resources.Load<GameObject>(p.Key), p.Value);
 		var built = new List<GameObject>();
 		var parts = new List<Component>();
 		var roots = new List<GameObject>();
@@ -114,16 +115,23 @@ public static partial class Scenes
 	static void Point(Component c, string field, string[] names, Func<string, GameObject> find)
 	{
 		FieldInfo f = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-		if (f == null) return;
-		bool many = f.FieldType.IsArray || f.FieldType.IsGenericType;
-		Type item = f.FieldType.IsArray ? f.FieldType.GetElementType() : many ? f.FieldType.GetGenericArguments()[0] : f.FieldType;
+		// An engine component keeps its inspector fields behind properties (ScrollRect.content).
+		PropertyInfo p = f == null ? c.GetType().GetProperty(field) : null;
+		if (f == null && p == null) return;
+		Type ft = f != null ? f.FieldType : p.PropertyType;
+		bool many = ft.IsArray || ft.IsGenericType;
+		Type item = ft.IsArray ? ft.GetElementType() : many ? ft.GetGenericArguments()[0] : ft;
 		Array items = Array.CreateInstance(item, names.Length);
 		for (int i = 0; i < names.Length; i++)
 		{
 			GameObject g = find(names[i]);
 			items.SetValue(item == typeof(GameObject) ? (object)g : g.GetComponent(item), i);
 		}
-		f.SetValue(c, !many ? items.GetValue(0) : f.FieldType.IsArray ? (object)items : Activator.CreateInstance(f.FieldType, items));
+		// No names: left empty in the scene, held as Unity's editor holds it, a "fake null" object (== null, so the wake gives it no placeholder).
+		object none = names.Length > 0 || many ? null : Activator.CreateInstance(item, true);
+		if (none != null) typeof(UnityEngine.Object).GetField("destroyed", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(none, true);
+		object v = !many ? none ?? items.GetValue(0) : ft.IsArray ? (object)items : Activator.CreateInstance(ft, items);
+		if (f != null) f.SetValue(c, v); else p.SetValue(c, v);
 	}
 
 	static GameObject Make(Obj o, Transform parent, List<GameObject> built, List<Component> parts)

@@ -71,6 +71,7 @@ public class ServerData : MonoBehaviour
 	#endregion
 
 	const string playerIdKey = "playerObjectId";
+	const string invalidSessionError = "invalid session token";
 	const float retryDelay = 3f;
 	const float stageTimeout = 15f;
 	const int dailyQuestCount = 3;
@@ -160,12 +161,17 @@ public class ServerData : MonoBehaviour
 		LoadSeasons (locations, subLocations, quests);
 		metaDataProcessingTime = runningTime - start;
 		metaDataloaded = true;
+		yield return LoadPlayerStartup ();
+	}
 
+	// The player's part of the start-up; a restart after an invalid session runs it again.
+	IEnumerator LoadPlayerStartup ()
+	{
 		Cloud_loadPlayerData (PlayerPrefs.GetString (playerIdKey, string.Empty), string.Empty, SystemInfo.deviceUniqueIdentifier, my_player);
 		while (!playerDataLoaded)
 			yield return null;
 
-		start = runningTime;
+		float start = runningTime;
 		yield return StartCoroutine (Stage (() => pvpServerData.PopulateFriendsList (this, null), () => friendListLoaded || noFriendListFound));
 		friendListLoadingTime = runningTime - start;
 
@@ -546,6 +552,29 @@ public class ServerData : MonoBehaviour
 				parameters [global.Key] = global.Value;
 	}
 
+	/// <summary>
+	/// Logs a failed cloud call. An invalid session (the player's row is gone) shows the scene's
+	/// InvalidTokenPanel, whose restart starts the game over from the avatar screen.
+	/// </summary>
+	void CallFailed (string error)
+	{
+		Debug.Log (error);
+		GameObject canvas = GameObject.Find ("Canvas");
+		Transform panel = canvas == null ? null : canvas.transform.Find ("InvalidTokenPanel");
+		if (error == invalidSessionError && panel != null)
+			panel.GetComponent<InvalidTokenPanel> ().Enable (Restart);
+	}
+
+	// The stored player id is the invalid session: dropped, the server makes a new player.
+	void Restart ()
+	{
+		PlayerPrefs.DeleteKey (playerIdKey);
+		my_player = new PlayerData ();
+		allStartupDataLoaded = false;
+		StartCoroutine (LoadPlayerStartup ());
+		Util.loadScene (Values.scenes [Values.scn_chooseAvatar]);
+	}
+
 	public bool getIsDev ()
 	{
 		return false;
@@ -639,7 +668,7 @@ public class ServerData : MonoBehaviour
 			Dictionary<string, object> result = success ? Json.Deserialize (jsonData) as Dictionary<string, object> : null;
 			bool valid = result != null && (bool)result ["valid"];
 			if (!success)
-				Debug.Log (error);
+				CallFailed (error);
 			if (Application.loadedLevelName == Values.scenes [Values.scn_chooseAvatar]) {
 				ChooseAvatar.suggestedName = valid ? username : (result != null ? result ["suggestedName"].ToString () : username);
 				ChooseAvatar.validName = valid;
@@ -666,7 +695,7 @@ public class ServerData : MonoBehaviour
 				foreach (object o in Json.Deserialize (jsonData) as List<object>)
 					my_player.listOfNotis.Add (ToNotification (new RestObject (o as Dictionary<string, object>)));
 			} else {
-				Debug.Log (error);
+				CallFailed (error);
 			}
 			doneLoadingDailyNews = true;
 		});
@@ -720,7 +749,7 @@ public class ServerData : MonoBehaviour
 						my_player.finalListOfAttackers.Add (attacker);
 				}
 			} else {
-				Debug.Log (error);
+				CallFailed (error);
 			}
 			done = true;
 		});
@@ -791,7 +820,7 @@ public class ServerData : MonoBehaviour
 				info.chosenCardPO = card;
 				my_player.chosenVictim = info;
 			} else if (!success) {
-				Debug.Log (error);
+				CallFailed (error);
 			}
 			foundPlayerToSteal = true;
 		});
@@ -813,7 +842,7 @@ public class ServerData : MonoBehaviour
 		parameters ["cardId"] = card.cardDataObjectId;
 		RestAPI.CallFunctionAsync ("swapCardData", parameters, (success, jsonData, error) => {
 			if (!success)
-				Debug.Log (error);
+				CallFailed (error);
 		});
 	}
 
@@ -863,6 +892,10 @@ public class ServerData : MonoBehaviour
 		List<EpisodeMeta> episodes = seasonsDict [seasonIdx].myEpisodes;
 		int lock1 = Math.Min (Values.questEpisodeLockIdx1, episodes.Count - 1);
 		int lock2 = Math.Min (Values.questEpisodeLockIdx2, episodes.Count - 1);
+		// Every reward of the season received: past the last episode (the season reset opens).
+		PlayerQuestData q;
+		if (episodes.TrueForAll (e => e.locationsList.TrueForAll (l => l.subLocations.TrueForAll (s => my_player.questsDict.TryGetValue (s.questMapObjectId, out q) && q.rewardsArray.Count >= s.rewardsList.Count))))
+			return episodes.Count;
 		if (!HasRewards (episodes, lock1, 2))
 			return lock1;
 		if (!HasRewards (episodes, lock2, 3))
@@ -1036,7 +1069,7 @@ public class ServerData : MonoBehaviour
 	{
 		RestAPI.CallFunctionAsync ("getDailyLeaderboard", PlayerParameters (), (success, jsonData, error) => {
 			if (!success) {
-				Debug.Log (error);
+				CallFailed (error);
 				return;
 			}
 			my_player.leaderboard_DailyMeta.Clear ();
@@ -1132,7 +1165,7 @@ public class ServerData : MonoBehaviour
 				}
 				history.InsertRange (0, saved);
 			} else {
-				Debug.Log (error);
+				CallFailed (error);
 			}
 			if (channel == Values.globalChannel)
 				ChatManager.gotGlobalChatHistory = true;

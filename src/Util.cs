@@ -32,8 +32,10 @@ public static class Util
 	// Close actions of the open dialogs, newest last: the phone's back button runs the newest one.
 	static List<UnityAction> backButtonActions = new List<UnityAction>();
 
-	// Taps reach the game through its handlers; the engine reports no touch of its own.
+	// Taps reach the game through its handlers, or as a touch on a named object (the start's "touch"): tapPressed
+	// for one frame, tapHit the collider under it (no physics here to ray-cast).
 	public static bool tapPressed;
+	public static RaycastHit tapHit;
 
 	static LoadingScript sceneLoading;
 
@@ -226,8 +228,8 @@ public static class Util
 
 	public static bool checkForHit(out RaycastHit hit, int distance)
 	{
-		hit = new RaycastHit();
-		return false;
+		hit = tapHit;
+		return hit.collider != null;
 	}
 
 	//###################################################

@@ -101,6 +101,10 @@ namespace GameServer
                         throw new Exception("unknown function " + name);
                     }
                     var p = string.IsNullOrWhiteSpace(body) ? new Dictionary<string, object>() : (Dictionary<string, object>)Parse(body);
+                    // A call made for a player whose row is gone (a deleted account) has no valid session; loadPlayerData creates players.
+                    if (name != "loadPlayerData" && p.GetValueOrDefault("playerObjectId") is string id && id != string.Empty && Find("player", id) == null) {
+                        throw new Exception("invalid session token");
+                    }
                     reply = new Dictionary<string, object> { { "result", m.Invoke(null, new object[] { this, p }) } };
                 } catch (Exception e) {
                     if (e is TargetInvocationException && e.InnerException != null) {

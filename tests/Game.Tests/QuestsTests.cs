@@ -1,0 +1,189 @@
+// Episodes, quest maps and the four quest games, played as the returning seed player Rowan (level 6, 120 gold).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Undead.UI.UIPanels;
+using Xunit;
+
+public class QuestsTests : GameTest
+{
+	public QuestsTests() : base("ChooseAvatar", "p_rowan") { Assert.True(StartupLoaded(), "startup data did not load"); }
+
+	static PlayerData Me { get { return ServerData.Instance.my_player; } }
+	static T Live<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType(typeof(T)) as T; }
+	static bool Shows(string text) { return Show().Any(l => l.Contains(text)); }
+	static object Field(object o, string name) { return o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o); }
+	static void Touch(string name) { Commands.Touch(name); EngineHost.RunFor(0.2f); }
+
+	Dictionary<string, object> Quest(string questId)
+	{
+		lock (Server.Store) return Server.Store.TryGetValue("playerQuests", out var rows)
+			? rows.LastOrDefault(r => r["questId"] is Dictionary<string, object> q && (string)q["objectId"] == questId) : null;
+	}
+
+	// The map of that episode, settled (unlock animation over).
+	static global::Quests Map(int season, int episode)
+	{
+		Me.seasonIdx = season;
+		Me.episodeIdx = episode;
+		LoadScene("Quests");
+		Assert.True(RunUntil(() => Live<global::Quests>() != null && Live<global::Quests>().state == global::Quests.s_map, 30f));
+		return Live<global::Quests>();
+	}
+
+	// Touches the building holding that quest, named for the touch.
+	static void TouchBuilding(string questId)
+	{
+		BuildingObj b = ((List<BuildingObj>)Field(Live<global::Quests>(), "buildingList")).First(x => x.locationData.subLocations.Any(s => s.questMapObjectId == questId));
+		b.name = "building " + questId;
+		Touch(b.name);
+	}
+
+	// Opens the quest's popup on its page and presses play.
+	static void Play(int season, int episode, string questId)
+	{
+		Map(season, episode);
+		TouchBuilding(questId);
+		Assert.True(Live<PopupObj>() != null, string.Join("|", Show()) + " state " + Live<global::Quests>().state);
+		while (Live<PopupObj>().subLocationData.questMapObjectId != questId) { Touch("arrowRight"); Live<PopupObj>().gameObject.SetActive(true); }
+		Touch("playButton");
+	}
+
+	static bool RewardShown() { RewardsPF w = Live<RewardsPF>(); return w != null && RewardsPF.isRewardScreenLoaded; }
+
+	[Fact]
+	public void SeasonAndEpisodeAreChosenAndALockedEpisodeIsRefused()
+	{
+		LoadScene("EpisodeSelection");
+		Assert.True(RunUntil(() => Shows("seasonText: Shadows Over Ashford")));
+		Touch("seasonArrowRight");
+		Assert.Equal(2, Me.seasonIdx);
+		Assert.True(RunUntil(() => Shows("seasonText: The Iron Tide")));
+		Tap("EventQuests", "OnButtonPress");
+		Assert.Equal(0, Me.seasonIdx);
+		Assert.True(RunUntil(() => Shows("seasonText: Harvest Moon Event")));
+		Press("Episode 0");
+		Assert.True(RunUntil(() => Shows("episodeText: Harvest Night")));
+
+		// Season 2's second episode opens in a week: its building answers with the countdown.
+		Map(2, 1);
+		TouchBuilding("q_s2e2_1");
+		Assert.True(Shows("genericMsgScrMessage: Episode will unlock in"));
+		Assert.Null(Live<PopupObj>());
+	}
+
+	[Fact]
+	public void ASeasonIsResetOnlyOnceEveryEpisodeIsReached()
+	{
+		LoadScene("EpisodeSelection");
+		Assert.True(RunUntil(() => Shows("cost:")));
+		Press("Episode 2");
+		Assert.True(Shows("Receive all Shadows Over Ashford rewards to unlock"), string.Join("|", Show()));
+
+		foreach (SubLocationMeta s in ServerData.Instance.seasonsDict[1].myEpisodes.SelectMany(e => e.locationsList).SelectMany(l => l.subLocations))
+		{
+			Me.saveOrCreatePlayerQuestDataOnStart(s.questMapObjectId);
+			Me.questsDict[s.questMapObjectId].rewardsArray.AddRange(s.rewardsList);
+		}
+		LoadScene("EpisodeSelection");
+		Assert.True(RunUntil(() => Shows("cost:")));
+		int gold = Me.gold, cost = Me.getSeasonResetCost(1);
+		Press("Episode 2");
+		Assert.True(Shows("Are you sure you want to reset all your progress for this season?"));
+		Press("twoBtnDialogButton");
+		Assert.True(RunUntil(() => Shows("Season Reset Complete.")));
+		Assert.Equal(gold - cost, Me.gold);
+		Assert.Empty(Me.questsDict["q_s1e1_1"].rewardsArray);
+	}
+
+	[Fact]
+	public void PlayingAQuestSpendsEnergyAndIsRefusedWithout()
+	{
+		Map(1, 0);
+		Me.energy_current = 1;
+		TouchBuilding("q_s1e1_1");
+		Assert.True(Shows("roomName: Great Hall"));
+		Touch("playButton");
+		Assert.Equal("Quests", Application.loadedLevelName);
+		Assert.True(Live<TopBar_Canvas>().specialStoreMessage.gameObject.activeInHierarchy);
+
+		Me.energy_current = 10;
+		Touch("playButton");
+		Assert.True(RunUntil(() => Application.loadedLevelName == "Match3"));
+		Assert.Equal(8, Me.energy_current);
+		Assert.True(RunUntil(() => Quest("q_s1e1_1") != null));
+	}
+
+	// A swap of two neighbours that makes a line of three, or null.
+	static int[] FindSwap(Match3Mode m)
+	{
+		var tiles = (ItemScript[,])Field(m, "tiles");
+		int w = tiles.GetLength(0), h = tiles.GetLength(1);
+		Func<int, int, int> at = (x, y) => tiles[x, y].type;
+		for (int x = 0; x < w; x++) for (int y = 0; y < h; y++)
+			foreach (var d in new[] { new[] { 1, 0 }, new[] { 0, 1 } })
+			{
+				int x2 = x + d[0], y2 = y + d[1];
+				if (x2 >= w || y2 >= h) continue;
+				var g = new int[w, h];
+				for (int i = 0; i < w; i++) for (int j = 0; j < h; j++) g[i, j] = at(i, j);
+				int t = g[x, y]; g[x, y] = g[x2, y2]; g[x2, y2] = t;
+				for (int i = 0; i < w; i++) for (int j = 0; j < h; j++)
+					if (i + 2 < w && g[i, j] == g[i + 1, j] && g[i, j] == g[i + 2, j] || j + 2 < h && g[i, j] == g[i, j + 1] && g[i, j] == g[i, j + 2]) return new[] { x, y, x2, y2 };
+			}
+		return null;
+	}
+
+	static void PlayMatch3(Func<bool> over)
+	{
+		for (int n = 0; n < 400 && !over(); n++)
+		{
+			Match3Mode m = Live<Match3Mode>();
+			int[] s = FindSwap(m);
+			if (s == null) { Tap("Match3Mode", "UseShufflePowerUp"); continue; }
+			Tap("Match3Mode", "Swap", s.Select(i => i.ToString()).ToArray());
+			Idle(over);
+		}
+	}
+
+	static void Idle(Func<bool> over) { RunUntil(() => over() || !(bool)typeof(Match3Mode).GetMethod("Busy", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Live<Match3Mode>(), null) && (bool)typeof(Match3Mode).GetMethod("CanPlay", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Live<Match3Mode>(), null), 5f); }
+
+	[Fact]
+	public void Match3QuestIsWonForRewardsAndLost()
+	{
+		int xp = Me.xp, silver = Me.silver;
+		Play(1, 0, "q_s1e1_1");
+		Assert.True(RunUntil(() => Live<Match3Mode>() != null && Shows("boardText:")));
+		PlayMatch3(RewardShown);
+		Assert.True(RunUntil(() => Quest("q_s1e1_1") != null && ((List<object>)Quest("q_s1e1_1")["rewardsArray"]).Count == 1));
+		Assert.True(Me.questsDict["q_s1e1_1"].numStars > 0);
+		Assert.True(RunUntil(() => Me.silver == silver + 50 && Me.xp != xp));
+		lock (Server.Store) Assert.Contains(Server.Store["playerCards"], r => (string)((Dictionary<string, object>)r["playerId"])["objectId"] == "p_rowan" && (string)((Dictionary<string, object>)r["cardsId"])["objectId"] == "card_artifact1");
+
+		Play(1, 0, "q_s1e1_1");
+		Assert.True(RunUntil(() => Live<Match3Mode>() != null && Shows("boardText:")));
+		Live<Match3Mode>().userCard.health = 1;
+		PlayMatch3(() => Me.questsDict["q_s1e1_1"].numLoses == 1);
+		Assert.True(RunUntil(() => Me.questsDict["q_s1e1_1"].numLoses == 1));
+		Assert.Single(Me.questsDict["q_s1e1_1"].rewardsArray);
+	}
+
+	[Fact]
+	public void EachMatch3PowerUpIsSpentOnce()
+	{
+		Play(1, 0, "q_s1e1_1");
+		Assert.True(RunUntil(() => Live<Match3Mode>() != null && Shows("boardText:")));
+		// Rowan holds one damage, one shuffle and two bombs.
+		Tap("Match3Mode", "UseDamagePowerUp");
+		Idle(() => false);
+		Tap("Match3Mode", "UseShufflePowerUp");
+		Idle(() => false);
+		Tap("Match3Mode", "UseBombPowerUp");
+		Tap("Match3Mode", "Tap", "0", "0");
+		Assert.Equal(new[] { 0, 0, 1 }, new[] { Me.m3ElitePowerUps[1], Me.m3CommonPowerUps[0], Me.m3CommonPowerUps[2] });
+		Tap("Match3Mode", "UseHammerPowerUp"); // none left: the store offer opens instead
+		Assert.Equal(0, Me.m3CommonPowerUps[1]);
+	}
+}
