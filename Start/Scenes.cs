@@ -72,19 +72,8 @@ public static partial class Scenes
 	static Dictionary<string, Obj[]> table;
 	public static Dictionary<string, Obj[]> Table { get { return table ?? (table = Merge(Home, Store, Cards, Quests, Pvp)); } }
 
-	// Whether a scene row (not a prefab) carries that script.
-	public static bool InScene(Type t)
-	{
-		if (sceneTypes == null)
-		{
-			sceneTypes = new HashSet<Type>();
-			foreach (Obj[] row in Table.Values) AddTypes(row);
-		}
-		return sceneTypes.Contains(t);
-	}
-
-	static HashSet<Type> sceneTypes;
-	static void AddTypes(Obj[] objs) { foreach (Obj o in objs) { sceneTypes.UnionWith(o.types); AddTypes(o.children); } }
+	// The game modes' controllers: the code tells which mode runs by whether such a field is set, so outside its scene it stays unset.
+	public static bool InScene(Type t) { return t == typeof(BattleMode) || t == typeof(Match3Mode) || t == typeof(GameboardController); }
 
 	static Dictionary<string, Obj[]> Merge(params Dictionary<string, Obj[]>[] parts)
 	{

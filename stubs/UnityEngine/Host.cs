@@ -14,7 +14,7 @@ namespace UnityEngine
     public static class EngineHost
     {
         public static Action<string> SceneBuilder;
-        public static Func<Type, bool> SceneOnly;   // set by the start: the scripts that only scene objects carry
+        public static Func<Type, bool> SceneOnly;   // set by the start: scripts whose field stays unset outside their scene
         public static string[] SceneNames = new string[0];
         public static bool QuitRequested { get; internal set; }
 
