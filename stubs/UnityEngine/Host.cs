@@ -409,7 +409,7 @@ namespace UnityEngine
             if (!typeof(Component).IsAssignableFrom(ft)) return Blank(ft, name);
             if (ft.Assembly != engine)
             {
-                // A script that only scene objects carry is the scene's own: without it in the scene, the field stays unset.
+                // A scene-only script (EngineHost.SceneOnly) absent from the scene leaves the field unset.
                 var live = FindLive(ft, false);
                 if (live != null || owner.depth >= 3 || (SceneOnly != null && SceneOnly(ft))) return live;
             }
