@@ -133,11 +133,12 @@ public class PopupObj : MonoBehaviour {
 		q.srvr.my_player.subLocationIdx = curPageIdx;
 		pageNumber.text = "" + (curPageIdx + 1) + "/" + pages;
 		heading.text = locationData.name;
-		// The popup is briefly activated so the heading can wrap, then hidden again until show()
-		// is called.
+		// The popup is briefly activated so the heading can wrap; a hidden one stays hidden until
+		// show() is called, a shown one (a page turn) stays shown.
+		bool shown = gameObject.activeSelf;
 		gameObject.SetActive (true);
 		heading.gameObject.GetComponent<TextMeshWrap> ().wrapText (locationData.name);
-		gameObject.SetActive (false);
+		gameObject.SetActive (shown);
 		
 		roomName.text = subLocationData.subLocationName;
 		rewards.text = "Rewards: " + progressText + "/" + subLocationData.rewardsList.Count;

@@ -46,8 +46,7 @@ public class QuestsTests : GameTest
 	{
 		Map(season, episode);
 		TouchBuilding(questId);
-		Assert.True(Live<PopupObj>() != null, string.Join("|", Show()) + " state " + Live<global::Quests>().state);
-		while (Live<PopupObj>().subLocationData.questMapObjectId != questId) { Touch("arrowRight"); Live<PopupObj>().gameObject.SetActive(true); }
+		while (Live<PopupObj>().subLocationData.questMapObjectId != questId) Touch("arrowRight");
 		Touch("playButton");
 	}
 
@@ -80,7 +79,7 @@ public class QuestsTests : GameTest
 		LoadScene("EpisodeSelection");
 		Assert.True(RunUntil(() => Shows("cost:")));
 		Press("Episode 2");
-		Assert.True(Shows("Receive all Shadows Over Ashford rewards to unlock"), string.Join("|", Show()));
+		Assert.True(Shows("Receive all Shadows Over Ashford rewards to unlock"));
 
 		foreach (SubLocationMeta s in ServerData.Instance.seasonsDict[1].myEpisodes.SelectMany(e => e.locationsList).SelectMany(l => l.subLocations))
 		{
@@ -136,11 +135,14 @@ public class QuestsTests : GameTest
 		return null;
 	}
 
-	static void PlayMatch3(Func<bool> over)
+	static bool Match3Over() { return (int)Field(Live<Match3Mode>(), "state") == 2; }
+
+	static void PlayMatch3(Func<bool> over, Action<Match3Mode> beforeMove = null)
 	{
-		for (int n = 0; n < 400 && !over(); n++)
+		for (int n = 0; n < 200 && !over() && !Match3Over(); n++)
 		{
 			Match3Mode m = Live<Match3Mode>();
+			if (beforeMove != null) beforeMove(m);
 			int[] s = FindSwap(m);
 			if (s == null) { Tap("Match3Mode", "UseShufflePowerUp"); continue; }
 			Tap("Match3Mode", "Swap", s.Select(i => i.ToString()).ToArray());
@@ -148,7 +150,7 @@ public class QuestsTests : GameTest
 		}
 	}
 
-	static void Idle(Func<bool> over) { RunUntil(() => over() || !(bool)typeof(Match3Mode).GetMethod("Busy", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Live<Match3Mode>(), null) && (bool)typeof(Match3Mode).GetMethod("CanPlay", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Live<Match3Mode>(), null), 5f); }
+	static void Idle(Func<bool> over) { RunUntil(() => over() || Match3Over() || !(bool)typeof(Match3Mode).GetMethod("Busy", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Live<Match3Mode>(), null) && (bool)typeof(Match3Mode).GetMethod("CanPlay", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Live<Match3Mode>(), null), 5f); }
 
 	[Fact]
 	public void Match3QuestIsWonForRewardsAndLost()
@@ -164,8 +166,12 @@ public class QuestsTests : GameTest
 
 		Play(1, 0, "q_s1e1_1");
 		Assert.True(RunUntil(() => Live<Match3Mode>() != null && Shows("boardText:")));
-		Live<Match3Mode>().userCard.health = 1;
-		PlayMatch3(() => Me.questsDict["q_s1e1_1"].numLoses == 1);
+		// A losing position: one health left and the enemy hitting on the next move.
+		PlayMatch3(() => Me.questsDict["q_s1e1_1"].numLoses == 1, m =>
+		{
+			m.userCard.health = 1;
+			typeof(Match3Mode).GetField("movesToAttack", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(m, 1);
+		});
 		Assert.True(RunUntil(() => Me.questsDict["q_s1e1_1"].numLoses == 1));
 		Assert.Single(Me.questsDict["q_s1e1_1"].rewardsArray);
 	}
