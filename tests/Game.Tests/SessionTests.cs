@@ -9,7 +9,8 @@ public class SessionTests : GameTest
 	[Fact]
 	public void DeletedPlayerIsShownTheInvalidSessionPanelWhoseRestartStartsOverAsANewPlayer()
 	{
-		Assert.True(RunUntil(() => Application.loadedLevelName == "HomeScreen", 30f));
+		Assert.True(RunUntil(() => Application.loadedLevelName == "HomeScreen", 30f) && StartupLoaded());
+		EngineHost.RunFor(1f); // the saves of the start-up are answered: none re-creates the row below
 		lock (Server.Store) Server.Store["player"].RemoveAll(r => (string)r["objectId"] == "p_rowan");
 		Tap("HomeScreenManager", "RefreshDailyNews");
 		Assert.True(RunUntil(() => GameObject.Find("restartButton") != null));
