@@ -192,4 +192,87 @@ public class QuestsTests : GameTest
 		Tap("Match3Mode", "UseHammerPowerUp"); // none left: the store offer opens instead
 		Assert.Equal(0, Me.m3CommonPowerUps[1]);
 	}
+
+	static CardObj Boss(string side) { return (CardObj)Field(Field(Live<BattleMode>(), side), "boss"); }
+
+	// Marks the quests before that one as won, which unlocks its building.
+	static void Reach(params string[] done)
+	{
+		foreach (string id in done) { Me.saveOrCreatePlayerQuestDataOnStart(id); Me.questsDict[id].rewardsArray.Add("card_artifact1"); }
+	}
+
+	[Fact]
+	public void BattleQuestIsWonForRewardsAndLost()
+	{
+		int silver = Me.silver;
+		Reach("q_s1e1_1", "q_s1e1_2");
+		Play(1, 0, "q_s1e1_3");
+		Assert.True(RunUntil(() => Application.loadedLevelName == "Battle" && Live<BattleMode>() != null && Live<BattleMode>().gameState == Live<BattleMode>().s_playerTurn, 30f));
+		// The enemy at one health point a card: the avatar strikes the first guard, auto-play ends it.
+		Boss("enemy").health = 1;
+		var guards = (List<CardObj>)Field(Field(Live<BattleMode>(), "enemy"), "field");
+		foreach (CardObj c in guards) c.health = 1;
+		CardObj guard = guards[0];
+		Tap("BattleMode", "Attack", "-1", "0");
+		Assert.True(RunUntil(() => guard == null || guard.healthDeath, 5f));
+		Tap("BattleMode", "handleAIButton");
+		Assert.True(RunUntil(RewardShown, 60f));
+		Assert.True(RunUntil(() => Quest("q_s1e1_3") != null && ((List<object>)Quest("q_s1e1_3")["rewardsArray"]).Count == 1));
+		Assert.True(Me.questsDict["q_s1e1_3"].numStars > 0);
+		Assert.True(RunUntil(() => Me.silver == silver + 80));
+		lock (Server.Store) Assert.Contains(Server.Store["playerCards"], r => (string)((Dictionary<string, object>)r["playerId"])["objectId"] == "p_rowan" && (string)((Dictionary<string, object>)r["cardsId"])["objectId"] == "card_beast1");
+
+		Play(1, 0, "q_s1e1_3");
+		Assert.True(RunUntil(() => Application.loadedLevelName == "Battle" && Live<BattleMode>() != null && Live<BattleMode>().gameState == Live<BattleMode>().s_playerTurn, 30f));
+		Boss("me").health = 1;
+		Tap("BattleMode", "handleAIButton");
+		Assert.True(RunUntil(() => Me.questsDict["q_s1e1_3"].numLoses == 1, 60f));
+		Assert.Single(Me.questsDict["q_s1e1_3"].rewardsArray);
+	}
+
+	static HiddenObjectsController HiddenObjects() { return Live<HiddenObjectsController>(); }
+	static bool Running() { return HiddenObjects() != null && (bool)Field(HiddenObjects(), "running"); }
+
+	[Fact]
+	public void HiddenObjectQuestIsWonForRewardsAndLostOnTime()
+	{
+		Reach("q_s1e1_1", "q_s1e1_2", "q_s1e1_3");
+		Play(1, 0, "q_s1e1_4");
+		Assert.True(RunUntil(() => { EngineHost.FastForward(1f); return Running(); }, 20f));
+		Tap("HiddenObjectsController", "Find", "9");
+		Assert.True(Shows("misses left 4"));
+		foreach (string n in new[] { "0", "1", "2", "3", "4" }) Tap("HiddenObjectsController", "Find", n);
+		Assert.True(RunUntil(() => Shows("congratsText: You Win")));
+		Assert.True(RunUntil(() => Quest("q_s1e1_4") != null && ((List<object>)Quest("q_s1e1_4")["rewardsArray"]).Count == 1));
+		Assert.Equal(3, Me.questsDict["q_s1e1_4"].numStars);
+
+		Play(1, 0, "q_s1e1_4");
+		Assert.True(RunUntil(() => { EngineHost.FastForward(1f); return Running(); }, 20f));
+		EngineHost.FastForward(100f);
+		EngineHost.Step();
+		Press("noButton");
+		Assert.True(RunUntil(() => Me.questsDict["q_s1e1_4"].numLoses == 1));
+	}
+
+	[Fact]
+	public void NextMissionMovesTheMapToTheFirstUnfinishedQuest()
+	{
+		Reach("q_s1e1_1", "q_s1e1_2");
+		Map(2, 0);
+		Tap("NextMission", "OnMouseDown");
+		Assert.True(RunUntil(() => Shows("episodeText: The Arrival")));
+		Assert.Equal("q_s1e1_3", Me.suggestedQuestMapObjectId);
+		Assert.Equal(new[] { 1, 0 }, new[] { Me.seasonIdx, Me.episodeIdx });
+	}
+
+	[Fact]
+	public void TheEpisodeVideoPopupOpensItsLink()
+	{
+		Map(1, 0);
+		var log = new System.IO.StringWriter();
+		System.IO.TextWriter was = Console.Out;
+		Console.SetOut(log);
+		try { Touch("watchEpisodeBtn"); Touch("playButton"); } finally { Console.SetOut(was); }
+		Assert.Contains("OpenURL: ", log.ToString());
+	}
 }
