@@ -159,7 +159,8 @@ public class BattleMode : MonoBehaviour {
 		StartTurn (me);
 	}
 
-	static CardData MetaCard (CardMeta meta) {
+	// A card of the given meta at level 1, stage 1, as a quest opponent fights with (also Match3Mode's).
+	public static CardData MetaCard (CardMeta meta) {
 		CardData cd = new CardData ();
 		cd.cardMeta = meta;
 		cd.cardMetaId = meta.objectID;

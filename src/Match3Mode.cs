@@ -86,7 +86,7 @@ public class Match3Mode : MonoBehaviour {
 			}
 		}
 		if (userData == null) {
-			userData = MetaCard (srvr.activeCharCardMetas [0]);
+			userData = BattleMode.MetaCard (srvr.activeCharCardMetas [0]);
 		}
 		userCard = NewCard (userData, -1, startPosVec + new Vector3 (-3f, -cellHeight * (rows + 1), 0));
 
@@ -102,7 +102,7 @@ public class Match3Mode : MonoBehaviour {
 			opponents.Add (srvr.activeCharCardMetas [Random.Range (0, srvr.activeCharCardMetas.Count)]);
 		}
 		for (int i = 0; i < opponents.Count; i++) {
-			enemyCards.Add (NewCard (MetaCard (opponents [i]), i, startPosVec + new Vector3 (cellHeight * 2f * i, cellHeight * 2f, 0)));
+			enemyCards.Add (NewCard (BattleMode.MetaCard (opponents [i]), i, startPosVec + new Vector3 (cellHeight * 2f * i, cellHeight * 2f, 0)));
 		}
 		enemyNumText.text = "" + enemyCards.Count;
 
@@ -144,18 +144,6 @@ public class Match3Mode : MonoBehaviour {
 			tutorialMsg.init (tutorialText, "OK");
 		}
 		state = s_idle;
-	}
-
-	static CardData MetaCard (CardMeta meta) {
-		CardData cd = new CardData ();
-		cd.cardMeta = meta;
-		cd.cardMetaId = meta.objectID;
-		cd.name = meta.name;
-		cd.attack = meta.attack;
-		cd.defense = meta.defense;
-		cd.level = 1;
-		cd.stage = 1;
-		return cd;
 	}
 
 	/// <summary>
