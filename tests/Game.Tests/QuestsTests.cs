@@ -230,6 +230,46 @@ public class QuestsTests : GameTest
 		Assert.Single(Me.questsDict["q_s1e1_3"].rewardsArray);
 	}
 
+	// Turns two cards of the memory board (the Nth card laid out is the Nth on the board) and waits for them to settle.
+	static void Turn(CardController a, CardController b)
+	{
+		foreach (CardController c in new[] { a, b })
+		{
+			Tap("CardController#" + (Live<GameboardController>().activeCards.IndexOf(c) + 1), "OnMouseDown");
+			Assert.True(RunUntil(() => !(bool)Field(c, "animateShowCard"), 10f));
+		}
+		Assert.True(RunUntil(() => !(bool)Field(a, "animateHideCard") && !(bool)Field(b, "animateHideCard") && !Live<GameboardController>().IsAnimating, 10f));
+	}
+
+	// The ten cards, once dealt (the last lands about four seconds in).
+	static List<CardController> Dealt()
+	{
+		Assert.True(RunUntil(() => Live<GameboardController>() != null && Live<GameboardController>().activeCards.Count == 10, 30f));
+		EngineHost.RunFor(5f);
+		return Live<GameboardController>().activeCards;
+	}
+
+	[Fact]
+	public void MemoryQuestIsWonForRewardsAndLost()
+	{
+		int silver = Me.silver;
+		Reach("q_s1e1_1");
+		Play(1, 0, "q_s1e1_2");
+		foreach (var pair in Dealt().GroupBy(c => c.value)) Turn(pair.First(), pair.Last());
+		Assert.True(RunUntil(RewardShown, 20f));
+		Assert.True(RunUntil(() => Quest("q_s1e1_2") != null && ((List<object>)Quest("q_s1e1_2")["rewardsArray"]).Count == 1));
+		Assert.Equal(3, Me.questsDict["q_s1e1_2"].numStars);
+		Assert.True(RunUntil(() => Me.silver == silver + 60));
+		lock (Server.Store) Assert.Contains(Server.Store["playerCards"], r => (string)((Dictionary<string, object>)r["playerId"])["objectId"] == "p_rowan" && (string)((Dictionary<string, object>)r["cardsId"])["objectId"] == "card_minion1");
+
+		Play(1, 0, "q_s1e1_2");
+		List<CardController> cards = Dealt();
+		// Five misses spend the five turns.
+		for (int n = 0; n < 5 && Me.questsDict["q_s1e1_2"].numLoses == 0; n++) Turn(cards[0], cards.First(c => c != cards[0] && c.value != cards[0].value));
+		Assert.True(RunUntil(() => Me.questsDict["q_s1e1_2"].numLoses == 1));
+		Assert.Single(Me.questsDict["q_s1e1_2"].rewardsArray);
+	}
+
 	static HiddenObjectsController HiddenObjects() { return Live<HiddenObjectsController>(); }
 	static bool Running() { return HiddenObjects() != null && (bool)Field(HiddenObjects(), "running"); }
 
