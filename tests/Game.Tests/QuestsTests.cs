@@ -253,7 +253,6 @@ public class QuestsTests : GameTest
 	public void MemoryQuestIsWonForRewardsAndLost()
 	{
 		int silver = Me.silver;
-		Reach("q_s1e1_1");
 		Play(1, 0, "q_s1e1_2");
 		foreach (var pair in Dealt().GroupBy(c => c.value)) Turn(pair.First(), pair.Last());
 		Assert.True(RunUntil(RewardShown, 20f));
@@ -268,6 +267,25 @@ public class QuestsTests : GameTest
 		for (int n = 0; n < 5 && Me.questsDict["q_s1e1_2"].numLoses == 0; n++) Turn(cards[0], cards.First(c => c != cards[0] && c.value != cards[0].value));
 		Assert.True(RunUntil(() => Me.questsDict["q_s1e1_2"].numLoses == 1));
 		Assert.Single(Me.questsDict["q_s1e1_2"].rewardsArray);
+	}
+
+	[Fact]
+	public void EachMemoryPowerUpIsSpentOnce()
+	{
+		Play(1, 0, "q_s1e1_2");
+		List<CardController> cards = Dealt();
+		GameboardController board = Live<GameboardController>();
+		// Rowan holds one hint, one extra turn, one revealed match and no "reveal second card".
+		Tap("GameboardController", "RevealMatch");
+		Assert.True(RunUntil(() => cards.Count(c => c.cardFinished) == 2 && !board.IsAnimating, 10f));
+		Tap("GameboardController", "AddTurn");
+		Assert.Equal(6, board.totalTurns);
+		Tap("CardController#" + (cards.IndexOf(cards.First(c => !c.cardFinished)) + 1), "OnMouseDown");
+		Assert.True(RunUntil(() => !board.IsAnimating, 10f));
+		Tap("GameboardController", "CardHint");
+		Tap("GameboardController", "Reveal2ndCard"); // none left: the store offer opens instead
+		Assert.Equal(new[] { 0, 0, 0, 0 }, new[] { Me.memCommonPowerUps[0], Me.memCommonPowerUps[1], Me.memElitePowerUps[0], Me.memElitePowerUps[1] });
+		Assert.True(Shows("priceText: "));
 	}
 
 	static HiddenObjectsController HiddenObjects() { return Live<HiddenObjectsController>(); }
