@@ -28,7 +28,7 @@ public static partial class Scenes
 		// The text the scene saved in this object's Text (a button's label, say).
 		public Obj Says(string t) { text = t; return this; }
 		public Dictionary<string, object> values = new Dictionary<string, object>();
-		// A value the scene saved in an inspector field of this object's components (a turn count, an animation time).
+		// A value the scene saved in an inspector field of this object's components or its Transform (a turn count, a position).
 		public Obj Set(string field, object value) { values[field] = value; return this; }
 	}
 
@@ -136,7 +136,11 @@ public static partial class Scenes
 		if (o.refs.Count > 0) refd.Add(new KeyValuePair<GameObject, Obj>(go, o));
 		foreach (Type t in o.types) parts.Add(go.AddComponent(t));
 		if (o.text != null) go.GetComponent<Text>().text = o.text;
-		foreach (var v in o.values) foreach (Type t in o.types) { FieldInfo f = t.GetField(v.Key); if (f != null) f.SetValue(go.GetComponent(t), v.Value); }
+		foreach (var v in o.values) foreach (Component c in o.types.Select(t => go.GetComponent(t)).Concat(new Component[]{ go.transform }))
+		{
+			FieldInfo f = c.GetType().GetField(v.Key); PropertyInfo p = c.GetType().GetProperty(v.Key);
+			if (f != null) f.SetValue(c, v.Value); else if (p != null) p.SetValue(c, v.Value);
+		}
 		built.Add(go);
 		foreach (Obj c in o.children) Make(c, go.transform, built, parts);
 		// A list entry declared as a child named FIELD+i (with its own children) is used as that entry.

@@ -60,6 +60,8 @@ public class QuestsTests : GameTest
 		Touch("seasonArrowRight");
 		Assert.Equal(2, Me.seasonIdx);
 		Assert.True(RunUntil(() => Shows("seasonText: The Iron Tide")));
+		Touch("seasonArrowLeft");
+		Assert.Equal(1, Me.seasonIdx);
 		Tap("EventQuests", "OnButtonPress");
 		Assert.Equal(0, Me.seasonIdx);
 		Assert.True(RunUntil(() => Shows("seasonText: Harvest Moon Event")));
