@@ -139,12 +139,11 @@ public class QuestsTests : GameTest
 
 	static bool Match3Over() { return (int)Field(Live<Match3Mode>(), "state") == 2; }
 
-	static void PlayMatch3(Func<bool> over, Action<Match3Mode> beforeMove = null)
+	static void PlayMatch3(Func<bool> over)
 	{
 		for (int n = 0; n < 200 && !over() && !Match3Over(); n++)
 		{
 			Match3Mode m = Live<Match3Mode>();
-			if (beforeMove != null) beforeMove(m);
 			int[] s = FindSwap(m);
 			if (s == null) { Tap("Match3Mode", "UseShufflePowerUp"); continue; }
 			Tap("Match3Mode", "Swap", s.Select(i => i.ToString()).ToArray());
@@ -169,11 +168,11 @@ public class QuestsTests : GameTest
 		Play(1, 0, "q_s1e1_1");
 		Assert.True(RunUntil(() => Live<Match3Mode>() != null && Shows("boardText:")));
 		// A losing position: one health left and the enemy hitting on the next move.
-		PlayMatch3(() => Me.questsDict["q_s1e1_1"].numLoses == 1, m =>
-		{
-			m.userCard.health = 1;
-			typeof(Match3Mode).GetField("movesToAttack", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(m, 1);
-		});
+		Idle(() => false);
+		Match3Mode m = Live<Match3Mode>();
+		m.userCard.health = 1;
+		typeof(Match3Mode).GetField("movesToAttack", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(m, 1);
+		Tap("Match3Mode", "Swap", FindSwap(m).Select(i => i.ToString()).ToArray());
 		Assert.True(RunUntil(() => Me.questsDict["q_s1e1_1"].numLoses == 1));
 		Assert.Single(Me.questsDict["q_s1e1_1"].rewardsArray);
 	}
