@@ -23,7 +23,9 @@ public static partial class Scenes
 			O("Canvas", new[]{ O("Background"), Tab("availablePanel"), Tab("lockedPanel"), Tab("claimedPanel"), Tab("limitedPanel") }, typeof(Canvas)), TopBar() }},
 		{"EvolveScreen", new[]{ O("Script", CardSlots("evolveCardInfo", "evolvingCardInfo", typeof(EvolveCardInfo)), typeof(EvolutionManager), typeof(EvolutionTutorial)), TopBar() }},
 		// The tutorial starts first, as it finds its manager in Start and the manager then disables it.
-		{"EnhanceScreen", new[]{ O("Script", CardSlots("enhanceCardInfo", "enhancingCardInfo", typeof(EnhanceCardInfo)).Concat(new[]{ O("enhanceAnimation", typeof(EnhanceAnimationController)).List("stackOfCards", 2).Off() }).ToArray(),
+		// The speed-up button's label holds its gold price; the arrows scroll the card row's ScrollRect.
+		{"EnhanceScreen", new[]{ O("Script", CardSlots("enhanceCardInfo", "enhancingCardInfo", typeof(EnhanceCardInfo)).Concat(new[]{ O("enhanceAnimation", typeof(EnhanceAnimationController)).List("stackOfCards", 2).Off(),
+			O("speedUpButton", new[]{ O("goldCostText", typeof(Text)).Says("50") }, typeof(Image), typeof(Button)), O("enhanceScroll", new[]{ O("enhanceCardPanel") }, typeof(ScrollRect)) }).ToArray(),
 			typeof(EnhancementTutorial), typeof(EnhancementManager)), TopBar() }},
 	};
 

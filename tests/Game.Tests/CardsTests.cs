@@ -224,9 +224,11 @@ public class CardsTests : GameTest
 	}
 
 	[Fact]
-	public void EnhancingSacrificesCardsForSilverAndRaisesTheLevel()
+	public void EnhancingSacrificesCardsForSilverAndRaisesTheLevelAndGoldSpeedsItUp()
 	{
 		EnhancementManager m = OpenEnhance("pc_rowan_5");
+		Tap("EnhancementManager", "OnRightButtonClicked");
+		Assert.Equal(1f / 3, m.enhanceCardPanel.parent.GetComponent<ScrollRect>().normalizedPosition.x, 3);
 		Choose(m, "pc_rowan_7");
 		Choose(m, "pc_rowan_2");
 		int cost = Values.enhanceCost + Values.enhanceCostDelta * 2 + Values.enhanceCost + Values.enhanceCostDelta * 3;
@@ -237,6 +239,8 @@ public class CardsTests : GameTest
 		Assert.True(Saved("playerCards", "pc_rowan_5", r => N(r["level"]) == 5 && N(r["attack"]) == 8 + 1 + 1 && N(r["defense"]) == 18 + 2 + 2));
 		Assert.True(RunUntil(() => Row("playerCards", "pc_rowan_7") == null && Row("playerCards", "pc_rowan_2") == null));
 		Assert.True(RunUntil(() => Show().Contains("SelectACardText: <color=red>SACRIFICED</color>")));
+		Tap("EnhancementManager", "EnhanceNow");
+		Assert.True(Saved("player", "p_rowan", r => N(r["gold"]) == 120 - 50));
 	}
 
 	[Fact]
