@@ -55,7 +55,8 @@ public static partial class Scenes
 		// The reward window: its level-up glare, "my cards" button, and the three stars in a row of their own (an empty row is hidden).
 		{"Prefabs/Reward/rewardWindow", O("rewardWindow", new[]{ O("levelUp", typeof(LevelUp)), O("myCardButton", typeof(BoxCollider2D), typeof(RewardMyCardButton)),
 			O("stars", new[]{ O("star0"), O("star1"), O("star2") }) }, typeof(RewardsPF)).Ref("myCardButton", "myCardButton").Ref("starObjs", "stars/star0", "stars/star1", "stars/star2")},
-		{"Prefabs/StartingPointForCardSpread", O("StartingPointForCardSpread", typeof(CardSpread))},
+		// The spread deals copies of its level-up card, which shows its back until it is turned over.
+		{"Prefabs/StartingPointForCardSpread", O("StartingPointForCardSpread", new[]{ O("card", typeof(SpriteRenderer), typeof(LevelUpCard)).Set("sprite", Resources.Load<Sprite>("Sprites/Abilities/backcard")) }, typeof(CardSpread)).Ref("card", "card")},
 		{"Prefabs/Backdrop", O("Backdrop", typeof(LevelUpBackdrop))},
 		// The card detail: its description text scrolls inside a ScrollRect two levels up.
 		{"Prefabs/DeckBuilder/Card Details Canvas", O("Card Details Canvas", new[]{ O("panel", new[]{ O("descScroll", new[]{ O("descContent", new[]{ O("cardDescription", typeof(Text)) }) }, typeof(ScrollRect)) }) }, typeof(Canvas), typeof(GetCard))
@@ -68,6 +69,7 @@ public static partial class Scenes
 		root = root ?? go.transform;
 		foreach (Type t in o.types) go.GetComponent(t);
 		if (o.tag != null) go.tag = o.tag;
+		SetValues(go, o);
 		foreach (var list in o.lists) foreach (Type t in o.types) FillList(go.GetComponent(t), list.Key, list.Value, o.listParts[list.Key], new List<Component>());
 		foreach (Obj c in o.children) Stock(go.transform.Find(c.name).gameObject, c, root);
 		foreach (var f in o.refs) foreach (Type t in o.types) Point(go.GetComponent(t), f.Key, f.Value, path => root.Find(path).gameObject);
@@ -136,16 +138,21 @@ public static partial class Scenes
 		if (o.refs.Count > 0) refd.Add(new KeyValuePair<GameObject, Obj>(go, o));
 		foreach (Type t in o.types) parts.Add(go.AddComponent(t));
 		if (o.text != null) go.GetComponent<Text>().text = o.text;
-		foreach (var v in o.values) foreach (Component c in o.types.Select(t => go.GetComponent(t)).Concat(new Component[]{ go.transform }))
-		{
-			FieldInfo f = c.GetType().GetField(v.Key); PropertyInfo p = c.GetType().GetProperty(v.Key);
-			if (f != null) f.SetValue(c, v.Value); else if (p != null) p.SetValue(c, v.Value);
-		}
+		SetValues(go, o);
 		built.Add(go);
 		foreach (Obj c in o.children) Make(c, go.transform, built, parts);
 		// A list entry declared as a child named FIELD+i (with its own children) is used as that entry.
 		foreach (var list in o.lists) foreach (Type t in o.types) FillList(go.GetComponent(t), list.Key, list.Value, o.listParts[list.Key], parts);
 		return go;
+	}
+
+	static void SetValues(GameObject go, Obj o)
+	{
+		foreach (var v in o.values) foreach (Component c in o.types.Select(t => go.GetComponent(t)).Concat(new Component[]{ go.transform }))
+		{
+			FieldInfo f = c.GetType().GetField(v.Key); PropertyInfo p = c.GetType().GetProperty(v.Key);
+			if (f != null) f.SetValue(c, v.Value); else if (p != null) p.SetValue(c, v.Value);
+		}
 	}
 
 	// A GameObject or component field named like a scene object (topBarCanvas -> "TopBar_Canvas") points at that object (or its component).
