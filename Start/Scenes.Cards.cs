@@ -13,13 +13,13 @@ public static partial class Scenes
 			.Ref("characterPanels", "Character PanelDeck", "Character Scroll Panel").Ref("abilitiesPanels", "Abilities PanelDeck", "Abilities Scroll Panel").Ref("artifactsPanels", "Artifacts PanelDeck", "Artifacts Scroll Panel")
 			.Ref("characterDeckPanel", "Character PanelDeck").Ref("characterInventoryPanel", "Character Scroll Panel").Ref("abilitiesDeckPanel", "Abilities PanelDeck")
 			.Ref("abilitiesInventoryPanel", "Abilities Scroll Panel").Ref("artifactsDeckPanel", "Artifacts PanelDeck").Ref("artifactsInventoryPanel", "Artifacts Scroll Panel").Ref("evolveDeckPanel", "Evolving Deck Panel"),
-			O("cardPrefab", new[]{ O("attack", typeof(Text)), O("health", typeof(Text)), O("selectedMark") }, typeof(Image), typeof(Button), typeof(CardMover)),
+			// The tile templates stay in an inactive holder.
+			O("Canvas", new[]{ O("templates", new[]{ O("cardPrefab", new[]{ O("attack", typeof(Text)), O("health", typeof(Text)), O("selectedMark") }, typeof(Image), typeof(Button), typeof(CardMover)),
 			// An evolving card: the countdown sits in a panel that hides when it ends, which shows the "evolved" panel.
 			O("evolvableCardPrefab", new[]{ O("timer", new[]{ O("hourText", typeof(Text)) }), O("evolvedTextPanel").Off(), O("attack", new[]{ O("value", typeof(Text)) }),
-				O("health", new[]{ O("value", typeof(Text)) }), O("symbol", typeof(Image)) }, typeof(Image), typeof(EvolvableCardInfo)),
-			O("Canvas", new[]{ O("topScrollPanel", new[]{ O("Character PanelDeck"), O("Abilities PanelDeck").Off(), O("Artifacts PanelDeck").Off() }, typeof(ScrollRect)),
+				O("health", new[]{ O("value", typeof(Text)) }), O("symbol", typeof(Image)) }, typeof(Image), typeof(EvolvableCardInfo)) }).Off(), O("topScrollPanel", new[]{ O("Character PanelDeck"), O("Abilities PanelDeck").Off(), O("Artifacts PanelDeck").Off() }, typeof(ScrollRect)),
 				O("botScrollPanel", new[]{ O("Character Scroll Panel"), O("Abilities Scroll Panel").Off(), O("Artifacts Scroll Panel").Off() }, typeof(ScrollRect)), O("Evolving Deck Panel"), O("heartIcon"), O("attackIcon").Off() }, typeof(Canvas)), TopBar() }},
-		{"CardCollections", new[]{ O("Script", typeof(CardCollectionsManager), typeof(CardCollectionTutorial), typeof(OpenCardDetail)),
+		{"CardCollections", new[]{ O("Script", typeof(CardCollectionsManager), typeof(CardCollectionTutorial), typeof(OpenCardDetail)).Ref("openedCard"),
 			O("Canvas", new[]{ O("Background"), Tab("availablePanel"), Tab("lockedPanel"), Tab("claimedPanel"), Tab("limitedPanel") }, typeof(Canvas)), TopBar() }},
 		{"EvolveScreen", new[]{ O("Script", CardSlots("evolveCardInfo", "evolvingCardInfo", typeof(EvolveCardInfo)), typeof(EvolutionManager), typeof(EvolutionTutorial)), TopBar() }},
 		// The tutorial starts first, as it finds its manager in Start and the manager then disables it.

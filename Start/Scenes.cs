@@ -60,7 +60,7 @@ public static partial class Scenes
 		{"Prefabs/Backdrop", O("Backdrop", typeof(LevelUpBackdrop))},
 		// The card detail: its description text scrolls inside a ScrollRect two levels up.
 		{"Prefabs/DeckBuilder/Card Details Canvas", O("Card Details Canvas", new[]{ O("panel", new[]{ O("descScroll", new[]{ O("descContent", new[]{ O("cardDescription", typeof(Text)) }) }, typeof(ScrollRect)) }) }, typeof(Canvas), typeof(GetCard))
-			.Ref("cardDescription", "panel/descScroll/descContent/cardDescription")},
+			.Ref("cardDescription", "panel/descScroll/descContent/cardDescription").Ref("cardInfo")},
 	};
 
 	// A prefab's references are paths from the prefab's root.

@@ -96,6 +96,7 @@ public class CardsTests : GameTest
 	{
 		OpenDetail("pc_rowan_2");
 		Assert.Contains("cardName: Card Name: <color=red>Fog Hound</color>", Show());
+		Assert.Null(Find<CollectionDetail>());
 		Tap("GetCard", "LoadEvolveScreen");
 		Assert.True(RunUntil(() => Find<EvolutionManager>() != null && Find<EvolutionManager>().cardData != null));
 		Assert.Equal("pc_rowan_2", PlayerPrefs.GetString("CardDataID"));
@@ -146,7 +147,7 @@ public class CardsTests : GameTest
 		Assert.DoesNotContain("Fog Hound", Names(Find<DeckBuilder>().characterInventoryPanel));
 		Assert.True(RunUntil(() => Find<CardEvolutionDisplay>().evolveDeckPanel.GetComponentInChildren<EvolvableCardInfo>().evolvedTextPanel.activeSelf));
 
-		Tap("EvolvableCardInfo#2", "OpenDetail");
+		Tap("EvolvableCardInfo", "OpenDetail");
 		Assert.True(Saved("playerCards", "pc_rowan_7", r => !(bool)r["isEvolving"]));
 		Assert.True(RunUntil(() => Names(Find<DeckBuilder>().characterInventoryPanel).Contains("Fog Hound")));
 		Assert.Contains("notificationText: Card is ready to use", Show());
@@ -271,7 +272,12 @@ public class CardsTests : GameTest
 	[Fact]
 	public void CollectionsAreListedAsAvailableLockedClaimedAndLimited()
 	{
-		CardCollectionsManager m = OpenCollections();
+		var log = new System.IO.StringWriter();
+		System.IO.TextWriter was = Console.Out;
+		Console.SetOut(log);
+		CardCollectionsManager m;
+		try { m = OpenCollections(); } finally { Console.SetOut(was); }
+		Assert.DoesNotContain("Exception", log.ToString());
 		Assert.Equal(new[] { "Hunter's Kit", "Creatures of the Night", "Elemental Arts" }, Collections(m.availablePanel));
 		Assert.Contains("collectedText: 2/4 collected", Show());
 		Tap("CardCollectionsManager", "GoToLocked");
