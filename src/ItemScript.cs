@@ -57,6 +57,7 @@ public class ItemScript : MonoBehaviour {
         dropSpeed = 1f;
         dropping = true;
         this.j = j;
+        name = "tile" + i + "," + j; // named after its cell: column i, row j
         // Row j sits j cell heights below the grid's start position; only y changes.
         float newPosY = Match3Mode.startPosVec.y - Match3Mode.cellHeight * j;
         newPosition = transform.position;

@@ -57,6 +57,10 @@ public class Match3Mode : MonoBehaviour {
 			checkGameState = false;
 			CheckGameOver ();
 		}
+		RaycastHit hit;
+		if (Util.handleTouch () && Util.checkForHit (out hit, 40) && hit.transform.GetComponent<ItemScript> () != null) {
+			Tap (hit.transform.GetComponent<ItemScript> ().i, hit.transform.GetComponent<ItemScript> ().j);
+		}
 		if (state == s_idle && !canShake && !Busy ()) {
 			idleTime += Time.deltaTime;
 			if (idleTime > idleHintTime) {
