@@ -150,9 +150,6 @@ public class Match3Mode : MonoBehaviour {
 		state = s_idle;
 	}
 
-	/// <summary>
-	/// The user's card has idx -1, so every enemy hit takes a fixed third of its health.
-	/// </summary>
 	CardObj NewCard (CardData data, int idx, Vector3 pos) {
 		GameObject prefab = (GameObject)Resources.Load (data.cardMeta.type == Values.c_backup ? "Prefabs/artifactCardObj" : "Prefabs/cardObj");
 		CardObj card = ((GameObject)Instantiate (prefab)).GetComponent<CardObj> ();
@@ -289,7 +286,11 @@ public class Match3Mode : MonoBehaviour {
 			movesToAttack = movesPerAttack;
 			CardObj attacker = FrontEnemy (null);
 			if (attacker != null && !userCard.healthDeath) {
-				userCard.Hit (1);
+				// The strike takes the attacker's attack (double on the user's symbol) off the user's health, as in
+				// battle: without m3 the card takes the amount as it is.
+				userCard.m3 = null;
+				userCard.Hit (attacker.getAttack () * (attacker.symbolType == userCard.symbolType ? 2 : 1));
+				userCard.m3 = this;
 			}
 		}
 		if (FindMove () == null) {

@@ -145,8 +145,8 @@ public class QuestsTests : GameTest
 		{
 			Match3Mode m = Live<Match3Mode>();
 			int[] s = FindSwap(m);
-			if (s == null) { Tap("Match3Mode", "UseShufflePowerUp"); continue; }
-			Tap("Match3Mode", "Swap", s.Select(i => i.ToString()).ToArray());
+			Touch("tile" + s[0] + "," + s[1]);
+			Touch("tile" + s[2] + "," + s[3]);
 			Idle(over);
 		}
 	}
@@ -154,7 +154,7 @@ public class QuestsTests : GameTest
 	static void Idle(Func<bool> over) { RunUntil(() => over() || Match3Over() || !(bool)typeof(Match3Mode).GetMethod("Busy", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Live<Match3Mode>(), null) && (bool)typeof(Match3Mode).GetMethod("CanPlay", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Live<Match3Mode>(), null), 5f); }
 
 	[Fact]
-	public void Match3QuestIsWonForRewardsAndLost()
+	public void Match3QuestIsWonByTouchesAndLostByPlay()
 	{
 		int xp = Me.xp, silver = Me.silver;
 		Play(1, 0, "q_s1e1_1");
@@ -165,16 +165,12 @@ public class QuestsTests : GameTest
 		Assert.True(RunUntil(() => Me.silver == silver + 50 && Me.xp != xp));
 		lock (Server.Store) Assert.Contains(Server.Store["playerCards"], r => (string)((Dictionary<string, object>)r["playerId"])["objectId"] == "p_rowan" && (string)((Dictionary<string, object>)r["cardsId"])["objectId"] == "card_artifact1");
 
-		Play(1, 0, "q_s1e1_1");
+		// Rowan's Ada (12 attack, 30 health) against the Pale Count and the Marsh Wyrm: the first strike kills her.
+		Play(0, 0, "q_ev_1");
 		Assert.True(RunUntil(() => Live<Match3Mode>() != null && Shows("boardText:")));
-		// A losing position: one health left and the enemy hitting on the next move.
-		Idle(() => false);
-		Match3Mode m = Live<Match3Mode>();
-		m.userCard.health = 1;
-		typeof(Match3Mode).GetField("movesToAttack", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(m, 1);
-		Tap("Match3Mode", "Swap", FindSwap(m).Select(i => i.ToString()).ToArray());
-		Assert.True(RunUntil(() => Me.questsDict["q_s1e1_1"].numLoses == 1));
-		Assert.Single(Me.questsDict["q_s1e1_1"].rewardsArray);
+		PlayMatch3(RewardShown);
+		Assert.True(RunUntil(() => Me.questsDict["q_ev_1"].numLoses == 1));
+		Assert.Empty(Me.questsDict["q_ev_1"].rewardsArray);
 	}
 
 	[Fact]
