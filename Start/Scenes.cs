@@ -30,6 +30,9 @@ public static partial class Scenes
 		public Dictionary<string, object> values = new Dictionary<string, object>();
 		// A value the scene saved in an inspector field of this object's components or its Transform (a turn count, a position).
 		public Obj Set(string field, object value) { values[field] = value; return this; }
+		public List<KeyValuePair<Type, string>> calls = new List<KeyValuePair<Type, string>>();
+		// A prefab's button calls that method of the prefab root's component of that type when clicked (its saved On Click).
+		public Obj Calls(Type type, string method) { calls.Add(new KeyValuePair<Type, string>(type, method)); return this; }
 	}
 
 	static Obj O(string name, params Type[] types) { return new Obj { name = name, types = types }; }
@@ -43,13 +46,22 @@ public static partial class Scenes
 			O("timerPanel", new[]{ O("timerText", typeof(Text)) }), O("hourPanel", new[]{ O("hour", typeof(Text)) }) };
 	}
 
+	static Obj ChatTab(int i, string handler) { return O("tabButton" + i, typeof(Button)).Calls(typeof(ChatManager), handler); }
+	static Obj ChatPanel(string channel) { return O(channel + "ChatPanel", new[]{ O("InitialMessage", typeof(Text)) }); }
+
 	static Obj BackBtn() { return O("backBtn", typeof(Button), typeof(BackButton)); }
 
 	// "levelUp" belongs to the reward window: a scene object where the window is one (Match3, mg3d, Battle), else the prefab's.
 	// Prefab contents the code relies on, put into the Resources placeholder (Find on a placeholder makes a child of the asset).
 	static readonly Dictionary<string, Obj> Prefabs = new Dictionary<string, Obj>
 	{
-		{"Prefabs/Chat/Chat Panel", O("Chat Panel", typeof(ChatManager)).List("tabButton", 3)},
+		// The chat: a panel per channel, each holding its initial message; the tabs and the send button call the chat's handlers.
+		{"Prefabs/Chat/Chat Panel", O("Chat Panel", new[]{ ChatTab(0, "GlobalTab"), ChatTab(1, "Season1Tab"), ChatTab(2, "Season2Tab"), O("sendButton", typeof(Button)).Calls(typeof(ChatManager), "SendChatMessage"),
+			ChatPanel("global"), ChatPanel("season1"), ChatPanel("season2") }, typeof(ChatManager)).List("tabButton", 3).Ref("sendButton", "sendButton")
+			.Ref("globalChatPanel", "globalChatPanel").Ref("season1ChatPanel", "season1ChatPanel").Ref("season2ChatPanel", "season2ChatPanel")
+			.Ref("globalInitialMessage", "globalChatPanel/InitialMessage").Ref("season1InitialMessage", "season1ChatPanel/InitialMessage").Ref("season2InitialMessage", "season2ChatPanel/InitialMessage")},
+		// A chat row shows the card back until the sender's avatar has loaded.
+		{"Prefabs/Chat/Chat Object", O("Chat Object", new[]{ O("avatarImage", typeof(Image)).Set("sprite", Resources.Load<Sprite>("Sprites/Abilities/backcard")) }, typeof(ChatObject)).Ref("avatarImage", "avatarImage")},
 		// A bought featured pack's reward panel: seven reward card slots.
 		{"Prefabs/Store/CardPack Panel", O("CardPack Panel", typeof(CardPackPanel)).List("storeCards", 7)},
 		// The reward window: its level-up glare, "my cards" button, and the three stars in a row of their own (an empty row is hidden).
@@ -68,6 +80,8 @@ public static partial class Scenes
 		root = root ?? go.transform;
 		foreach (Type t in o.types) go.GetComponent(t);
 		if (o.tag != null) go.tag = o.tag;
+		SetValues(go, o);
+		foreach (var call in o.calls) Saved(go.GetComponent<Button>().onClick).Add(new KeyValuePair<UnityEngine.Object, string>(root.GetComponent(call.Key), call.Value));
 		foreach (var list in o.lists) foreach (Type t in o.types) FillList(go.GetComponent(t), list.Key, list.Value, o.listParts[list.Key], new List<Component>());
 		foreach (Obj c in o.children) Stock(go.transform.Find(c.name).gameObject, c, root);
 		foreach (var f in o.refs) foreach (Type t in o.types) Point(go.GetComponent(t), f.Key, f.Value, path => root.Find(path).gameObject);
@@ -136,17 +150,24 @@ public static partial class Scenes
 		if (o.refs.Count > 0) refd.Add(new KeyValuePair<GameObject, Obj>(go, o));
 		foreach (Type t in o.types) parts.Add(go.AddComponent(t));
 		if (o.text != null) go.GetComponent<Text>().text = o.text;
-		foreach (var v in o.values) foreach (Component c in o.types.Select(t => go.GetComponent(t)).Concat(new Component[]{ go.transform }))
-		{
-			FieldInfo f = c.GetType().GetField(v.Key); PropertyInfo p = c.GetType().GetProperty(v.Key);
-			if (f != null) f.SetValue(c, v.Value); else if (p != null) p.SetValue(c, v.Value);
-		}
+		SetValues(go, o);
 		built.Add(go);
 		foreach (Obj c in o.children) Make(c, go.transform, built, parts);
 		// A list entry declared as a child named FIELD+i (with its own children) is used as that entry.
 		foreach (var list in o.lists) foreach (Type t in o.types) FillList(go.GetComponent(t), list.Key, list.Value, o.listParts[list.Key], parts);
 		return go;
 	}
+
+	static void SetValues(GameObject go, Obj o)
+	{
+		foreach (var v in o.values) foreach (Component c in o.types.Select(t => go.GetComponent(t)).Concat(new Component[]{ go.transform }))
+		{
+			FieldInfo f = c.GetType().GetField(v.Key); PropertyInfo p = c.GetType().GetProperty(v.Key);
+			if (f != null) f.SetValue(c, v.Value); else if (p != null) p.SetValue(c, v.Value);
+		}
+	}
+
+	static List<KeyValuePair<UnityEngine.Object, string>> Saved(UnityEngine.Events.UnityEventBase e) { return (List<KeyValuePair<UnityEngine.Object, string>>)typeof(UnityEngine.Events.UnityEventBase).GetField("saved", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(e); }
 
 	// A GameObject or component field named like a scene object (topBarCanvas -> "TopBar_Canvas") points at that object (or its component).
 	static void Wire(Component b, List<GameObject> built)

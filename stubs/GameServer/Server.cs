@@ -27,7 +27,6 @@ namespace GameServer
         public static Server Start(int port = 0, string seedPath = null)
         {
             var server = new Server();
-            server.LoadSeed(seedPath ?? Path.Combine(Path.GetDirectoryName(typeof(Server).Assembly.Location), "seed.json"));
             for (int attempt = 0; server.listener == null; attempt++) {
                 int p = port != 0 ? port : FreePort();
                 var l = new HttpListener();
@@ -40,6 +39,7 @@ namespace GameServer
                     l.Close();
                 }
             }
+            server.LoadSeed(seedPath ?? Path.Combine(Path.GetDirectoryName(typeof(Server).Assembly.Location), "seed.json"));
             new Thread(server.Listen) { IsBackground = true }.Start();
             return server;
         }
@@ -73,10 +73,15 @@ namespace GameServer
 
         void Answer(HttpListenerContext ctx)
         {
-            string path = ctx.Request.Url.AbsolutePath, method = ctx.Request.HttpMethod, reply;
+            string path = ctx.Request.Url.AbsolutePath, method = ctx.Request.HttpMethod, reply = null;
+            byte[] bytes = null;
             ctx.Response.ContentType = "text/plain";
             if (method == "GET" && path == "/config") {
                 reply = "parse";
+            } else if (method == "GET" && path.StartsWith("/files/")) {
+                // The stored files are card art, which is not here: each is a blank placeholder image.
+                bytes = File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(typeof(Server).Assembly.Location), "placeholder.png"));
+                ctx.Response.ContentType = "image/png";
             } else if (method == "POST" && path.StartsWith("/functions/")) {
                 string body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
                 reply = Call(path.Substring("/functions/".Length), body);
@@ -85,7 +90,7 @@ namespace GameServer
                 ctx.Response.StatusCode = 404;
                 reply = "not found";
             }
-            byte[] bytes = Encoding.UTF8.GetBytes(reply);
+            bytes = bytes ?? Encoding.UTF8.GetBytes(reply);
             ctx.Response.ContentLength64 = bytes.Length;
             ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
             ctx.Response.Close();
@@ -123,6 +128,10 @@ namespace GameServer
                 var rows = Rows(entry.Key);
                 foreach (Dictionary<string, object> row in (List<object>)entry.Value) {
                     ResolveDates(row);
+                    // A file (a card's image) is kept by name; its address is this server's.
+                    if (row.GetValueOrDefault("image") is Dictionary<string, object> file) {
+                        file["url"] = Url + "/files/" + file["name"];
+                    }
                     row.TryAdd("objectId", NewId());
                     row.TryAdd("createdAt", Now());
                     row.TryAdd("updatedAt", row["createdAt"]);

@@ -487,7 +487,12 @@ namespace UnityEngine
         {
             Object o = v as Object, m;
             if (o != null) return map.TryGetValue(o, out m) ? m : o;
-            if (v is UnityEventBase) return Activator.CreateInstance(v.GetType());
+            if (v is UnityEventBase e)
+            {
+                var copy = (UnityEventBase)Activator.CreateInstance(v.GetType());
+                foreach (var s in e.saved) copy.saved.Add(new KeyValuePair<Object, string>((Object)Remap(s.Key, map), s.Value));
+                return copy;
+            }
             var a = v as Array;
             if (a != null)
             {

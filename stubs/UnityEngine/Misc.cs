@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: WWW over HTTP, audio (silent), physics holders (nothing collides), input, device info.
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
@@ -50,8 +51,13 @@ namespace UnityEngine
         public string error { get { return done ? err : null; } }
         public byte[] bytes { get { return done && data != null ? data : new byte[0]; } }
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
-        public Texture2D texture { get { return new Texture2D(4, 4); } }
-        public void LoadImageIntoTexture(Texture2D tex) { }
+        // A blank texture of the downloaded image's size (read from its PNG header); other data leaves it as it was.
+        public Texture2D texture { get { var t = new Texture2D(4, 4); LoadImageIntoTexture(t); return t; } }
+        public void LoadImageIntoTexture(Texture2D tex)
+        {
+            byte[] b = bytes;
+            if (b.Length >= 24 && Encoding.ASCII.GetString(b, 12, 4) == "IHDR") tex.Resize(BinaryPrimitives.ReadInt32BigEndian(b.AsSpan(16)), BinaryPrimitives.ReadInt32BigEndian(b.AsSpan(20)));
+        }
         public static string EscapeURL(string s) { return WebUtility.UrlEncode(s); }
         public void Dispose() { }
     }

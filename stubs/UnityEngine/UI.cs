@@ -11,13 +11,16 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         internal readonly List<System.Delegate> listeners = new List<System.Delegate>();
+        // The calls a scene or prefab saved (a target and its method's name): run before the added listeners, kept by a copy for the copy's target.
+        internal readonly List<KeyValuePair<Object, string>> saved = new List<KeyValuePair<Object, string>>();
         public void RemoveAllListeners() { listeners.Clear(); }
+        internal void CallSaved() { foreach (var s in saved) s.Key.GetType().GetMethod(s.Value, System.Type.EmptyTypes).Invoke(s.Key, null); }
     }
 
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
+        public void Invoke() { CallSaved(); foreach (UnityAction a in listeners.ToArray()) a(); }
     }
 
     public abstract class UnityEvent<T0> : UnityEventBase

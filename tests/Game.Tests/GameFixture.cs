@@ -10,7 +10,12 @@ public abstract class GameTest : IDisposable
 {
 	protected readonly GameServer.Server Server;
 
-	protected GameTest(string firstScene = "ChooseAvatar", string playerId = null) { Server = Boot.Start(firstScene, playerId); }
+	protected GameTest(string firstScene = "ChooseAvatar", string playerId = null)
+	{
+		// The chat stand-in's hub (its clients and channel history) starts empty, as the server's store does.
+		foreach (var f in typeof(ExitGames.Client.Photon.Chat.ChatClient).GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)) f.FieldType.GetMethod("Clear").Invoke(f.GetValue(null), null);
+		Server = Boot.Start(firstScene, playerId);
+	}
 
 	public virtual void Dispose() { Boot.Stop(); EngineHost.Reset(); }
 

@@ -33,16 +33,30 @@ public class OverlayTests : BootedTest
 	}
 
 	[Fact]
+	public void ChatShowsTheServersHistoryOnOpenAndReopenThenHidesItsOverlay()
+	{
+		HomeScreenManager home = Home();
+		ChatManager.gotGlobalChatHistory = false;
+		for (int i = 0; i < 2; i++)
+		{
+			Tap("HomeScreenManager", "OpenChatWindow");
+			Assert.True(RunUntil(() => Live<ChatManager>() != null && Live<ChatManager>().sendButton.interactable && !home.loadingWindow.activeSelf), "chat still loading");
+			Assert.Single(Show(), "messageText: Anyone else hear bells on Blackwater Hill?");
+			Tap("ChatManager", "CloseChatPanel");
+		}
+	}
+
+	[Fact]
 	public void ChatKeepsChannelsApartAndAMutedPlayerCannotSend()
 	{
 		Home();
 		Tap("HomeScreenManager", "OpenChatWindow");
 		Assert.True(RunUntil(() => Live<ChatManager>() != null && Live<ChatManager>().sendButton.interactable));
 		ChatManager chat = Live<ChatManager>();
-		Tap("ChatManager", "Season1Tab");
+		Press("tabButton1");
 		Assert.False(chat.globalChatPanel.activeSelf);
 		chat.textInputField.text = "first season talk";
-		Tap("ChatManager", "SendChatMessage");
+		Press("sendButton");
 		Assert.Contains(SD.season1ChatHistory, c => c.message == "first season talk");
 		Assert.DoesNotContain(SD.globalChatHistory, c => c.message == "first season talk");
 		Tap("ChatManager", "CloseChatPanel");
