@@ -32,6 +32,7 @@ public static class Boot
 		Set(rest.GetComponent<RestAPI>(), "backendService", "parse");
 		rest.SetActive(true);
 		Make("ServerData", typeof(ServerData)).SetActive(true);
+		Make("PushBehaviors", typeof(PushBehaviors)).SetActive(true);
 
 		SceneManager.LoadScene(firstScene);
 		EngineHost.RunUntil(() => Application.loadedLevelName == firstScene, 10f);

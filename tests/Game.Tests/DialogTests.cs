@@ -91,7 +91,6 @@ public class DialogTests : BootedTest
 	[Fact]
 	public void BattlePushTellsTheDefenderTheOutcomeOnce()
 	{
-		Open<PushBehaviors>("Push");
 		Func<List<Dictionary<string, object>>> pushes = () => { lock (Server.Store) return Server.Store.TryGetValue("pushNotifications", out var r) ? r.ToList() : new List<Dictionary<string, object>>(); };
 		SD.pvpServerData.pvpOpponentData = new PVPHistoryData { targetObjectId = "p_rowan", attackerWon = true, bragMessage = "" };
 		PushBehaviors.pushPVPMsg = true;

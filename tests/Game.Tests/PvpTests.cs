@@ -127,6 +127,7 @@ public class PvpTests : GameTest
 		var note = Rows("playerNotification", r => Id(r["playerId"]) == "p_tobias").Single();
 		Assert.Equal(Vesper, Id(note["attackerId"]));
 		Assert.False((bool)note["playerWon"]);
+		Assert.True(RunUntil(() => Rows("pushNotifications", r => Id(r["playerId"]) == "p_tobias").Any()), "no push message sent");
 		Assert.True(Values.pvp_historyRefresh);
 	}
 
