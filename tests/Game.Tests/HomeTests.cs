@@ -394,6 +394,16 @@ public class HomeTests : HomeTestBase
 	}
 
 	[Fact]
+	public void DebugHandlersEncodeTheFeaturedCardAndOpenSebsRematch()
+	{
+		HomeScreenManager home = Home();
+		Assert.True(RunUntil(() => home.featuredCardImg.sprite != null), "featured card art not loaded");
+		Tap("HomeScreenManager", "TestTwitter");
+		Tap("HomeScreenManager", "ShowRematchPanelForSeb1");
+		Assert.Contains("messageText: fight TestPlayer1 for 1 blood point?", Show());
+	}
+
+	[Fact]
 	public void TournamentPrizeIsGivenOnReturnAfterTheSupportMessage()
 	{
 		int gold = Me.gold, silver = Me.silver;
