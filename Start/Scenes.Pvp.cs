@@ -26,7 +26,7 @@ public static partial class Scenes
 					O("registationBtn", typeof(Button)), O("userRegisteredText", typeof(Text)), O("claimRewardButton", typeof(Button)) }),
 				O("tourTitleSubHeading", new[]{ O("tourTitleSubHeadingInfo", typeof(Text)) }), O("yourRank", new[]{ O("yourRankText", typeof(Text)) }, typeof(Image), typeof(Button)),
 				O("showButton", new[]{ O("showLabel", typeof(Text)).Says("Show Stronger") }, typeof(Image), typeof(Button)),
-				O("rematchPanel", typeof(Rematch_panel)).Off() }).ToArray(), typeof(Canvas)), TopBar() }},
+				O("rematchPanel", typeof(Rematch_panel)).Off(), Help("Tournament_Canvas") }).ToArray(), typeof(Canvas)), TopBar() }},
 	};
 
 	// A screen's tabs in its activeWindowList order: a button with its label, and a scroll panel over the grids the rows go in.

@@ -12,12 +12,12 @@ public static partial class Scenes
 {
 	static readonly Dictionary<string, Obj[]> Quests = new Dictionary<string, Obj[]>
 	{
-		{"Match3", new[]{ O("Script", typeof(Match3Mode)), BackBtn(), RewardWindow(), PowerUps() }},
+		{"Match3", new[]{ O("Script", typeof(Match3Mode)), BackBtn(), O("Canvas", new[]{ Help("Canvas") }, typeof(Canvas)), RewardWindow(), PowerUps() }},
 		// The memory board: the deck the cards are drawn from (filled on the frame the deal reads it, so it updates first), five turns (seven hearts), the ten cards laid out (their glow rings light for the power-ups).
 		{"mg3d", new[]{ O("cardCollection", typeof(CardCollection)), O("GameBoard", typeof(GameboardController), typeof(MemoryController)).Set("totalTurns", 5).Set("animTime", 0.5f),
 			O("targetMemoryCard", Enumerable.Range(0, 10).Select(i => O("memoryCard" + i, new[]{ O("glow-2", typeof(SpriteRenderer)) }, typeof(SpriteRenderer), typeof(BoxCollider), typeof(CardController)).Set("animationTime", 0.4f).Set("rotateRate", 180).List("imageSprite", 2)).ToArray()),
-			O("turnCounters", Enumerable.Range(0, 7).Select(i => O("heart" + i, typeof(Image))).ToArray()), BackBtn(), RewardWindow(), PowerUps() }},
-		{"Battle", new[]{ O("Script", typeof(BattleMode)), O("AIBtn", typeof(BoxCollider2D), typeof(AIBtnScript)), BackBtn(), RewardWindow() }},
+			O("turnCounters", Enumerable.Range(0, 7).Select(i => O("heart" + i, typeof(Image))).ToArray()), BackBtn(), O("Canvas", new[]{ Help("Canvas") }, typeof(Canvas)), RewardWindow(), PowerUps() }},
+		{"Battle", new[]{ O("Script", typeof(BattleMode)), O("AIBtn", typeof(BoxCollider2D), typeof(AIBtnScript)), BackBtn(), O("Canvas", new[]{ Help("Canvas") }, typeof(Canvas)), RewardWindow() }},
 		// The video popup's play button and the quest popup's buttons are told apart by their tags.
 		{"Quests", new[]{ O("Scripts", typeof(Quests)).Ref("activePopup").Ref("animLockBuildObj"), TopBar(), O("watchEpisodeBtn", typeof(BoxCollider), typeof(WatchEpisode)),
 			O("videoPopupObj", new[]{ O("playButton", typeof(BoxCollider), typeof(btnWobble)).Tag("playBtn"), O("episodeImage", typeof(SpriteRenderer)) }, typeof(VideoPopupObj)),

@@ -30,6 +30,9 @@ public static partial class Scenes
 		public Dictionary<string, object> values = new Dictionary<string, object>();
 		// A value the scene saved in an inspector field of this object's components or its Transform (a turn count, a position).
 		public Obj Set(string field, object value) { values[field] = value; return this; }
+		public string click;
+		// The listener the scene wired to this object's Button: a typed tap ("TYPE.METHOD ARG...").
+		public Obj On(string tap) { click = tap; return this; }
 	}
 
 	static Obj O(string name, params Type[] types) { return new Obj { name = name, types = types }; }
@@ -44,6 +47,8 @@ public static partial class Scenes
 	}
 
 	static Obj BackBtn() { return O("backBtn", typeof(Button), typeof(BackButton)); }
+	// A help button opens its scene's FAQ list over the panel named.
+	static Obj Help(string panel) { return O("helpButton", typeof(Button), typeof(HelpButton)).On("HelpButton.OpenFAQ " + panel); }
 
 	// "levelUp" belongs to the reward window: a scene object where the window is one (Match3, mg3d, Battle), else the prefab's.
 	// Prefab contents the code relies on, put into the Resources placeholder (Find on a placeholder makes a child of the asset).
@@ -57,6 +62,8 @@ public static partial class Scenes
 			O("stars", new[]{ O("star0"), O("star1"), O("star2") }) }, typeof(RewardsPF)).Ref("myCardButton", "myCardButton").Ref("starObjs", "stars/star0", "stars/star1", "stars/star2")},
 		{"Prefabs/StartingPointForCardSpread", O("StartingPointForCardSpread", typeof(CardSpread))},
 		{"Prefabs/Backdrop", O("Backdrop", typeof(LevelUpBackdrop))},
+		// A help question: its answer starts hidden until the question is tapped.
+		{"Prefabs/HomeScreen/Q&APanel", O("Q&APanel", new[]{ O("answerText", typeof(Text)).Off() }, typeof(QAManager)).Ref("answerText", "answerText")},
 		// The card detail: its description text scrolls inside a ScrollRect two levels up.
 		{"Prefabs/DeckBuilder/Card Details Canvas", O("Card Details Canvas", new[]{ O("panel", new[]{ O("descScroll", new[]{ O("descContent", new[]{ O("cardDescription", typeof(Text)) }) }, typeof(ScrollRect)) }) }, typeof(Canvas), typeof(GetCard))
 			.Ref("cardDescription", "panel/descScroll/descContent/cardDescription")},
@@ -68,6 +75,7 @@ public static partial class Scenes
 		root = root ?? go.transform;
 		foreach (Type t in o.types) go.GetComponent(t);
 		if (o.tag != null) go.tag = o.tag;
+		if (o.off) go.SetActive(false);
 		foreach (var list in o.lists) foreach (Type t in o.types) FillList(go.GetComponent(t), list.Key, list.Value, o.listParts[list.Key], new List<Component>());
 		foreach (Obj c in o.children) Stock(go.transform.Find(c.name).gameObject, c, root);
 		foreach (var f in o.refs) foreach (Type t in o.types) Point(go.GetComponent(t), f.Key, f.Value, path => root.Find(path).gameObject);
@@ -136,6 +144,7 @@ public static partial class Scenes
 		if (o.refs.Count > 0) refd.Add(new KeyValuePair<GameObject, Obj>(go, o));
 		foreach (Type t in o.types) parts.Add(go.AddComponent(t));
 		if (o.text != null) go.GetComponent<Text>().text = o.text;
+		if (o.click != null) go.GetComponent<Button>().onClick.AddListener(() => Commands.Execute("tap " + o.click, Console.Out));
 		foreach (var v in o.values) foreach (Component c in o.types.Select(t => go.GetComponent(t)).Concat(new Component[]{ go.transform }))
 		{
 			FieldInfo f = c.GetType().GetField(v.Key); PropertyInfo p = c.GetType().GetProperty(v.Key);

@@ -2796,7 +2796,8 @@ public class HomeScreenManager : MonoBehaviour{
 
 
 
-		// The help button is re-enabled only on failure. On success it stays disabled.
+		// The help button is re-enabled here on failure. On success the FAQ's close re-enables it
+		// through the HelpButton the button carries.
 		helpButton.interactable = true;
         Util.hideLoading(mainPanel.gameObject.GetComponent<Canvas>());
 		

@@ -61,16 +61,26 @@ public class OverlayTests : BootedTest
 	public void HelpShowsTheHomeScreenQuestionsAndTheirAnswers()
 	{
 		Home();
-		Tap("HomeScreenManager", "OpenFAQ");
+		Press("helpButton");
 		Assert.True(RunUntil(() => Live<QAManager>() != null));
 		var qa = Live<FAQManager>().scrollPanel.GetComponentsInChildren<QAManager>().ToList();
 		Assert.Equal(SD.helpPage.homeScreenFAQList.Select(q => q.answer), qa.Select(q => q.answerText.text));
 		Assert.True(qa.Last().isLast);
-		qa[0].answerText.gameObject.SetActive(false);
+		Assert.False(qa[0].answerText.gameObject.activeSelf);
 		Tap("QAManager", "ShowAnswer");
 		Assert.True(qa[0].answerText.gameObject.activeSelf);
 		Tap("FAQManager", "CloseButton");
 		Assert.Null(Live<FAQManager>());
+		Press("helpButton");
+		Assert.True(RunUntil(() => Live<FAQManager>() != null));
+
+		// In a game mode the help pauses it until closed.
+		LoadScene("Battle");
+		Press("helpButton");
+		Assert.True(Live<BattleMode>().isInHelpState());
+		Assert.True(RunUntil(() => Live<FAQManager>() != null));
+		Tap("FAQManager", "CloseButton");
+		Assert.False(Live<BattleMode>().isInHelpState());
 	}
 
 	[Fact]
