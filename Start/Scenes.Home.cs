@@ -11,9 +11,11 @@ public static partial class Scenes
 		{"MainMenu", new[]{ O("Script", typeof(MainMenu)), O("mainPanel", new[]{ O("homeButton", typeof(Button)), O("subPanelButton", typeof(Button)) }), O("subPanel") }},
 		{"ChooseAvatar", new[]{ O("Script", new[]{ O("cardsPanelObject", AvatarCards()) }, typeof(ChooseAvatar)).List("rewardCards", 8, typeof(Image), typeof(Button), typeof(OpenCardDetail)) }},
 		{"TestScreen", new Obj[0]},
-		// The help button carries a HelpButton, whose close of the FAQ enables it again.
+		// The help button carries a HelpButton, whose close of the FAQ enables it again. The bottom buttons in the order the tutorials index them.
 		{"HomeScreen", new[]{ O("Script", typeof(HomeScreenManager), typeof(OpenCardDetail)), O("Canvas", new[]{ NewsFeed(), O("loadingPanel", new[]{ O("loadingProgress", typeof(LoadingText)) }, typeof(Image)),
-			O("InvalidTokenPanel", new[]{ O("restartButton", typeof(Button)) }, typeof(InvalidTokenPanel)).Off(), O("helpButton", typeof(Button), typeof(HelpButton)).On("HomeScreenManager.OpenFAQ") }, typeof(Canvas)), TopBar(), O("SettingsWindow", new[]{ O("notificationToggle", typeof(Toggle)) }, typeof(SettingsWindow)),
+			O("InvalidTokenPanel", new[]{ O("restartButton", typeof(Button)) }, typeof(InvalidTokenPanel)).Off(), O("helpButton", typeof(Button), typeof(HelpButton)).On("HomeScreenManager.OpenFAQ"),
+			O("buttonPanels", new[]{ O("battleButton", typeof(Button)).On("HomeScreenManager.ChangeToScene 8"), O("questButton", typeof(Button)).On("HomeScreenManager.ChangeToScene 5"),
+				O("myCardButton", typeof(Button)).On("HomeScreenManager.ChangeToScene 6"), O("collectButton", typeof(Button)).On("HomeScreenManager.ChangeToScene 9") }) }, typeof(Canvas)), TopBar(), O("SettingsWindow", new[]{ O("notificationToggle", typeof(Toggle)) }, typeof(SettingsWindow)),
 			O("ProfileCanvas", new[]{ O("ProfilePanel", new[]{ O("nameTakenObject", typeof(Text)).Says("that name is taken").Off() }, typeof(ProfilePanel)).List("match3Totals", 7).List("memTotals", 4) }, typeof(Canvas)) }},
 	};
 

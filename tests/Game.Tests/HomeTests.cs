@@ -218,6 +218,17 @@ public class HomeTests : HomeTestBase
 	}
 
 	[Fact]
+	public void HomeTutorialLeavesOnlyTheQuestButtonToPress()
+	{
+		Me.questTutDone = false;
+		Me.pvpTutFirst = false;
+		Home();
+		Assert.Equal(new[] { false, true, false, false }, Live<HomeScreenManager>().buttonPanels.GetComponentsInChildren<Button>().Select(b => b.interactable));
+		Press("questButton");
+		Assert.True(RunUntil(() => Application.loadedLevelName == "EpisodeSelection"));
+	}
+
+	[Fact]
 	public void NewsFeedComesFromThePlayerAndRefreshesAndItsRowsAct()
 	{
 		Home();
