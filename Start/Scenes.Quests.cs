@@ -24,7 +24,7 @@ public static partial class Scenes
 			O("nextQuestBtn", typeof(BoxCollider2D), typeof(NextMission)), O("eventQuests", typeof(Button), typeof(EventQuests)),
 			O("titleArrowLeft", typeof(BoxCollider), typeof(ArrowMover)), O("titleArrowRight", typeof(BoxCollider), typeof(ArrowMover)), O("tutArrowImg", typeof(arrowBounce)).Off(), MsgBox("genericMsgScr") }},
 		// The episode tile template: its unlock countdown sits in a panel that hides when it ends (templates stay in an inactive holder).
-		{"EpisodeSelection", new[]{ O("Script", typeof(GenerateEpisodes)), O("ChatButton", typeof(Button), typeof(ChatButton)), O("eventQuests", typeof(Button), typeof(EventQuests)),
+		{"EpisodeSelection", new[]{ O("Script", typeof(GenerateEpisodes)), TopBar(), O("nextQuestBtn", typeof(BoxCollider2D), typeof(NextMission)), O("ChatButton", typeof(Button), typeof(ChatButton)), O("eventQuests", typeof(Button), typeof(EventQuests)),
 			O("arrow", typeof(arrowBounce)).Off(), O("seasonArrowLeft", typeof(BoxCollider), typeof(arrowBounce)).Set("localPosition", new Vector3(-300f, 0f, 0f)), O("seasonArrowRight", typeof(BoxCollider), typeof(arrowBounce)),
 			MsgBox("tutorialMsgScr"), MsgBox("twoBtnDialog"), O("templates", new[]{ O("episodeButton", new[]{ O("timerPanel", new[]{ O("episodeTimeText", typeof(Text)) }) }, typeof(Image), typeof(Button), typeof(EpisodeValue)),
 				O("seasonReset", new[]{ O("cost", typeof(Text)), O("resetTimerPanel", new[]{ O("resetTimeText", typeof(Text)) }) }, typeof(Image), typeof(Button), typeof(EpisodeValue)).Ref("episodeTimeText", "resetTimeText") }).Off() }},

@@ -97,6 +97,9 @@ public class QuestsTests : GameTest
 		Assert.True(RunUntil(() => Shows("Season Reset Complete.")));
 		Assert.Equal(gold - cost, Me.gold);
 		Assert.Empty(Me.questsDict["q_s1e1_1"].rewardsArray);
+		// Another reset with the gold left short: the gold store offer.
+		Tap("GenerateEpisodes", "resetSeason");
+		Assert.True(RunUntil(() => Live<TopBar_Canvas>().storeMessage.gameObject.activeInHierarchy));
 	}
 
 	[Fact]
@@ -322,6 +325,10 @@ public class QuestsTests : GameTest
 		Assert.True(RunUntil(() => Shows("episodeText: The Arrival")));
 		Assert.Equal("q_s1e1_3", Me.suggestedQuestMapObjectId);
 		Assert.Equal(new[] { 1, 0 }, new[] { Me.seasonIdx, Me.episodeIdx });
+		// From the episode list it loads the map with that quest's popup open.
+		LoadScene("EpisodeSelection");
+		Tap("NextMission", "OnMouseDown");
+		Assert.True(RunUntil(() => Live<PopupObj>() != null && Live<PopupObj>().subLocationData.questMapObjectId == "q_s1e1_3"));
 	}
 
 	[Fact]
