@@ -19,7 +19,7 @@ public static partial class Scenes
 			O("turnCounters", Enumerable.Range(0, 7).Select(i => O("heart" + i, typeof(Image))).ToArray()), BackBtn(), O("Canvas", new[]{ Help("Canvas") }, typeof(Canvas)), RewardWindow(), PowerUps() }},
 		{"Battle", new[]{ O("Script", typeof(BattleMode)), O("AIBtn", typeof(BoxCollider2D), typeof(AIBtnScript)), BackBtn(), O("Canvas", new[]{ Help("Canvas") }, typeof(Canvas)), RewardWindow() }},
 		// The video popup's play button and the quest popup's buttons are told apart by their tags.
-		{"Quests", new[]{ O("Scripts", typeof(Quests)).Ref("activePopup").Ref("animLockBuildObj"), TopBar(), O("watchEpisodeBtn", typeof(BoxCollider), typeof(WatchEpisode)),
+		{"Quests", new[]{ O("Scripts", typeof(Quests)).Ref("activePopup").Ref("animLockBuildObj"), TopBar(), BackBtn(), O("watchEpisodeBtn", typeof(BoxCollider), typeof(WatchEpisode)),
 			O("videoPopupObj", new[]{ O("playButton", typeof(BoxCollider), typeof(btnWobble)).Tag("playBtn"), O("episodeImage", typeof(SpriteRenderer)) }, typeof(VideoPopupObj)),
 			O("nextQuestBtn", typeof(BoxCollider2D), typeof(NextMission)), O("eventQuests", typeof(Button), typeof(EventQuests)),
 			O("titleArrowLeft", typeof(BoxCollider), typeof(ArrowMover)), O("titleArrowRight", typeof(BoxCollider), typeof(ArrowMover)), O("tutArrowImg", typeof(arrowBounce)).Off(), MsgBox("genericMsgScr") }},

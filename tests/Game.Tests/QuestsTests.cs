@@ -73,6 +73,8 @@ public class QuestsTests : GameTest
 		TouchBuilding("q_s2e2_1");
 		Assert.True(Shows("genericMsgScrMessage: Episode will unlock in"));
 		Assert.Null(Live<PopupObj>());
+		Press("backBtn");
+		Assert.True(RunUntil(() => Application.loadedLevelName == "EpisodeSelection"));
 	}
 
 	[Fact]
