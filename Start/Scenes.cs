@@ -30,9 +30,9 @@ public static partial class Scenes
 		public Dictionary<string, object> values = new Dictionary<string, object>();
 		// A value the scene saved in an inspector field of this object's components or its Transform (a turn count, a position).
 		public Obj Set(string field, object value) { values[field] = value; return this; }
-		public List<KeyValuePair<Type, string>> calls = new List<KeyValuePair<Type, string>>();
-		// A prefab's button calls that method of the prefab root's component of that type when clicked (its saved On Click).
-		public Obj Calls(Type type, string method) { calls.Add(new KeyValuePair<Type, string>(type, method)); return this; }
+		public string click;
+		// The call the scene or prefab saved in this object's Button's On Click: a typed tap ("TYPE.METHOD ARG...").
+		public Obj On(string tap) { click = tap; return this; }
 	}
 
 	static Obj O(string name, params Type[] types) { return new Obj { name = name, types = types }; }
@@ -46,17 +46,19 @@ public static partial class Scenes
 			O("timerPanel", new[]{ O("timerText", typeof(Text)) }), O("hourPanel", new[]{ O("hour", typeof(Text)) }) };
 	}
 
-	static Obj ChatTab(int i, string handler) { return O("tabButton" + i, typeof(Button)).Calls(typeof(ChatManager), handler); }
+	static Obj ChatTab(int i, string handler) { return O("tabButton" + i, typeof(Button)).On("ChatManager." + handler); }
 	static Obj ChatPanel(string channel) { return O(channel + "ChatPanel", new[]{ O("InitialMessage", typeof(Text)) }); }
 
 	static Obj BackBtn() { return O("backBtn", typeof(Button), typeof(BackButton)); }
+	// A help button opens its scene's FAQ list over the panel named.
+	static Obj Help(string panel) { return O("helpButton", typeof(Button), typeof(HelpButton)).On("HelpButton.OpenFAQ " + panel); }
 
 	// "levelUp" belongs to the reward window: a scene object where the window is one (Match3, mg3d, Battle), else the prefab's.
 	// Prefab contents the code relies on, put into the Resources placeholder (Find on a placeholder makes a child of the asset).
 	static readonly Dictionary<string, Obj> Prefabs = new Dictionary<string, Obj>
 	{
 		// The chat: a panel per channel, each holding its initial message; the tabs and the send button call the chat's handlers.
-		{"Prefabs/Chat/Chat Panel", O("Chat Panel", new[]{ ChatTab(0, "GlobalTab"), ChatTab(1, "Season1Tab"), ChatTab(2, "Season2Tab"), O("sendButton", typeof(Button)).Calls(typeof(ChatManager), "SendChatMessage"),
+		{"Prefabs/Chat/Chat Panel", O("Chat Panel", new[]{ ChatTab(0, "GlobalTab"), ChatTab(1, "Season1Tab"), ChatTab(2, "Season2Tab"), O("sendButton", typeof(Button)).On("ChatManager.SendChatMessage"),
 			ChatPanel("global"), ChatPanel("season1"), ChatPanel("season2") }, typeof(ChatManager)).List("tabButton", 3).Ref("sendButton", "sendButton")
 			.Ref("globalChatPanel", "globalChatPanel").Ref("season1ChatPanel", "season1ChatPanel").Ref("season2ChatPanel", "season2ChatPanel")
 			.Ref("globalInitialMessage", "globalChatPanel/InitialMessage").Ref("season1InitialMessage", "season1ChatPanel/InitialMessage").Ref("season2InitialMessage", "season2ChatPanel/InitialMessage")},
@@ -70,6 +72,8 @@ public static partial class Scenes
 		// The spread deals copies of its level-up card, which shows its back until it is turned over.
 		{"Prefabs/StartingPointForCardSpread", O("StartingPointForCardSpread", new[]{ O("card", typeof(SpriteRenderer), typeof(LevelUpCard)).Set("sprite", Resources.Load<Sprite>("Sprites/Abilities/backcard")) }, typeof(CardSpread)).Ref("card", "card")},
 		{"Prefabs/Backdrop", O("Backdrop", typeof(LevelUpBackdrop))},
+		// A help question: its answer starts hidden until the question is tapped.
+		{"Prefabs/HomeScreen/Q&APanel", O("Q&APanel", new[]{ O("answerText", typeof(Text)).Off() }, typeof(QAManager)).Ref("answerText", "answerText")},
 		// The card detail: its description text scrolls inside a ScrollRect two levels up.
 		{"Prefabs/DeckBuilder/Card Details Canvas", O("Card Details Canvas", new[]{ O("panel", new[]{ O("descScroll", new[]{ O("descContent", new[]{ O("cardDescription", typeof(Text)) }) }, typeof(ScrollRect)) }) }, typeof(Canvas), typeof(GetCard))
 			.Ref("cardDescription", "panel/descScroll/descContent/cardDescription").Ref("cardInfo")},
@@ -82,7 +86,8 @@ public static partial class Scenes
 		foreach (Type t in o.types) go.GetComponent(t);
 		if (o.tag != null) go.tag = o.tag;
 		SetValues(go, o);
-		foreach (var call in o.calls) Saved(go.GetComponent<Button>().onClick).Add(new KeyValuePair<UnityEngine.Object, string>(root.GetComponent(call.Key), call.Value));
+		OnClick(go, o);
+		if (o.off) go.SetActive(false);
 		foreach (var list in o.lists) foreach (Type t in o.types) FillList(go.GetComponent(t), list.Key, list.Value, o.listParts[list.Key], new List<Component>());
 		foreach (Obj c in o.children) Stock(go.transform.Find(c.name).gameObject, c, root);
 		foreach (var f in o.refs) foreach (Type t in o.types) Point(go.GetComponent(t), f.Key, f.Value, path => root.Find(path).gameObject);
@@ -152,6 +157,7 @@ public static partial class Scenes
 		foreach (Type t in o.types) parts.Add(go.AddComponent(t));
 		if (o.text != null) go.GetComponent<Text>().text = o.text;
 		SetValues(go, o);
+		OnClick(go, o);
 		built.Add(go);
 		foreach (Obj c in o.children) Make(c, go.transform, built, parts);
 		// A list entry declared as a child named FIELD+i (with its own children) is used as that entry.
@@ -168,7 +174,12 @@ public static partial class Scenes
 		}
 	}
 
-	static List<KeyValuePair<UnityEngine.Object, string>> Saved(UnityEngine.Events.UnityEventBase e) { return (List<KeyValuePair<UnityEngine.Object, string>>)typeof(UnityEngine.Events.UnityEventBase).GetField("saved", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(e); }
+	// A saved call stays with the button (and its copies), whatever listeners the code adds or removes.
+	static void OnClick(GameObject go, Obj o)
+	{
+		if (o.click != null) ((List<UnityEngine.Events.UnityAction>)typeof(UnityEngine.Events.UnityEventBase).GetField("saved", BindingFlags.Instance | BindingFlags.NonPublic)
+			.GetValue(go.GetComponent<Button>().onClick)).Add(() => Commands.Execute("tap " + o.click, Console.Out));
+	}
 
 	// A GameObject or component field named like a scene object (topBarCanvas -> "TopBar_Canvas") points at that object (or its component).
 	static void Wire(Component b, List<GameObject> built)

@@ -490,7 +490,7 @@ namespace UnityEngine
             if (v is UnityEventBase e)
             {
                 var copy = (UnityEventBase)Activator.CreateInstance(v.GetType());
-                foreach (var s in e.saved) copy.saved.Add(new KeyValuePair<Object, string>((Object)Remap(s.Key, map), s.Value));
+                copy.saved.AddRange(e.saved);
                 return copy;
             }
             var a = v as Array;

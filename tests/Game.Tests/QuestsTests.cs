@@ -73,6 +73,8 @@ public class QuestsTests : GameTest
 		TouchBuilding("q_s2e2_1");
 		Assert.True(Shows("genericMsgScrMessage: Episode will unlock in"));
 		Assert.Null(Live<PopupObj>());
+		Press("backBtn");
+		Assert.True(RunUntil(() => Application.loadedLevelName == "EpisodeSelection"));
 	}
 
 	[Fact]
@@ -97,6 +99,9 @@ public class QuestsTests : GameTest
 		Assert.True(RunUntil(() => Shows("Season Reset Complete.")));
 		Assert.Equal(gold - cost, Me.gold);
 		Assert.Empty(Me.questsDict["q_s1e1_1"].rewardsArray);
+		// Another reset with the gold left short: the gold store offer.
+		Tap("GenerateEpisodes", "resetSeason");
+		Assert.True(RunUntil(() => Live<TopBar_Canvas>().storeMessage.gameObject.activeInHierarchy));
 	}
 
 	[Fact]
@@ -318,6 +323,10 @@ public class QuestsTests : GameTest
 		Assert.True(RunUntil(() => Shows("episodeText: The Arrival")));
 		Assert.Equal("q_s1e1_3", Me.suggestedQuestMapObjectId);
 		Assert.Equal(new[] { 1, 0 }, new[] { Me.seasonIdx, Me.episodeIdx });
+		// From the episode list it loads the map with that quest's popup open.
+		LoadScene("EpisodeSelection");
+		Tap("NextMission", "OnMouseDown");
+		Assert.True(RunUntil(() => Live<PopupObj>() != null && Live<PopupObj>().subLocationData.questMapObjectId == "q_s1e1_3"));
 	}
 
 	[Fact]
