@@ -64,6 +64,9 @@ public static partial class Scenes
 			O("episodeTimeLockText", typeof(TextMesh)) }, typeof(SpriteRenderer), typeof(BoxCollider), typeof(BuildingObj)).Ref("popUp").Ref("episodeTimeLockText", "episodeTimeLockText")},
 		{"Prefabs/Quests/popupBG", O("popupBG", new[]{ O("playButton", typeof(BoxCollider), typeof(btnWobble)).Tag("playBtn"), O("arrowLeft", typeof(BoxCollider), typeof(ArrowMover)).Tag("arrowLeft"),
 			O("arrowRight", typeof(BoxCollider), typeof(ArrowMover)).Tag("arrowRight"), O("heading", typeof(TextMesh), typeof(TextMeshWrap)) }, typeof(BoxCollider), typeof(PopupObj))},
+		// A battle card: touched by its collider.
+		{"Prefabs/cardObj", O("cardObj", typeof(BoxCollider), typeof(CardObj))},
+		{"Prefabs/artifactCardObj", O("artifactCardObj", typeof(BoxCollider), typeof(CardObj))},
 		// A power-up button: description, icon, count (read by child index).
 		{"Prefabs/PowerUps/PowerUpButton", O("PowerUpButton", new[]{ O("desc", typeof(Text)), O("icon", typeof(Image)), O("amount", typeof(Text)) }, typeof(Image), typeof(Button))},
 		{"Prefabs/PowerUps/PowerUpDivider", O("PowerUpDivider", new[]{ O("label", typeof(Text)) })},

@@ -45,6 +45,7 @@ public class BattleMode : MonoBehaviour {
 	Dictionary<CardObj, int> poison = new Dictionary<CardObj, int> ();
 	int prevState;
 	float turnTimer;
+	CardObj chosen;	// the own card touched, which acts on the next target touched
 
 	string tutorialText1 = "this is a card battle. your avatar stands at the back, guarded by the cards in front of it. defeat the enemy avatar to win";
 	string tutorialText2 = "hold a card to see its stats";
@@ -67,6 +68,8 @@ public class BattleMode : MonoBehaviour {
 		}
 		if (gameState == s_resolving) {
 			EndAction ();
+		} else if (gameState == s_playerTurn && Util.handleTouch ()) {
+			Touched ();
 		} else if (turnTimer > 0) {
 			turnTimer -= Time.deltaTime;
 		} else if (gameState == s_enemyTurn) {
@@ -180,6 +183,7 @@ public class BattleMode : MonoBehaviour {
 		card.userCard = side == me;
 		card.idx = idx;
 		card.isBossCard = idx < 0;
+		card.name = (side == me ? "my" : "enemy") + (idx < 0 ? "Boss" : "Card" + idx);
 		card.transform.position = CardPosition (side, idx);
 		card.init (data);
 		return card;
@@ -267,6 +271,18 @@ public class BattleMode : MonoBehaviour {
 		}
 		EndTutorial ();
 		Act (me, card, target);
+	}
+
+	// The player's move by touch, read as Quests.Update reads touches: an own card, then its target.
+	void Touched () {
+		RaycastHit hit;
+		CardObj card = Util.checkForHit (out hit, 40) ? hit.transform.GetComponent<CardObj> () : null;
+		if (card != null && card.userCard) {
+			chosen = card;
+		} else if (card != null && chosen != null) {
+			Attack (chosen.idx, card.idx);
+			chosen = null;
+		}
 	}
 
 	void EndTutorial () {
@@ -423,6 +439,7 @@ public class BattleMode : MonoBehaviour {
 				}
 				for (int i = 0; i < side.field.Count; i++) {
 					side.field [i].idx = i;
+					side.field [i].name = (side == me ? "myCard" : "enemyCard") + i;
 					side.field [i].moveToPosition (CardPosition (side, i));
 				}
 			}

@@ -209,12 +209,13 @@ public class QuestsTests : GameTest
 		Reach("q_s1e1_1", "q_s1e1_2");
 		Play(1, 0, "q_s1e1_3");
 		Assert.True(RunUntil(() => Application.loadedLevelName == "Battle" && Live<BattleMode>() != null && Live<BattleMode>().gameState == Live<BattleMode>().s_playerTurn, 30f));
-		// The enemy at one health point a card: the avatar strikes the first guard, auto-play ends it.
+		// The enemy at one health point a card: the avatar, touched, strikes the first guard, touched; auto-play ends it.
 		Boss("enemy").health = 1;
 		var guards = (List<CardObj>)Field(Field(Live<BattleMode>(), "enemy"), "field");
 		foreach (CardObj c in guards) c.health = 1;
 		CardObj guard = guards[0];
-		Tap("BattleMode", "Attack", "-1", "0");
+		Touch("myBoss");
+		Touch("enemyCard0");
 		Assert.True(RunUntil(() => guard == null || guard.healthDeath, 5f));
 		Tap("BattleMode", "handleAIButton");
 		Assert.True(RunUntil(RewardShown, 60f));
