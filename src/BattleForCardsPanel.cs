@@ -160,7 +160,7 @@ public class BattleForCardsPanel : MonoBehaviour {
 
     }
 
-    public void LoadBattle(ChosenVictimInfo victim)
+    public static void LoadBattle(ChosenVictimInfo victim)
     {
         // Battle points are checked again because they may have changed since ValidateBattle.
         if (ServerData.Instance.my_player.bloodPoints_current >= Values.bp_pvpCost)

@@ -97,10 +97,11 @@ public class CardCollectionsManager : MonoBehaviour
 			}
 		}
 
-		// Setting the state before acting means the next frame does not repeat the history
-		// creation or the battle load.
+		// Setting the state before acting means the next frame does not repeat the blood point,
+		// the shield, the history creation or the battle load (the steal panel is gone by now).
 		if (ServerData.Instance.pvpServerData.currentPVPState == ServerData.Instance.pvpServerData.pvp_newHistory) {
 			ServerData.Instance.pvpServerData.currentPVPState = ServerData.Instance.pvpServerData.pvp_pause;
+			BattleForCardsPanel.LoadBattle (ServerData.Instance.my_player.chosenVictim);
 			ServerData.Instance.pvpServerData.CreateNewPVPHistory ();
 		} else if (ServerData.Instance.pvpServerData.currentPVPState == ServerData.Instance.pvpServerData.pvp_begin) {
 			ServerData.Instance.pvpServerData.currentPVPState = 4;

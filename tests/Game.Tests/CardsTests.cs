@@ -313,6 +313,10 @@ public class CardsTests : GameTest
 		Assert.Equal("card_ability3", Player.chosenVictim.chosenCardMetaID);
 		Find<BattleForCardsPanel>().ValidateBattle(Player.chosenVictim);
 		Assert.True(RunUntil(() => Application.loadedLevelName == "Battle", 20));
+		// One blood point spent (of five, refilled since the seed's four), the victim shielded.
+		Assert.Equal(4, Player.bloodPoints_current);
+		Assert.True(Saved("player", "p_rowan", r => N(r["bloodPointsCurrent"]) == 4));
+		Assert.True(Saved("player", victim, r => r.ContainsKey("ShieldedUntil")));
 		Assert.Equal(victim, ServerData.Instance.pvpServerData.pvpOpponentData.targetObjectId);
 		lock (Server.Store) Assert.Contains(Server.Store["PVPHistory"], r => Ptr(r["enemyId"]) == victim && Ptr(r["userId"]) == "p_rowan");
 	}
