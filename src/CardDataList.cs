@@ -56,7 +56,9 @@ public class CardDataList : IEnumerable
 	
 	public CardData getCard(int i)
 	{
-
+		foreach (CardData c in Cards.Values)
+			if (i-- == 0)
+				return c;
 		return null;
 	}
 	

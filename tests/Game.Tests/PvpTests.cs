@@ -387,6 +387,13 @@ public class PvpTests : GameTest
 		Me.username = "someone else";
 		Tap("Test", "loadPlayerAndCards_Cloud");
 		Assert.True(RunUntil(() => Me.username == "Vesper" && Me.myDeck.Cards.Count == 6), "player not loaded");
+		// Cards are browsed and deleted from the inventory: two deck cards put there, shown in turn, the first deleted.
+		foreach (string id in new[] { "pc_vesper_5", "pc_vesper_6" }) Me.myCards.addCard(Me.myDeck.Cards[id]);
+		Tap("Test", "showNextPlayerCard");
+		Tap("Test", "showNextPlayerCard");
+		Tap("Test", "deleteCard");
+		Assert.True(RunUntil(() => Rows("playerCards", r => (string)r["objectId"] == "pc_vesper_5").Count == 0), "card not deleted");
+		Assert.Single(Rows("playerCards", r => (string)r["objectId"] == "pc_vesper_6"));
 		Tap("Test", "createTestObject");
 		Assert.True(RunUntil(() => Rows("TestObject").Any()), "test object not saved");
 		Assert.Equal("barunity", Rows("TestObject").Single()["foo"]);
