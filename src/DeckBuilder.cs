@@ -252,7 +252,7 @@ public class DeckBuilder : MonoBehaviour {
 		return null;
 	}
 
-	void UpdateInventoryText () {
+	public void UpdateInventoryText () {
 		inventoryText.text = player.GetCardTotal() + "/" + player.inventorySlot;
 	}
 

@@ -777,6 +777,7 @@ public class GetCard : MonoBehaviour {
 					}
 
 					Destroy(cardMover.gameObject);
+					deckBuilder.UpdateInventoryText();
 				}
 			}else if(Application.loadedLevelName == Values.scenes[Values.scn_cardCollection] && cardInfo){
 				cardInfo.SetAlpha(0.3f);

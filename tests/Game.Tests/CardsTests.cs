@@ -133,6 +133,7 @@ public class CardsTests : GameTest
 		Tap("GetCard", "SellACard", "50");
 		Assert.True(RunUntil(() => Row("playerCards", "pc_rowan_6") == null));
 		Assert.True(Saved("player", "p_rowan", r => N(r["silver"]) == 3050));
+		Assert.Contains("inventoryText: 6/55", Show());
 	}
 
 	[Fact]
