@@ -170,8 +170,8 @@ public class Store_Canvas : MonoBehaviour
                 go.GetComponentInChildren<Image>().overrideSprite = PowerUpSprite(false, _powerUpType, true);
                 go.transform.SetParent(memoryPowerUpPanel[rewardScreenType].transform);
                 go.transform.localScale = Vector3.one;
-                _powerUpType++;
             }
+            _powerUpType++;
         }
         _powerUpType = 0;
         foreach (int _type in memElite)
@@ -186,8 +186,8 @@ public class Store_Canvas : MonoBehaviour
                 go.GetComponentInChildren<Image>().overrideSprite = PowerUpSprite(true, _powerUpType, true);
                 go.transform.SetParent(memoryPowerUpPanel[rewardScreenType].transform);
                 go.transform.localScale = Vector3.one;
-                _powerUpType++;
             }
+            _powerUpType++;
         }
 
         _powerUpType = 0;
@@ -203,8 +203,8 @@ public class Store_Canvas : MonoBehaviour
                 go.GetComponentInChildren<Image>().overrideSprite = PowerUpSprite(false, _powerUpType, false);
                 go.transform.SetParent(match3PowerUpPanel[rewardScreenType].transform);
                 go.transform.localScale = Vector3.one;
-                _powerUpType++;
             }
+            _powerUpType++;
         }
         _powerUpType = 0;
         foreach (int _type in m3Elite)
@@ -219,8 +219,8 @@ public class Store_Canvas : MonoBehaviour
                 go.GetComponentInChildren<Image>().overrideSprite = PowerUpSprite(true, _powerUpType, false);
                 go.transform.SetParent(match3PowerUpPanel[rewardScreenType].transform);
                 go.transform.localScale = Vector3.one;
-                _powerUpType++;
             }
+            _powerUpType++;
         }
     }
     private IEnumerator InitCardPackRewards()

@@ -86,6 +86,16 @@ public class StoreTests : BootedTest
 		Assert.Equal(500, Me.silver);
 		Assert.True(RunUntil(() => MyCardMetaIds().Count == cards + 8));
 		Assert.True(Saved("player", Me.playerObjectId, r => N(r, "gold") == 40 && N(r, "silver") == 500 && N(r, "locks") == locks + 1));
+
+		// Packs claimed and bought until one gives the second memory power-up: it is named after its own place in the list.
+		Me.silver = 100000;
+		for (int i = 0; i < 30 && Store_Canvas.memCommon[1] == 0; i++)
+		{
+			Tap("Store_Canvas", "OnButtonPressClaim");
+			Tap("Store_Canvas", "OnButtonPressClaim");
+			Buy(0, 2);
+		}
+		Assert.True(RunUntil(() => Show().Contains("amount: " + Values.memoryCommonPowerUp[1] + " 1")));
 	}
 
 	[Fact]
