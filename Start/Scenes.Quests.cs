@@ -66,6 +66,9 @@ public static partial class Scenes
 			O("arrowRight", typeof(BoxCollider), typeof(ArrowMover)).Tag("arrowRight"), O("heading", typeof(TextMesh), typeof(TextMeshWrap)) }, typeof(BoxCollider), typeof(PopupObj))},
 		// A match-3 tile: touched through its collider.
 		{"Prefabs/Match3/symbolItem", O("symbolItem", typeof(SpriteRenderer), typeof(BoxCollider), typeof(ItemScript))},
+		// A battle card: touched by its collider.
+		{"Prefabs/cardObj", O("cardObj", typeof(BoxCollider), typeof(CardObj))},
+		{"Prefabs/artifactCardObj", O("artifactCardObj", typeof(BoxCollider), typeof(CardObj))},
 		// A power-up button: description, icon, count (read by child index).
 		{"Prefabs/PowerUps/PowerUpButton", O("PowerUpButton", new[]{ O("desc", typeof(Text)), O("icon", typeof(Image)), O("amount", typeof(Text)) }, typeof(Image), typeof(Button))},
 		{"Prefabs/PowerUps/PowerUpDivider", O("PowerUpDivider", new[]{ O("label", typeof(Text)) })},
