@@ -119,7 +119,7 @@ public static partial class Scenes
 		foreach (Component c in parts) Wire(c, built);
 		foreach (var r in refd) foreach (var f in r.Value.refs) foreach (Type t in r.Value.types) Point(r.Key.GetComponent(t), f.Key, f.Value, n => built.Find(x => x.name == n));
 		refd.Clear();
-		foreach (GameObject go in roots) go.SetActive(true);
+		for (int i = 0; i < roots.Count; i++) roots[i].SetActive(!objs[i].off);
 	}
 
 	static readonly List<KeyValuePair<GameObject, Obj>> refd = new List<KeyValuePair<GameObject, Obj>>();
