@@ -11,6 +11,7 @@ namespace UnityEngine
     public class WWW : CustomYieldInstruction, IDisposable
     {
         static readonly HttpClient http = new HttpClient();
+        static Task last = Task.CompletedTask;
         volatile bool done;
         byte[] data;
         string err;
@@ -28,9 +29,10 @@ namespace UnityEngine
             });
         }
 
+        // Requests leave one at a time, in the order they are made, so the last save made is the one kept.
         void Send(Func<HttpRequestMessage> request)
         {
-            Task.Run(async () =>
+            last = last.ContinueWith(async _ =>
             {
                 try
                 {
@@ -42,7 +44,7 @@ namespace UnityEngine
                 }
                 catch (Exception e) { err = e.Message; }
                 done = true;
-            });
+            }, TaskScheduler.Default).Unwrap();
         }
 
         public bool isDone { get { return done; } }

@@ -140,8 +140,6 @@ public class PlayerDataTests : BootedTest
 		EngineHost.FastForward(300);
 		EngineHost.Step();
 		Assert.InRange(Me.RemainingTimeOnBP(), Values.bpTimer - 301, Values.bpTimer - 299);
-		// Each save is a request of its own: the first has to land before the next, or they may arrive out of order.
-		Assert.True(Saved("player", Me.playerObjectId, r => N(r, "bloodPointsCurrent") == Me.bloodPoints_max - 1));
 		Me.SubtractBP(99);
 		Assert.Equal(0, Me.bloodPoints_current);
 		Assert.True(Saved("player", Me.playerObjectId, r => N(r, "bloodPointsCurrent") == 0));

@@ -115,6 +115,21 @@ public class StoreTests : BootedTest
 	}
 
 	[Fact]
+	public void EachPurchaseLeavesTheServerWithWhatTheGameShows()
+	{
+		(Me.gold, Me.silver) = (150, 3000);
+		OpenStore();
+		for (int i = 0; i < 10; i++)
+		{
+			Buy(3, 2); // the power-up bundle saves the player twice: its power-ups, then its price
+			Assert.True(Saved("player", Me.playerObjectId, r => N(r, "silver") == Me.silver && N(r, "gold") == Me.gold), "silver " + Me.silver);
+			Tap("Store_Canvas", "OnButtonPressClaim");
+			Buy(3, 1); // so do locks: their price, then the locks
+			Assert.True(Saved("player", Me.playerObjectId, r => N(r, "gold") == Me.gold && N(r, "locks") == Me.locks), "locks " + Me.locks);
+		}
+	}
+
+	[Fact]
 	public void RealMoneyPurchaseReachesBillingAndIsReportedAsNotMade()
 	{
 		OpenStore();
