@@ -237,6 +237,7 @@ public class CardsTests : GameTest
 		Assert.True(Saved("playerCards", "pc_rowan_5", r => N(r["level"]) == 5 && N(r["attack"]) == 8 + 1 + 1 && N(r["defense"]) == 18 + 2 + 2));
 		Assert.True(RunUntil(() => Row("playerCards", "pc_rowan_7") == null && Row("playerCards", "pc_rowan_2") == null));
 		Assert.True(RunUntil(() => Show().Contains("SelectACardText: <color=red>SACRIFICED</color>")));
+		Assert.Contains(Show(), l => l.StartsWith("hour: 00:09:")); // the enhancement runs for Values.enhanceTimer (10 minutes)
 	}
 
 	[Fact]

@@ -102,16 +102,16 @@ public class StoreTests : BootedTest
 		Tap("Store_Canvas", "OnButtonPressClaim");
 
 		Me.bloodPoints_current = 1;
-		Buy(3, 3);
-		Assert.Contains("descText: would you like to spend 10 gold to refill your <color=#C32D06> blood points </color>", Show());
+		Buy(3, 3); // the refills cost the 5 gold their tiles say
+		Assert.Contains("descText: would you like to spend 5 gold to refill your <color=#C32D06> blood points </color>", Show());
 		Tap("PurchaseMessage", "OnButtonYes");
-		Assert.Equal((25, Me.bloodPoints_max), (Me.gold, Me.bloodPoints_current));
+		Assert.Equal((30, Me.bloodPoints_max), (Me.gold, Me.bloodPoints_current));
 		Me.energy_current = 2;
 		Buy(3, 4);
 		Tap("PurchaseMessage", "OnButtonYes");
-		Assert.Equal((15, Me.energy_max), (Me.gold, Me.energy_current));
-		Assert.Contains("goldText: 15", Show());
-		Assert.True(Saved("player", Me.playerObjectId, r => N(r, "gold") == 15 && N(r, "locks") == locks + 3 && N(r, "energyCurrent") == Me.energy_max));
+		Assert.Equal((25, Me.energy_max), (Me.gold, Me.energy_current));
+		Assert.Contains("goldText: 25", Show());
+		Assert.True(Saved("player", Me.playerObjectId, r => N(r, "gold") == 25 && N(r, "locks") == locks + 3 && N(r, "energyCurrent") == Me.energy_max));
 	}
 
 	[Fact]
@@ -138,6 +138,9 @@ public class StoreTests : BootedTest
 		Assert.Equal((50, false), (Me.gold, Me.paidUser));
 		Assert.True(RunUntil(() => History("gold_100").Any()));
 		Assert.Equal(new object[] { false }, History("gold_100").Select(r => r["saleSuccess"]));
+		Buy(2, 2); // Silver Exchange: a real-money pack too
+		Assert.Contains("saleText: $1.49 USD", Show());
+		Assert.True(RunUntil(() => History("silver_1500").Any()) && Me.silver == 1000);
 
 		Billing.Store.Paid = true;
 		Buy(2, 1); // 1000 silver for $0.99
@@ -192,11 +195,11 @@ public class StoreTests : BootedTest
 		Buy(3, 3); // blood points already full
 		Assert.Contains("messageText: Your blood points are already full", Show());
 		Me.energy_current = 0;
-		Me.gold = 5;
+		Me.gold = 4;
 		Buy(3, 4);
-		Tap("PurchaseMessage", "OnButtonYes"); // refill costs 10 gold
+		Tap("PurchaseMessage", "OnButtonYes"); // refill costs 5 gold
 		Assert.Contains("text: you need more", Show());
-		Assert.Equal((5, 0), (Me.gold, Me.energy_current));
+		Assert.Equal((4, 0), (Me.gold, Me.energy_current));
 		Assert.Empty(History(null));
 	}
 
