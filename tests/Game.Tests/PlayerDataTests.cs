@@ -150,6 +150,20 @@ public class PlayerDataTests : BootedTest
 	}
 
 	[Fact]
+	public void EverySeedPlayerLoadsWithEnergyAndBloodPointMaxima()
+	{
+		List<string> ids;
+		lock (Server.Store) ids = Server.Store["player"].Select(r => (string)r["objectId"]).ToList();
+		foreach (string id in ids)
+		{
+			var p = new PlayerData();
+			SD.Cloud_loadPlayerData(id, "", "", p);
+			Assert.True(RunUntil(() => p.playerObjectId == id));
+			Assert.Equal((id, 10, 5), (id, p.energy_max, p.bloodPoints_max));
+		}
+	}
+
+	[Fact]
 	public void QuestAndCollectionRecordsAreCreatedOnceThenUpdated()
 	{
 		Me.saveOrCreatePlayerQuestDataOnStart("quest_x");
