@@ -43,7 +43,7 @@ namespace GameServer
                 { "energyCurrent", 10L }, { "energyMax", 10L }, { "bloodPointsCurrent", 5L }, { "bloodPointsMax", 5L }, { "locks", 2L },
                 { "DeckPower", 0L }, { "canPVP", true }, { "isNPC", false }, { "mainTutProgress", 1L }, { "inventorySlot", 55L },
                 { "AB_test", Random.Shared.Next(2) == 0 ? "P" : "Q" },
-                { "m3CommonPU", new List<object> { 2L, 2L, 2L, 2L } }, { "m3ElitePU", new List<object> { 1L, 1L, 1L } },
+                { "m3CommonPU", new List<object> { 2L, 2L, 2L, 2L } }, { "m3ElitePU", new List<object> { 1L, 1L } },
                 { "memCommonPU", new List<object> { 2L, 2L } }, { "memElitePU", new List<object> { 1L, 1L } }
             });
             var pool = s.Rows("cards").Where(c => Flag(Get(c, "isActive")) && !Flag(Get(c, "isStartingCharacter"))

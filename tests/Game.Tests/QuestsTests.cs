@@ -182,6 +182,9 @@ public class QuestsTests : GameTest
 	{
 		Play(1, 0, "q_s1e1_1");
 		Assert.True(RunUntil(() => Live<Match3Mode>() != null && Shows("boardText:")));
+		Tap("PowerUpMenu", "OpenPowerUp"); // the menu shows each count: two elite kinds, four common
+		Assert.Equal(new[] { "x0", "x1", "x1", "x0", "x2", "x0" }, Show().Where(l => l.StartsWith("amount: ")).Take(6).Select(l => l.Substring(8)));
+		Tap("PowerUpMenu", "OpenPowerUp");
 		// Rowan holds one damage, one shuffle and two bombs.
 		Tap("Match3Mode", "UseDamagePowerUp");
 		Idle(() => false);
