@@ -80,7 +80,7 @@ namespace GameServer
             };
         }
 
-        /// <summary>Enters the player when the tournament is running, not full, and the player can pay the fees (the client deducts them).</summary>
+        /// <summary>Enters the player when the tournament is running, not full, and the player can pay the fees, which are charged.</summary>
         public static object tmt_RegisterForTournament(Server s, Dictionary<string, object> p)
         {
             string me = Text(Get(p, "user_id"));
@@ -95,6 +95,9 @@ namespace GameServer
                 : Num(Get(player, "gold")) < Num(Get(tour, "goldFee")) || Num(Get(player, "silver")) < Num(Get(tour, "silverFee"))
                     ? "You do not have enough to pay the entry fee." : null;
             if (error == null) {
+                player["gold"] = Num(Get(player, "gold")) - Num(Get(tour, "goldFee"));
+                player["silver"] = Num(Get(player, "silver")) - Num(Get(tour, "silverFee"));
+                player["updatedAt"] = Server.Now();
                 s.Insert("tournaments_users", NewEntry(tourId, me, Text(Get(p, "username")), 0, 0));
             }
             return new Dictionary<string, object> {

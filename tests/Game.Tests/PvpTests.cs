@@ -230,6 +230,7 @@ public class PvpTests : GameTest
 
 		Register();
 		Assert.Equal(90, Me.gold);
+		Assert.Equal(90L, Convert.ToInt64(Rows("player", r => (string)r["objectId"] == Vesper).Single()["gold"]));
 		var entry = Rows("tournaments_users", r => Id(r["playerId"]) == Vesper).Single();
 		Assert.Equal(2L, Convert.ToInt64(entry["tourId"]));
 		Assert.NotNull(Tour.tourUserMeta);
