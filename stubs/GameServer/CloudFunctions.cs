@@ -51,7 +51,27 @@ namespace GameServer
         {
             string where = Text(Get(p, "whereClauses"));
             var clauses = where == string.Empty ? null : (Dictionary<string, object>)Server.Parse(where);
-            return s.Query(Text(Get(p, "className")), clauses).Select(Copy).ToList();
+            var rows = s.Query(Text(Get(p, "className")), clauses).Select(Copy).ToList();
+            if (Text(Get(p, "className")) == "wheelOfFortune") {
+                rows.ForEach(r => DrawRounds((Dictionary<string, object>)r));
+            }
+            return rows;
+        }
+
+        /// <summary>
+        /// A wheel's three rounds, drawn at each load: maxCards - 1 cards from the row's pools and the chosen card
+        /// ("player"). The first is the winner: the chosen card with the round's winChances percent, else a drawn card.
+        /// </summary>
+        static void DrawRounds(Dictionary<string, object> wheel)
+        {
+            var pool = new[] { "common", "uncommon", "rare" }.SelectMany(k => List(Get(wheel, k))).Distinct().ToList();
+            var chances = List(Get(wheel, "winChances"));
+            string[] rounds = { "firstRound", "secondRound", "thirdRound" };
+            for (int i = 0; i < rounds.Length; i++) {
+                var cards = pool.OrderBy(c => Random.Shared.Next()).Take((int)Num(Get(wheel, "maxCards")) - 1).ToList();
+                cards.Insert(Random.Shared.Next(100) < Num(chances[i]) ? 0 : Random.Shared.Next(1, cards.Count + 1), "player");
+                wheel[rounds[i]] = cards;
+            }
         }
 
         public static object createAsync(Server s, Dictionary<string, object> p)

@@ -338,6 +338,22 @@ public class PvpTests : GameTest
 	}
 
 	[Fact]
+	public void EachWheelLoadDrawsItsWinnerWithABetterChanceAtAHigherStake()
+	{
+		var wins = new int[3];
+		for (int i = 0; i < 60; i++)
+		{
+			ServerData.Instance.LoadWheelOfFortuneData(10); // rounds win the chosen card 25, 50 and 75 times in 100
+			Assert.True(RunUntil(() => Me.wheelDataLoaded));
+			var rounds = new[] { Me.wheelGameData.firstRound, Me.wheelGameData.secondRound, Me.wheelGameData.thirdRound };
+			for (int k = 0; k < 3; k++) wins[k] += rounds[k][0] == "player" ? 1 : 0;
+			Assert.All(rounds, r => Assert.Contains("player", r));
+		}
+		Assert.InRange(wins[0], 1, 59);
+		Assert.InRange(wins[2], wins[0] + 1, 59);
+	}
+
+	[Fact]
 	public void ASpinCostsMoreForALegendaryCardAndIsRefusedWhenGoldIsShort()
 	{
 		Me.spinnerTutDone = true;
