@@ -58,6 +58,8 @@ public class ServerData : MonoBehaviour
 	public bool foundPlayerToSteal;
 	public bool gotDailyRewardCard;
 	public CardMeta dailyCard;
+	// The player row of V.Ives, the PvP tutorial's scripted attacker.
+	List<RestObject> vIves = new List<RestObject> ();
 
 	#region chat
 	public ChatClient chatClient;
@@ -150,6 +152,7 @@ public class ServerData : MonoBehaviour
 		yield return StartCoroutine (Find ("locations", locations));
 		yield return StartCoroutine (Find ("sub_locations", subLocations));
 		yield return StartCoroutine (Find ("QuestMap", quests));
+		yield return StartCoroutine (Find ("player", vIves, new Dictionary<string, object> { { "objectId", Values.vIvesPlayerID } }));
 		metaDataLoadingTime = runningTime - start;
 		start = runningTime;
 		LoadCards (cards);
@@ -851,12 +854,11 @@ public class ServerData : MonoBehaviour
 	/// </summary>
 	public void FakeAttacker ()
 	{
-		CardMeta avatar = cardsMetaCharsList [0];
 		PVPHistoryData attack = new PVPHistoryData ();
 		attack.attackerObjectId = Values.vIvesPlayerID;
 		attack.attackerName = "V.Ives";
-		attack.attackerMetaId = avatar.objectID;
-		attack.attackerPlayerCardId = string.Empty;
+		attack.attackerMetaId = vIves [0].Get<RestObject> ("avatarCardMetaId").ObjectId;
+		attack.attackerPlayerCardId = vIves [0].Get<RestObject> ("avatarCardId").ObjectId;
 		attack.targetObjectId = my_player.playerObjectId;
 		attack.targetName = my_player.username;
 		attack.targetMetaId = my_player.avatarCardMetaID;

@@ -195,6 +195,7 @@ public class PvpTests : GameTest
 		LoadScene("PVPMenu");
 		Assert.True(RunUntil(() => Live<Recent_cardUI>() != null), "scripted attacker not listed");
 		Assert.True(Shows("you were attacked by <color=#C12B05ff>V.Ives</color>") && Shows("select REMATCH to get revenge"));
+		Assert.Equal(("card_hero3", "pc_W1KTCgtW6N_1"), (Pvp.pvpHistoryData[0].attackerMetaId, Pvp.pvpHistoryData[0].attackerPlayerCardId)); // her seed avatar
 		Assert.Equal(1, Me.bloodPoints_current);
 		Assert.All(Live<PVPMain_Canvas>().UIButtons, b => Assert.False(b.interactable));
 		Assert.Empty(Under<PVP_cardUI>("PVPMain_Canvas"));
