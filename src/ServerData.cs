@@ -1069,12 +1069,12 @@ public class ServerData : MonoBehaviour
 	/// </summary>
 	public void LoadLeaderboards_Daily ()
 	{
+		my_player.leaderboard_DailyMeta.Clear ();
 		RestAPI.CallFunctionAsync ("getDailyLeaderboard", PlayerParameters (), (success, jsonData, error) => {
 			if (!success) {
 				CallFailed (error);
 				return;
 			}
-			my_player.leaderboard_DailyMeta.Clear ();
 			foreach (object o in Json.Deserialize (jsonData) as List<object>) {
 				RestObject row = new RestObject (o as Dictionary<string, object>);
 				leaderboardMeta entry = new leaderboardMeta ();

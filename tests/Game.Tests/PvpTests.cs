@@ -396,6 +396,10 @@ public class PvpTests : GameTest
 		var rows = Under<leaderboard_PlayerPanel>("Script").Select(p => p.rankText.text + " " + p.playerNameText.text + " " + p.winsText.text).ToList();
 		Assert.Equal("1 Greta 2", rows[0]);
 		Assert.Contains(rows, r => r.EndsWith(" Rowan 1"));
+		Insert("PVPHistory", new Dictionary<string, object> { { "objectId", "win_elsie" }, { "userId", Ptr("player", "p_elsie") },
+			{ "userWon", true }, { "isComplete", true }, { "timeCompleted", Date(DateTime.UtcNow) } });
+		LoadScene("LeaderBoards"); // a second visit asks again
+		Assert.True(RunUntil(() => Shows("playerNameText: Elsie")), "new win not listed");
 	}
 
 	[Fact]
