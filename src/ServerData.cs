@@ -573,7 +573,7 @@ public class ServerData : MonoBehaviour
 	{
 		PlayerPrefs.DeleteKey (playerIdKey);
 		my_player = new PlayerData ();
-		allStartupDataLoaded = false;
+		allStartupDataLoaded = friendListLoaded = noFriendListFound = store.storeLoaded = tourServerData.doneLoadingTournament = false;
 		StartCoroutine (LoadPlayerStartup ());
 		Util.loadScene (Values.scenes [Values.scn_chooseAvatar]);
 	}

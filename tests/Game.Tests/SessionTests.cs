@@ -14,8 +14,10 @@ public class SessionTests : GameTest
 		lock (Server.Store) Server.Store["player"].RemoveAll(r => (string)r["objectId"] == "p_rowan");
 		Tap("HomeScreenManager", "RefreshDailyNews");
 		Assert.True(RunUntil(() => GameObject.Find("restartButton") != null));
-		Press("restartButton");
-		Assert.True(RunUntil(() => Application.loadedLevelName == "ChooseAvatar" && ServerData.Instance.allStartupDataLoaded, 30f));
+		Commands.Press("restartButton");
+		Assert.True(RunUntil(() => ServerData.Instance.allStartupDataLoaded, 30f));
+		Assert.Null(ServerData.Instance.tourServerData.tourUserMeta); // loaded once the new player's data is in: no entry of Rowan's
+		Assert.True(RunUntil(() => Application.loadedLevelName == "ChooseAvatar"));
 		string id = ServerData.Instance.my_player.playerObjectId;
 		Assert.NotEqual("p_rowan", id);
 		Assert.Equal(id, PlayerPrefs.GetString("playerObjectId"));
