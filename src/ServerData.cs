@@ -58,6 +58,8 @@ public class ServerData : MonoBehaviour
 	public bool foundPlayerToSteal;
 	public bool gotDailyRewardCard;
 	public CardMeta dailyCard;
+	// The player row of V.Ives, the PvP tutorial's scripted attacker.
+	List<RestObject> vIves = new List<RestObject> ();
 
 	#region chat
 	public ChatClient chatClient;
@@ -150,6 +152,7 @@ public class ServerData : MonoBehaviour
 		yield return StartCoroutine (Find ("locations", locations));
 		yield return StartCoroutine (Find ("sub_locations", subLocations));
 		yield return StartCoroutine (Find ("QuestMap", quests));
+		yield return StartCoroutine (Find ("player", vIves, new Dictionary<string, object> { { "objectId", Values.vIvesPlayerID } }));
 		metaDataLoadingTime = runningTime - start;
 		start = runningTime;
 		LoadCards (cards);
@@ -570,7 +573,7 @@ public class ServerData : MonoBehaviour
 	{
 		PlayerPrefs.DeleteKey (playerIdKey);
 		my_player = new PlayerData ();
-		allStartupDataLoaded = false;
+		allStartupDataLoaded = friendListLoaded = noFriendListFound = store.storeLoaded = tourServerData.doneLoadingTournament = false;
 		StartCoroutine (LoadPlayerStartup ());
 		Util.loadScene (Values.scenes [Values.scn_chooseAvatar]);
 	}
@@ -851,12 +854,11 @@ public class ServerData : MonoBehaviour
 	/// </summary>
 	public void FakeAttacker ()
 	{
-		CardMeta avatar = cardsMetaCharsList [0];
 		PVPHistoryData attack = new PVPHistoryData ();
 		attack.attackerObjectId = Values.vIvesPlayerID;
 		attack.attackerName = "V.Ives";
-		attack.attackerMetaId = avatar.objectID;
-		attack.attackerPlayerCardId = string.Empty;
+		attack.attackerMetaId = vIves [0].Get<RestObject> ("avatarCardMetaId").ObjectId;
+		attack.attackerPlayerCardId = vIves [0].Get<RestObject> ("avatarCardId").ObjectId;
 		attack.targetObjectId = my_player.playerObjectId;
 		attack.targetName = my_player.username;
 		attack.targetMetaId = my_player.avatarCardMetaID;
@@ -1067,12 +1069,12 @@ public class ServerData : MonoBehaviour
 	/// </summary>
 	public void LoadLeaderboards_Daily ()
 	{
+		my_player.leaderboard_DailyMeta.Clear ();
 		RestAPI.CallFunctionAsync ("getDailyLeaderboard", PlayerParameters (), (success, jsonData, error) => {
 			if (!success) {
 				CallFailed (error);
 				return;
 			}
-			my_player.leaderboard_DailyMeta.Clear ();
 			foreach (object o in Json.Deserialize (jsonData) as List<object>) {
 				RestObject row = new RestObject (o as Dictionary<string, object>);
 				leaderboardMeta entry = new leaderboardMeta ();

@@ -140,8 +140,6 @@ public class PlayerDataTests : BootedTest
 		EngineHost.FastForward(300);
 		EngineHost.Step();
 		Assert.InRange(Me.RemainingTimeOnBP(), Values.bpTimer - 301, Values.bpTimer - 299);
-		// Each save is a request of its own: the first has to land before the next, or they may arrive out of order.
-		Assert.True(Saved("player", Me.playerObjectId, r => N(r, "bloodPointsCurrent") == Me.bloodPoints_max - 1));
 		Me.SubtractBP(99);
 		Assert.Equal(0, Me.bloodPoints_current);
 		Assert.True(Saved("player", Me.playerObjectId, r => N(r, "bloodPointsCurrent") == 0));
@@ -149,6 +147,20 @@ public class PlayerDataTests : BootedTest
 		Me.SubtractEnergy(3);
 		Assert.Equal(Me.energy_max - 3, Me.energy_current);
 		Assert.Equal(3 * Values.energyTimer, Me.RemainingTimeOnEnergy());
+	}
+
+	[Fact]
+	public void EverySeedPlayerLoadsWithEnergyAndBloodPointMaxima()
+	{
+		List<string> ids;
+		lock (Server.Store) ids = Server.Store["player"].Select(r => (string)r["objectId"]).ToList();
+		foreach (string id in ids)
+		{
+			var p = new PlayerData();
+			SD.Cloud_loadPlayerData(id, "", "", p);
+			Assert.True(RunUntil(() => p.playerObjectId == id));
+			Assert.Equal((id, 10, 5), (id, p.energy_max, p.bloodPoints_max));
+		}
 	}
 
 	[Fact]

@@ -196,6 +196,7 @@ public class PvpTests : GameTest
 		LoadScene("PVPMenu");
 		Assert.True(RunUntil(() => Live<Recent_cardUI>() != null), "scripted attacker not listed");
 		Assert.True(Shows("you were attacked by <color=#C12B05ff>V.Ives</color>") && Shows("select REMATCH to get revenge"));
+		Assert.Equal(("card_hero3", "pc_W1KTCgtW6N_1"), (Pvp.pvpHistoryData[0].attackerMetaId, Pvp.pvpHistoryData[0].attackerPlayerCardId)); // her seed avatar
 		Assert.Equal(1, Me.bloodPoints_current);
 		Assert.All(Live<PVPMain_Canvas>().UIButtons, b => Assert.False(b.interactable));
 		Assert.Empty(Under<PVP_cardUI>("PVPMain_Canvas"));
@@ -231,6 +232,7 @@ public class PvpTests : GameTest
 
 		Register();
 		Assert.Equal(90, Me.gold);
+		Assert.Equal(90L, Convert.ToInt64(Rows("player", r => (string)r["objectId"] == Vesper).Single()["gold"]));
 		var entry = Rows("tournaments_users", r => Id(r["playerId"]) == Vesper).Single();
 		Assert.Equal(2L, Convert.ToInt64(entry["tourId"]));
 		Assert.NotNull(Tour.tourUserMeta);
@@ -338,6 +340,22 @@ public class PvpTests : GameTest
 	}
 
 	[Fact]
+	public void EachWheelLoadDrawsItsWinnerWithABetterChanceAtAHigherStake()
+	{
+		var wins = new int[3];
+		for (int i = 0; i < 60; i++)
+		{
+			ServerData.Instance.LoadWheelOfFortuneData(10); // rounds win the chosen card 25, 50 and 75 times in 100
+			Assert.True(RunUntil(() => Me.wheelDataLoaded));
+			var rounds = new[] { Me.wheelGameData.firstRound, Me.wheelGameData.secondRound, Me.wheelGameData.thirdRound };
+			for (int k = 0; k < 3; k++) wins[k] += rounds[k][0] == "player" ? 1 : 0;
+			Assert.All(rounds, r => Assert.Contains("player", r));
+		}
+		Assert.InRange(wins[0], 1, 59);
+		Assert.InRange(wins[2], wins[0] + 1, 59);
+	}
+
+	[Fact]
 	public void ASpinCostsMoreForALegendaryCardAndIsRefusedWhenGoldIsShort()
 	{
 		Me.spinnerTutDone = true;
@@ -379,6 +397,10 @@ public class PvpTests : GameTest
 		var rows = Under<leaderboard_PlayerPanel>("Script").Select(p => p.rankText.text + " " + p.playerNameText.text + " " + p.winsText.text).ToList();
 		Assert.Equal("1 Greta 2", rows[0]);
 		Assert.Contains(rows, r => r.EndsWith(" Rowan 1"));
+		Insert("PVPHistory", new Dictionary<string, object> { { "objectId", "win_elsie" }, { "userId", Ptr("player", "p_elsie") },
+			{ "userWon", true }, { "isComplete", true }, { "timeCompleted", Date(DateTime.UtcNow) } });
+		LoadScene("LeaderBoards"); // a second visit asks again
+		Assert.True(RunUntil(() => Shows("playerNameText: Elsie")), "new win not listed");
 	}
 
 	[Fact]
