@@ -274,7 +274,7 @@ public class HomeTests : HomeTestBase
 		Me.bloodPoints_current = 0;
 		TapFeed("Tobias");
 		Tap("Rematch_panel", "OnButtonYes");
-		Assert.Contains(Show(), s => s.StartsWith("descText: would you like to spend 10 gold to refill your") && s.Contains("blood points"));
+		Assert.Contains(Show(), s => s.StartsWith("descText: would you like to spend " + Values.bp_refillCost + " gold to refill your") && s.Contains("blood points"));
 		Assert.Null(Live<Rematch_panel>());
 
 		Me.bloodPoints_current = 5;
