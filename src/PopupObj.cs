@@ -94,8 +94,7 @@ public class PopupObj : MonoBehaviour {
 	
 	void initSubLocationData()
 	{
-		// curPageIdx must lie within 0..pages-1; the arrow handlers change it without a bounds
-		// check.
+		// curPageIdx lies within 0..pages-1: setArrows hides the arrow past either end.
 		subLocationData = locationData.subLocations[curPageIdx];
 		if (srvr.my_player.questsDict.ContainsKey (subLocationData.questMapObjectId)) {
 			playerQuestData = srvr.my_player.questsDict [subLocationData.questMapObjectId];
@@ -160,6 +159,9 @@ public class PopupObj : MonoBehaviour {
 
 	void setArrows()
 	{
+		// An arrow shows only where there is a page to turn to, which keeps curPageIdx in range.
+		arrowLeft.gameObject.SetActive (curPageIdx > 0);
+		arrowRight.gameObject.SetActive (curPageIdx < pages - 1);
 	}
 
 

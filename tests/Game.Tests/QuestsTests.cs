@@ -111,6 +111,11 @@ public class QuestsTests : GameTest
 		Me.energy_current = 1;
 		TouchBuilding("q_s1e1_1");
 		Assert.True(Shows("roomName: Great Hall"));
+		PopupObj popup = Live<PopupObj>();
+		Assert.False(popup.arrowLeft.gameObject.activeSelf); // the arrows turn only to pages there are
+		Touch("arrowRight");
+		Assert.False(popup.arrowRight.gameObject.activeSelf);
+		Touch("arrowLeft");
 		Touch("playButton");
 		Assert.Equal("Quests", Application.loadedLevelName);
 		Assert.True(Live<TopBar_Canvas>().specialStoreMessage.gameObject.activeInHierarchy);
