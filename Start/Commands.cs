@@ -113,7 +113,7 @@ public static class Commands
 		}
 		Util.tapHit = (RaycastHit)hit;
 		Util.tapPressed = true;
-		EngineHost.Step();
+		EngineHost.Tick();
 		Util.tapPressed = false;
 		Util.tapHit = new RaycastHit();
 	}

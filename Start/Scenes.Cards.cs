@@ -39,6 +39,9 @@ public static partial class Scenes
 			O("subMenuPanel", Slots("position", i => new Obj[0], typeof(CanvasGroup))), O("claimButton", new[]{ O("rewardCard", typeof(Image), typeof(Button), typeof(CardInfo)) }, typeof(Image), typeof(Button), typeof(ClaimCollectionReward)) }, typeof(CollectionDetail))
 			.Ref("cardPanel", "cardPanel").Ref("subMenuPanel", "subMenuPanel").Ref("claimButton", "claimButton").Ref("rewardCard", "claimButton/rewardCard")
 			.Ref("cards", Enumerable.Range(0, 5).Select(i => "cardPanel/slot" + i + "/card").ToArray())},
+		// A card offered for sacrifice; its texts are filled before it wakes (the row is hidden while an enhancement runs).
+		{"Prefabs/EnhanceScreen/Enhanceable Card (New)", O("Enhanceable Card (New)", new[]{ O("attackText", typeof(Text)), O("defenseText", typeof(Text)), O("levelText", typeof(Text)) },
+			typeof(Image), typeof(Button), typeof(EnhanceCardInfo)).Ref("attackText", "attackText").Ref("defenseText", "defenseText").Ref("levelText", "levelText")},
 	};
 
 	static Obj AnimCard(string name) { return O(name, typeof(SpriteRenderer), typeof(Rigidbody2D), typeof(BoxCollider2D), typeof(AnimatingCard)); }

@@ -9,7 +9,8 @@ public static partial class Scenes
 {
 	static readonly Dictionary<string, Obj[]> Pvp = new Dictionary<string, Obj[]>
 	{
-		{"Debug", new[]{ O("Script", typeof(Test)) }},
+		// Test.SubmitName tells the player-name field from the player-id field by name.
+		{"Debug", new[]{ O("Script", typeof(Test)), O("inputPlayer", typeof(InputField)), O("inputPlayerID", typeof(InputField)) }},
 		// Tabs new, recent, event, friends; the new tab's panel switches between the default and the stronger opponents.
 		{"PVPMenu", new[]{ O("PVPMain_Canvas", new[]{ O("searchText", typeof(Text)) }.Concat(Tabs(new[]{ Grid("defaultPlayerPanel"), Grid("strongerPlayerPanel") }, new[]{ Grid("recentGrid") },
 				new[]{ Grid("eventGrid") }, new[]{ Grid("friendsGrid") }).Concat(new[]{ O("blocker").Off(), O("showOpponentText", typeof(Text)).Says("Show Stronger"),

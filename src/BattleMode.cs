@@ -478,6 +478,10 @@ public class BattleMode : MonoBehaviour {
 		isAIOn = false;
 		int stars = !won ? 0 : (me.boss.health * 3 >= me.boss.maxHealth * 2 ? 3 : (me.boss.health * 3 >= me.boss.maxHealth ? 2 : 1));
 		Util.LogEvents (Values.al_battle, new Dictionary<string, object> { { "won", won }, { "pvp", isPVP } });
+		// A won tutorial battle moves the tutorial on to the store step; a lost one is fought again.
+		if (won && player.getTutorialState () == player.t_pvpAttacked) {
+			player.setTutorialState (player.t_store);
+		}
 		if (isPVP) {
 			PVPGameOver (won, stars);
 		} else if (won) {

@@ -648,7 +648,7 @@ public class EnhancementManager : MonoBehaviour
 				float runningTime = ServerData.Instance.runningTime;
 				DateTime currentTime = player.serverDateTime.AddSeconds ((double)runningTime);
 
-				this.cardData.enhanceDate = DateTime.MinValue;
+				this.cardData.enhanceDate = currentTime;
 				this.cardData.updatedAt = currentTime;
 				this.cardData.isEnhancing = true;
 				// EnhanceCard reads chosenCards for the stat and level gain, so it must run while
@@ -657,9 +657,7 @@ public class EnhancementManager : MonoBehaviour
 
 				timePanel.SetActive (true);
 			
-				// The countdown starts from the full timer, not from GetRemainingTime, because
-				// enhanceDate was just set to DateTime.MinValue and GetRemainingTime returns 0 for
-				// that value.
+				// The countdown starts from the full timer, as the enhancement starts now.
 				StartCoroutine (EnhanceCountDown (EnhancementManager.GetEnhanceTimer (cardData), hour, cardData));
 			
 				enhancingCardInfo.InitCard (this.cardData, this.cardMeta);

@@ -86,7 +86,7 @@ namespace UnityEngine
             return true;
         }
 
-        static void Tick()
+        public static void Tick()
         {
             double t = clock.Elapsed.TotalMilliseconds;
             Step();
