@@ -242,6 +242,14 @@ public class CardsTests : GameTest
 		Assert.True(RunUntil(() => Row("playerCards", "pc_rowan_7") == null && Row("playerCards", "pc_rowan_2") == null));
 		Assert.True(RunUntil(() => Show().Contains("SelectACardText: <color=red>SACRIFICED</color>")));
 		Assert.Contains(Show(), l => l.StartsWith("hour: 00:09:")); // the enhancement runs for Values.enhanceTimer (10 minutes)
+		// The card keeps its start time: back on the screen, the timer runs on and no second enhancement is offered.
+		Assert.True(Saved("playerCards", "pc_rowan_5", r => r["enhanceDate"] is Dictionary<string, object> d && DateTime.Parse((string)d["iso"]).ToUniversalTime() > DateTime.UtcNow.AddMinutes(-1)));
+		LoadScene("DeckBuilder");
+		Assert.True(RunUntil(() => Deck != null && Deck.characterDeckPanel.childCount == 2));
+		OpenDetail("pc_rowan_5");
+		Tap("GetCard", "LoadEnhanceScreen");
+		Assert.True(RunUntil(() => Show().Any(l => l.StartsWith("hour: 00:09:"))));
+		Assert.False(Find<EnhancementManager>().enhanceCardPanel.gameObject.activeSelf);
 		Tap("EnhancementManager", "EnhanceNow");
 		Assert.True(Saved("player", "p_rowan", r => N(r["gold"]) == 120 - 50));
 	}

@@ -39,4 +39,6 @@ public abstract class GameTest : IDisposable
 	}
 
 	protected static List<string> Show() { return Commands.Show(); }
+
+	protected static object Field(object o, string name) { return o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(o); }
 }

@@ -205,6 +205,16 @@ public class PvpTests : GameTest
 		Fight();
 		Assert.Equal(Values.vIvesPlayerID, Id(MyBattles().Single()["enemyId"]));
 		Assert.Equal(0, Me.bloodPoints_current);
+
+		// Won (her avatar and guards at one health point, auto-play), the tutorial moves on to the store step.
+		BattleMode battle = null;
+		Assert.True(RunUntil(() => (battle = Live<BattleMode>()) != null && battle.gameState == battle.s_playerTurn, 30f));
+		object enemy = Field(battle, "enemy");
+		((CardObj)Field(enemy, "boss")).health = 1;
+		foreach (CardObj c in (List<CardObj>)Field(enemy, "field")) c.health = 1;
+		Tap("BattleMode", "handleAIButton");
+		Assert.True(RunUntil(() => Me.getTutorialState() == Me.t_store, 60f));
+		Assert.True(RunUntil(() => Rows("player", r => (string)r["objectId"] == Vesper && Convert.ToInt32(r["mainTutProgress"]) == Me.t_store).Any()));
 	}
 
 	void OpenTournament()
@@ -420,6 +430,16 @@ public class PvpTests : GameTest
 		Tap("Test", "createTestObject");
 		Assert.True(RunUntil(() => Rows("TestObject").Any()), "test object not saved");
 		Assert.Equal("barunity", Rows("TestObject").Single()["foo"]);
+		// The name and id fields: each is submitted, then printed together.
+		Tap("InputField#1", "set_text", "Vesper");
+		Tap("Test", "SubmitName", "inputPlayer");
+		Tap("InputField#2", "set_text", Vesper);
+		Tap("Test", "SubmitName", "inputPlayerID");
+		var printed = new System.IO.StringWriter();
+		var console = Console.Out;
+		Console.SetOut(printed);
+		try { Tap("Test", "loadPlayerObject"); } finally { Console.SetOut(console); }
+		Assert.Contains("SUBMIT: name:Vesper, player_id:" + Vesper, printed.ToString());
 		Tap("Test", "QuiteScene");
 		Assert.True(RunUntil(() => Application.loadedLevelName == "MainMenu"));
 	}

@@ -14,7 +14,6 @@ public class QuestsTests : GameTest
 	static PlayerData Me { get { return ServerData.Instance.my_player; } }
 	static T Live<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType(typeof(T)) as T; }
 	static bool Shows(string text) { return Show().Any(l => l.Contains(text)); }
-	static object Field(object o, string name) { return o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o); }
 	static void Touch(string name) { Commands.Touch(name); EngineHost.RunFor(0.2f); }
 
 	Dictionary<string, object> Quest(string questId)
@@ -218,14 +217,18 @@ public class QuestsTests : GameTest
 		Reach("q_s1e1_1", "q_s1e1_2");
 		Play(1, 0, "q_s1e1_3");
 		Assert.True(RunUntil(() => Application.loadedLevelName == "Battle" && Live<BattleMode>() != null && Live<BattleMode>().gameState == Live<BattleMode>().s_playerTurn, 30f));
-		// The enemy at one health point a card: the avatar, touched, strikes the first guard, touched; auto-play ends it.
+		// The enemy at one health point a card but the first guard: the avatar, touched, strikes that guard, touched, for
+		// exactly its attack (doubled on the same symbol); auto-play ends it.
 		Boss("enemy").health = 1;
 		var guards = (List<CardObj>)Field(Field(Live<BattleMode>(), "enemy"), "field");
 		foreach (CardObj c in guards) c.health = 1;
 		CardObj guard = guards[0];
+		int amount = Boss("me").getAttack() * (Boss("me").symbolType == guard.symbolType ? 2 : 1);
+		guard.health = guard.maxHealth = amount + 4;
 		Touch("myBoss");
 		Touch("enemyCard0");
-		Assert.True(RunUntil(() => guard == null || guard.healthDeath, 5f));
+		Assert.True(RunUntil(() => Live<BattleMode>().gameState == Live<BattleMode>().s_enemyTurn, 5f));
+		Assert.Equal(4, guard.health);
 		Tap("BattleMode", "handleAIButton");
 		Assert.True(RunUntil(RewardShown, 60f));
 		Assert.True(RunUntil(() => Quest("q_s1e1_3") != null && ((List<object>)Quest("q_s1e1_3")["rewardsArray"]).Count == 1));
