@@ -215,6 +215,8 @@ public class PvpTests : GameTest
 		Tap("BattleMode", "handleAIButton");
 		Assert.True(RunUntil(() => Me.getTutorialState() == Me.t_store, 60f));
 		Assert.True(RunUntil(() => Rows("player", r => (string)r["objectId"] == Vesper && Convert.ToInt32(r["mainTutProgress"]) == Me.t_store).Any()));
+		Tap("RewardsPF", "CloseRewardsWindow");
+		Assert.True(RunUntil(() => Application.loadedLevelName == "HomeScreen" && Shows("let's go to the STORE"), 30f));
 	}
 
 	void OpenTournament()
