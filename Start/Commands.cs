@@ -101,7 +101,8 @@ public static class Commands
 	}
 
 	// A touch on the live object NAME (none: on empty space) for one frame, as the game's touch handlers read it; a disabled collider is not hit.
-	// The frame is paced as any other, so the next one's deltaTime (which a card's health bar steps by) is a frame's.
+	// The hit lands in the touch's own frame, and as every frame of the start it comes a frame's time after the one before,
+	// so its deltaTime (which a card's health bar steps by) is a frame's.
 	public static void Touch(string name)
 	{
 		object hit = new RaycastHit();

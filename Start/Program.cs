@@ -15,10 +15,11 @@ public static class Program
 		while (!EngineHost.QuitRequested)
 		{
 			string line;
-			if (!lines.TryTake(out line, 15))
+			if (!lines.TryTake(out line))
 			{
 				if (lines.IsCompleted) break;
-				EngineHost.Step();
+				// Idle frames are paced as every other, so a typed line's frame comes a frame's time after the one before.
+				EngineHost.Tick();
 				continue;
 			}
 			Console.WriteLine("> " + line);

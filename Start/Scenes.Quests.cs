@@ -41,10 +41,13 @@ public static partial class Scenes
 	// The mini-games' reward window: its card, level-up glare, "my cards" button and the three stars in a row of their own.
 	static Obj RewardWindow()
 	{
-		return O("rewardWindow", new[]{ O("rewardCard", typeof(SpriteRenderer), typeof(CardObj)), O("levelUp", typeof(LevelUp)), O("myCardButton", typeof(BoxCollider2D), typeof(RewardMyCardButton)),
+		return O("rewardWindow", new[]{ RewardCard(), O("levelUp", typeof(LevelUp)), O("myCardButton", typeof(BoxCollider2D), typeof(RewardMyCardButton)),
 			O("stars", new[]{ O("star0", typeof(SpriteRenderer)), O("star1", typeof(SpriteRenderer)), O("star2", typeof(SpriteRenderer)) }) }, typeof(SpriteRenderer), typeof(RewardsPF))
-			.Ref("rewardCard", "rewardCard").Ref("myCardButton", "myCardButton").Ref("starObjs", "star0", "star1", "star2");
+			.Ref("rewardCard", "rewardCard").Ref("cardObjCollider", "rewardCard").Ref("myCardButton", "myCardButton").Ref("starObjs", "star0", "star1", "star2");
 	}
+
+	// The reward window's card: a tap on its collider opens its detail.
+	static Obj RewardCard() { return O("rewardCard", typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(CardObj), typeof(RewardCardButton), typeof(OpenCardDetail)); }
 
 	// The power-up menu: the button list sits in a panel whose parent shows and hides the menu.
 	static Obj PowerUps()
@@ -68,7 +71,8 @@ public static partial class Scenes
 		{"Prefabs/Match3/symbolItem", O("symbolItem", typeof(SpriteRenderer), typeof(BoxCollider), typeof(ItemScript))},
 		// A battle card: touched by its collider.
 		{"Prefabs/cardObj", O("cardObj", typeof(BoxCollider), typeof(CardObj))},
-		{"Prefabs/artifactCardObj", O("artifactCardObj", typeof(BoxCollider), typeof(CardObj))},
+		// An artifact reward card takes the reward window card's place, and its taps.
+		{"Prefabs/artifactCardObj", O("artifactCardObj", typeof(BoxCollider), typeof(CardObj), typeof(BoxCollider2D), typeof(RewardCardButton), typeof(OpenCardDetail))},
 		// A power-up button: description, icon, count (read by child index).
 		{"Prefabs/PowerUps/PowerUpButton", O("PowerUpButton", new[]{ O("desc", typeof(Text)), O("icon", typeof(Image)), O("amount", typeof(Text)) }, typeof(Image), typeof(Button))},
 		{"Prefabs/PowerUps/PowerUpDivider", O("PowerUpDivider", new[]{ O("label", typeof(Text)) })},

@@ -39,11 +39,12 @@ public static partial class Scenes
 	static Obj O(string name, Obj[] children, params Type[] types) { return new Obj { name = name, types = types, children = children }; }
 	// The refill prompt shows one cost sprite per storePriceTypes value.
 	static Obj TopBar() { return O("TopBar_Canvas", new[]{ O("purchaseMessage", typeof(PurchaseMessage)).List("costImages", 3) }, typeof(Canvas), typeof(TopBar_Canvas)); }
-	// Evolve/enhance screens: the two card slots, and the timer texts inside panels (the managers hide a timer's parent).
+	// Evolve/enhance screens: the two card slots, and the timer texts inside panels (the managers hide a timer's parent;
+	// timePanel shows only while a card is enhancing or evolving).
 	static Obj[] CardSlots(string slot, string mainSlot, Type info)
 	{
 		return new[]{ O(slot, typeof(Image), typeof(Button), info), O(mainSlot, typeof(Image), typeof(Button), info),
-			O("timerPanel", new[]{ O("timerText", typeof(Text)) }), O("hourPanel", new[]{ O("hour", typeof(Text)) }) };
+			O("timerPanel", new[]{ O("timerText", typeof(Text)) }), O("timePanel", new[]{ O("hour", typeof(Text)) }).Off() };
 	}
 
 	static Obj ChatTab(int i, string handler) { return O("tabButton" + i, typeof(Button)).On("ChatManager." + handler); }
@@ -66,9 +67,9 @@ public static partial class Scenes
 		{"Prefabs/Chat/Chat Object", O("Chat Object", new[]{ O("avatarImage", typeof(Image)).Set("sprite", Resources.Load<Sprite>("Sprites/Abilities/backcard")) }, typeof(ChatObject)).Ref("avatarImage", "avatarImage")},
 		// A bought featured pack's reward panel: seven reward card slots.
 		{"Prefabs/Store/CardPack Panel", O("CardPack Panel", typeof(CardPackPanel)).List("storeCards", 7)},
-		// The reward window: its level-up glare, "my cards" button, and the three stars in a row of their own (an empty row is hidden).
-		{"Prefabs/Reward/rewardWindow", O("rewardWindow", new[]{ O("levelUp", typeof(LevelUp)), O("myCardButton", typeof(BoxCollider2D), typeof(RewardMyCardButton)),
-			O("stars", new[]{ O("star0"), O("star1"), O("star2") }) }, typeof(RewardsPF)).Ref("myCardButton", "myCardButton").Ref("starObjs", "stars/star0", "stars/star1", "stars/star2")},
+		// The reward window: its card, level-up glare, "my cards" button, and the three stars in a row of their own (an empty row is hidden).
+		{"Prefabs/Reward/rewardWindow", O("rewardWindow", new[]{ RewardCard(), O("levelUp", typeof(LevelUp)), O("myCardButton", typeof(BoxCollider2D), typeof(RewardMyCardButton)),
+			O("stars", new[]{ O("star0"), O("star1"), O("star2") }) }, typeof(RewardsPF)).Ref("rewardCard", "rewardCard").Ref("cardObjCollider", "rewardCard").Ref("myCardButton", "myCardButton").Ref("starObjs", "stars/star0", "stars/star1", "stars/star2")},
 		// The spread deals copies of its level-up card, which shows its back until it is turned over.
 		{"Prefabs/StartingPointForCardSpread", O("StartingPointForCardSpread", new[]{ O("card", typeof(SpriteRenderer), typeof(LevelUpCard)).Set("sprite", Resources.Load<Sprite>("Sprites/Abilities/backcard")) }, typeof(CardSpread)).Ref("card", "card")},
 		{"Prefabs/Backdrop", O("Backdrop", typeof(LevelUpBackdrop))},
