@@ -188,6 +188,7 @@ public class CardsTests : GameTest
 		Assert.True(Saved("player", "p_rowan", r => N(r["gold"]) == 120 - Values.evolveSpeedUpCosts[1]));
 		Assert.True(Saved("playerCards", "pc_rowan_2", r => !(bool)r["isEvolving"]));
 		Assert.Contains("checkStatusText: Your Card Has Been Successfully Evolved   and Ready To Use", Show());
+		Assert.DoesNotContain(Show(), l => l.StartsWith("hour:"));
 	}
 
 	[Fact]
@@ -252,6 +253,7 @@ public class CardsTests : GameTest
 		Assert.False(Find<EnhancementManager>().enhanceCardPanel.gameObject.activeSelf);
 		Tap("EnhancementManager", "EnhanceNow");
 		Assert.True(Saved("player", "p_rowan", r => N(r["gold"]) == 120 - 50));
+		Assert.DoesNotContain(Show(), l => l.StartsWith("hour:"));
 	}
 
 	[Fact]

@@ -183,6 +183,28 @@ public class QuestsTests : GameTest
 	}
 
 	[Fact]
+	public void TheQuestTutorialsRewardCardOpensItsDetailAndItsCloseMovesOnToTheBattleStep()
+	{
+		Me.questTutDone = false;
+		Me.pvpTutFirst = false;
+		Me.tutorialMode = Me.t_facebookLogin;
+		Play(1, 0, "q_s1e1_1");
+		Assert.True(RunUntil(() => Live<Match3Mode>() != null && Shows("boardText:")));
+		PlayMatch3(RewardShown);
+		Assert.True(RunUntil(() => Shows("You can tap on it to see more details"), 30f));
+		RewardsPF window = Live<RewardsPF>();
+		Assert.False(window.nextButton.activeSelf);
+
+		Tap("RewardCardButton", "OnMouseUp");
+		Assert.True(RunUntil(() => Shows("here you can see all the stats")));
+		Assert.True(Shows("cardName: Card Name: <color=red>" + window.rewardCard.cardMeta.name + "</color>"));
+		Tap("GenericMsgScr", "close");
+		Tap("OpenCardDetail", "CloseButton");
+		Assert.True(window.nextButton.activeSelf);
+		Assert.True(RunUntil(() => { lock (Server.Store) return Server.Store["player"].Any(r => (string)r["objectId"] == "p_rowan" && r["questTutDone"] is true && Convert.ToInt32(r["mainTutProgress"]) == Me.t_pvpAttacked); }));
+	}
+
+	[Fact]
 	public void EachMatch3PowerUpIsSpentOnce()
 	{
 		Play(1, 0, "q_s1e1_1");
