@@ -101,24 +101,39 @@ public static class Commands
 	}
 
 	// A touch on the live object NAME (none: on empty space) for one frame, as the game's touch handlers read it; a disabled collider is not hit.
+	// As the engine does, a hit collider's (3D or 2D) scripts get OnMouseDown as the touch lands and OnMouseUp as it lifts.
 	// The hit lands in the touch's own frame, and as every frame of the start it comes a frame's time after the one before,
 	// so its deltaTime (which a card's health bar steps by) is a frame's.
 	public static void Touch(string name)
 	{
 		object hit = new RaycastHit();
+		GameObject go = null;
 		if (name != null)
 		{
-			GameObject go = GameObject.Find(name);
+			go = GameObject.Find(name);
 			if (go == null) throw new ArgumentException("no active object '" + name + "'");
-			Collider c = go.GetComponent<Collider>();
+			Collider c = Own<Collider>(go).FirstOrDefault();
+			Collider2D c2 = Own<Collider2D>(go).FirstOrDefault();
 			if (c != null && c.enabled) typeof(RaycastHit).GetProperty("collider").SetValue(hit, c);
+			if (!(c != null && c.enabled || c2 != null && c2.enabled)) go = null;
 		}
+		Mouse(go, "OnMouseDown");
 		Util.tapHit = (RaycastHit)hit;
 		Util.tapPressed = true;
 		EngineHost.Tick();
 		Util.tapPressed = false;
 		Util.tapHit = new RaycastHit();
+		Mouse(go, "OnMouseUp");
 	}
+
+	static void Mouse(GameObject go, string message)
+	{
+		if (go != null) foreach (MonoBehaviour b in Own<MonoBehaviour>(go))
+			b.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(b, BindingFlags.DoNotWrapExceptions, null, null, null);
+	}
+
+	// The object's own components of that type (GetComponent would give a prefab's placeholder object one).
+	static IEnumerable<T> Own<T>(GameObject go) where T : Component { return go.GetComponentsInChildren<T>(true).Where(x => x.gameObject == go); }
 
 	static Type GameType(string name)
 	{

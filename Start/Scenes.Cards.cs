@@ -18,7 +18,7 @@ public static partial class Scenes
 			// An evolving card: the countdown sits in a panel that hides when it ends, which shows the "evolved" panel.
 			O("evolvableCardPrefab", new[]{ O("timer", new[]{ O("hourText", typeof(Text)) }), O("evolvedTextPanel").Off(), O("attack", new[]{ O("value", typeof(Text)) }),
 				O("health", new[]{ O("value", typeof(Text)) }), O("symbol", typeof(Image)) }, typeof(Image), typeof(EvolvableCardInfo)) }).Off(), O("topScrollPanel", new[]{ O("Character PanelDeck"), O("Abilities PanelDeck").Off(), O("Artifacts PanelDeck").Off() }, typeof(ScrollRect)),
-				O("botScrollPanel", new[]{ O("Character Scroll Panel"), O("Abilities Scroll Panel").Off(), O("Artifacts Scroll Panel").Off() }, typeof(ScrollRect)), O("Evolving Deck Panel"), O("heartIcon"), O("attackIcon").Off(), Help("Canvas") }, typeof(Canvas)), TopBar() }},
+				O("botScrollPanel", new[]{ O("Character Scroll Panel"), O("Abilities Scroll Panel").Off(), O("Artifacts Scroll Panel").Off() }, typeof(ScrollRect)), O("Evolving Deck Panel"), O("heartIcon"), O("notificationPanel", new[]{ O("notificationText", typeof(Text)) }).Off(), O("attackIcon").Off(), Help("Canvas") }, typeof(Canvas)), TopBar() }},
 		{"CardCollections", new[]{ O("Script", typeof(CardCollectionsManager), typeof(CardCollectionTutorial), typeof(OpenCardDetail)).Ref("openedCard"),
 			O("Canvas", new[]{ O("Background"), Tab("availablePanel"), Tab("lockedPanel"), Tab("claimedPanel"), Tab("limitedPanel") }, typeof(Canvas)), TopBar() }},
 		{"EvolveScreen", new[]{ O("Script", CardSlots("evolveCardInfo", "evolvingCardInfo", typeof(EvolveCardInfo)), typeof(EvolutionManager), typeof(EvolutionTutorial)), TopBar() }},

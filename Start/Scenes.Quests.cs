@@ -46,8 +46,8 @@ public static partial class Scenes
 			.Ref("rewardCard", "rewardCard").Ref("cardObjCollider", "rewardCard").Ref("myCardButton", "myCardButton").Ref("starObjs", "star0", "star1", "star2");
 	}
 
-	// The reward window's card: a tap on its collider opens its detail.
-	static Obj RewardCard() { return O("rewardCard", typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(CardObj), typeof(RewardCardButton), typeof(OpenCardDetail)); }
+	// The reward window's card: a tap on its collider opens its detail. The window switches the collider on once the card has appeared.
+	static Obj RewardCard() { return O("rewardCard", typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(CardObj), typeof(RewardCardButton), typeof(OpenCardDetail)).Set("BoxCollider2D.enabled", false); }
 
 	// The power-up menu: the button list sits in a panel whose parent shows and hides the menu.
 	static Obj PowerUps()

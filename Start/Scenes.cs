@@ -170,7 +170,10 @@ public static partial class Scenes
 	{
 		foreach (var v in o.values) foreach (Component c in o.types.Select(t => go.GetComponent(t)).Concat(new Component[]{ go.transform }))
 		{
-			FieldInfo f = c.GetType().GetField(v.Key); PropertyInfo p = c.GetType().GetProperty(v.Key);
+			// "TYPE.field" sets that component's field alone.
+			string[] key = v.Key.Split('.');
+			if (key.Length > 1 && c.GetType().Name != key[0]) continue;
+			FieldInfo f = c.GetType().GetField(key.Last()); PropertyInfo p = c.GetType().GetProperty(key.Last());
 			if (f != null) f.SetValue(c, v.Value); else if (p != null) p.SetValue(c, v.Value);
 		}
 	}

@@ -158,9 +158,9 @@ public class CollectionDetail : MonoBehaviour {
 		}
 
 		switch (state) {
+		case CollectionState.AVAILABLE:
 		case CollectionState.COMPLETED:
-			// Claiming is offered only when the player now owns every card, even if the state says
-			// COMPLETED.
+			// Claiming is offered only when the player now owns every card.
 			if (collectedCards >= totalCountInCollection) {
 				buttonImage.sprite = claimSprite;
 				claimButton.interactable = true;

@@ -212,6 +212,7 @@ public class PopupObj : MonoBehaviour {
 			sounds.PlayTabSound();
 		}
 		q.srvr.my_player.locationIdx = buildingObj.locationData.locationIdx;
+		q.srvr.my_player.subLocationIdx = curPageIdx;
 		gameObject.SetActive (true);
 		Vector3 tmpEndPos = Util.CopyVec(startPos);
 		finalSize = transform.localScale;
