@@ -304,6 +304,15 @@ public class CardsTests : GameTest
 	}
 
 	[Fact]
+	public void OnlyACompleteCollectionCanBeClaimed()
+	{
+		CardCollectionsManager m = OpenCollections();
+		Tap("CardCollectionsManager", "GoToLimited");
+		Assert.False(m.availablePanel.GetComponentsInChildren<CollectionDetail>(true).First(c => c.name == "Creatures of the Night").claimButton.interactable);
+		Assert.True(m.limitedPanel.GetComponentsInChildren<CollectionDetail>(true).First(c => c.name == "Harvest Moon").claimButton.interactable);
+	}
+
+	[Fact]
 	public void ACompletedCollectionIsClaimedForItsReward()
 	{
 		CardCollectionsManager m = OpenCollections();

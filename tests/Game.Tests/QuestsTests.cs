@@ -346,6 +346,7 @@ public class QuestsTests : GameTest
 		EngineHost.Step();
 		Press("noButton");
 		Assert.True(RunUntil(() => Me.questsDict["q_s1e1_4"].numLoses == 1));
+		Assert.Null(Record.Exception(() => Touch("rewardCard"))); // the lost window's empty card takes no touch
 	}
 
 	[Fact]
@@ -361,6 +362,18 @@ public class QuestsTests : GameTest
 		LoadScene("EpisodeSelection");
 		Tap("NextMission", "OnMouseDown");
 		Assert.True(RunUntil(() => Live<PopupObj>() != null && Live<PopupObj>().subLocationData.questMapObjectId == "q_s1e1_3"));
+	}
+
+	[Fact]
+	public void AQuestPlayedFromTheNextQuestPopupIsSavedOnThatQuest()
+	{
+		Reach("q_s1e1_1");
+		Map(1, 0);
+		Tap("NextMission", "OnMouseDown");
+		Assert.True(RunUntil(() => Live<PopupObj>() != null && Live<PopupObj>().subLocationData.questMapObjectId == "q_s1e1_2" && !Live<PopupObj>().moving));
+		Touch("playButton");
+		foreach (var pair in Dealt().GroupBy(c => c.value)) Turn(pair.First(), pair.Last());
+		Assert.True(RunUntil(() => Quest("q_s1e1_2") != null && Convert.ToInt32(Quest("q_s1e1_2")["numWins"]) == 1, 20f));
 	}
 
 	[Fact]
