@@ -195,7 +195,7 @@ public class QuestsTests : GameTest
 		RewardsPF window = Live<RewardsPF>();
 		Assert.False(window.nextButton.activeSelf);
 
-		Tap("RewardCardButton", "OnMouseUp");
+		Touch("artifactCardObj(Clone)"); // the reward, an artifact, takes the window card's place
 		Assert.True(RunUntil(() => Shows("here you can see all the stats")));
 		Assert.True(Shows("cardName: Card Name: <color=red>" + window.rewardCard.cardMeta.name + "</color>"));
 		Tap("GenericMsgScr", "close");
