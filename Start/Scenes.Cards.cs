@@ -34,10 +34,10 @@ public static partial class Scenes
 	{
 		// The evolve animation: two cards pushed into each other; with no physics the collision is a typed tap of AnimatingCard.OnCollisionEnter2D.
 		{"Prefabs/EvolveScreen/EvolveAnimationCamera", O("EvolveAnimationCamera", new[]{ AnimCard("mainCard"), AnimCard("feederCard") }, typeof(EvolveAnimationController)).Ref("mainCardImg", "mainCard").Ref("feederImg", "feederCard")},
-		// A collection: five card slots (a card's slot index picks its submenu position), the reward card inside the claim button.
+		// A collection: five card slots (a card's slot index picks its submenu position), the reward card inside the claim button (whose image shows claimable or not).
 		{"Prefabs/CardCollections/Collection Panel (New)", O("Collection Panel (New)", new[]{ O("cardPanel", Slots("slot", i => new[]{ O("card", typeof(Image), typeof(Button), typeof(CardInfo)).Ref("subMenuPanel", "subMenuPanel") }), typeof(HorizontalLayoutGroup)),
 			O("subMenuPanel", Slots("position", i => new Obj[0], typeof(CanvasGroup))), O("claimButton", new[]{ O("rewardCard", typeof(Image), typeof(Button), typeof(CardInfo)) }, typeof(Image), typeof(Button), typeof(ClaimCollectionReward)) }, typeof(CollectionDetail))
-			.Ref("cardPanel", "cardPanel").Ref("subMenuPanel", "subMenuPanel").Ref("claimButton", "claimButton").Ref("rewardCard", "claimButton/rewardCard")
+			.Ref("cardPanel", "cardPanel").Ref("subMenuPanel", "subMenuPanel").Ref("claimButton", "claimButton").Ref("buttonImage", "claimButton").Ref("rewardCard", "claimButton/rewardCard")
 			.Ref("cards", Enumerable.Range(0, 5).Select(i => "cardPanel/slot" + i + "/card").ToArray())},
 		// A card offered for sacrifice; its texts are filled before it wakes (the row is hidden while an enhancement runs).
 		{"Prefabs/EnhanceScreen/Enhanceable Card (New)", O("Enhanceable Card (New)", new[]{ O("attackText", typeof(Text)), O("defenseText", typeof(Text)), O("levelText", typeof(Text)) },

@@ -72,7 +72,8 @@ public static partial class Scenes
 			O("stars", new[]{ O("star0"), O("star1"), O("star2") }) }, typeof(RewardsPF)).Ref("rewardCard", "rewardCard").Ref("cardObjCollider", "rewardCard").Ref("myCardButton", "myCardButton").Ref("starObjs", "stars/star0", "stars/star1", "stars/star2")},
 		// The spread deals copies of its level-up card, which shows its back until it is turned over.
 		{"Prefabs/StartingPointForCardSpread", O("StartingPointForCardSpread", new[]{ O("card", typeof(SpriteRenderer), typeof(LevelUpCard)).Set("sprite", Resources.Load<Sprite>("Sprites/Abilities/backcard")) }, typeof(CardSpread)).Ref("card", "card")},
-		{"Prefabs/Backdrop", O("Backdrop", typeof(LevelUpBackdrop))},
+		// The level-up backdrop: a touch on it closes the spread.
+		{"Prefabs/Backdrop", O("Backdrop", typeof(BoxCollider2D), typeof(LevelUpBackdrop))},
 		// A help question: its answer starts hidden until the question is tapped.
 		{"Prefabs/HomeScreen/Q&APanel", O("Q&APanel", new[]{ O("answerText", typeof(Text)).Off() }, typeof(QAManager)).Ref("answerText", "answerText")},
 		// The card detail: its description text scrolls inside a ScrollRect two levels up.
@@ -85,6 +86,7 @@ public static partial class Scenes
 	{
 		root = root ?? go.transform;
 		foreach (Type t in o.types) go.GetComponent(t);
+		EngineHost.Declare(go);
 		if (o.tag != null) go.tag = o.tag;
 		SetValues(go, o);
 		OnClick(go, o);

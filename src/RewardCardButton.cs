@@ -9,6 +9,8 @@ public class RewardCardButton : MonoBehaviour {
 	void OnMouseUp()
 	{
 		RewardsPF rewards = GetComponentInParent<RewardsPF>();
+		// Battle and match-3 artifact cards come from the same prefab: only a reward window's card opens its detail.
+		if (rewards == null) return;
 		OpenCardDetail.cardMetaObjectID = GetComponent<CardObj>().cardMeta.objectID;
 		// Empty data id: the detail shows the card type won, as the store's reward cards do.
 		OpenCardDetail.cardDataObjectID = string.Empty;

@@ -94,6 +94,8 @@ namespace UnityEngine
         }
 
         public static void FastForward(float seconds) { skipped += seconds; }
+        // The start declares a prefab object's scripts: asked for one it does not hold, the object and its copies answer null.
+        public static void Declare(GameObject go) { go.declared = true; }
 
         public static void Reset()
         {
@@ -454,7 +456,7 @@ namespace UnityEngine
         {
             var g = new GameObject(s.name, false)
             {
-                selfActive = s.selfActive, placeholder = parent == null ? s.IsPlaceholder : s.placeholder,
+                selfActive = s.selfActive, placeholder = parent == null ? s.IsPlaceholder : s.placeholder, declared = s.declared,
                 depth = s.depth, tag = s.tag, layer = s.layer
             };
             map[s] = g;

@@ -40,7 +40,7 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
-        internal bool selfActive = true, live, keep, placeholder;
+        internal bool selfActive = true, live, keep, placeholder, declared;
         internal int depth;
         public string tag = "Untagged";
         public int layer;
@@ -85,7 +85,8 @@ namespace UnityEngine
         }
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
-        internal bool CanAdd(Type t) { return IsPlaceholder && typeof(Component).IsAssignableFrom(Concrete(t)) && !Concrete(t).IsAbstract; }
+        // A declared prefab object (EngineHost.Declare) has no game script but those it holds.
+        internal bool CanAdd(Type t) { return IsPlaceholder && !(declared && Concrete(t).Assembly != typeof(Object).Assembly) && typeof(Component).IsAssignableFrom(Concrete(t)) && !Concrete(t).IsAbstract; }
         static Type Concrete(Type t) { return t == typeof(Renderer) ? typeof(SpriteRenderer) : t == typeof(UI.Graphic) ? typeof(UI.Image) : t; }
         Component Own(Type t)
         {

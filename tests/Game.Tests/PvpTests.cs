@@ -141,7 +141,7 @@ public class PvpTests : GameTest
 		Assert.True(Shows("you were attacked by <color=#C12B05ff>Tobias</color>") && Shows("victoryText: you lost"));
 
 		Tap("Recent_cardUI", "OnButtonAddFriend");
-		Assert.True(Shows("you have added Tobias to your friend list"));
+		Assert.True(RunUntil(() => Shows("you have added Tobias to your friend list")), "friend add not shown");
 		Assert.True(RunUntil(() => Rows("friendsLists", r => (string)r["objectId"] == "fl_vesper" && ((List<object>)r["friendIds"]).Contains("p_tobias")).Any()), "friend not saved");
 
 		Tap("Recent_cardUI", "OnClick");

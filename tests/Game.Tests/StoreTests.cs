@@ -229,7 +229,8 @@ public class StoreTests : BootedTest
 		Tap("Store_Object#1", "OnButtonPress");
 		Tap("Store_Canvas", "MakePurchase");
 		Assert.True(RewardsShown());
-		Assert.False(Canvas.myCardButton.gameObject.activeSelf);
+		// The tutorial hides the my-cards button once the pack's cards have loaded, after the reveal button shows.
+		Assert.True(RunUntil(() => !Canvas.myCardButton.gameObject.activeSelf), "my cards button not hidden");
 		Tap("Store_Canvas", "OnButtonPressClaim");
 		Tap("Store_Canvas", "OnButtonPressClaim");
 		Assert.Contains("you have learned the basics. now go explore the mysteries of the Demimonde", string.Join("|", Show()));
