@@ -258,8 +258,13 @@ public class QuestsTests : GameTest
 		Assert.True(RunUntil(() => Me.silver == silver + 80));
 		lock (Server.Store) Assert.Contains(Server.Store["playerCards"], r => (string)((Dictionary<string, object>)r["playerId"])["objectId"] == "p_rowan" && (string)((Dictionary<string, object>)r["cardsId"])["objectId"] == "card_beast1");
 
+		// With its ability cards made artifacts, three of five, the deck puts an artifact on the field: touched, it opens no card detail.
+		CardMeta locket = Me.myDeck.Cards.Values.First(c => c.cardMeta.type == Values.c_backup).cardMeta;
+		foreach (CardData c in Me.myDeck.Cards.Values.Where(c => c.cardMeta.type == Values.c_ability)) c.cardMeta = locket;
 		Play(1, 0, "q_s1e1_3");
 		Assert.True(RunUntil(() => Application.loadedLevelName == "Battle" && Live<BattleMode>() != null && Live<BattleMode>().gameState == Live<BattleMode>().s_playerTurn, 30f));
+		Touch(((List<CardObj>)Field(Field(Live<BattleMode>(), "me"), "field")).First(c => c.cardMeta.type == Values.c_backup).name);
+		Assert.Null(Live<GetCard>());
 		Boss("me").health = 1;
 		Tap("BattleMode", "handleAIButton");
 		Assert.True(RunUntil(() => Me.questsDict["q_s1e1_3"].numLoses == 1, 60f));
