@@ -322,6 +322,7 @@ public class CardsTests : GameTest
 		Assert.True(Saved("player", "p_rowan", r => N(r["silver"]) == 3500));
 		Assert.True(RunUntil(() => { lock (Server.Store) return Server.Store["playerCards"].Any(r => Ptr(r["playerId"]) == "p_rowan" && Ptr(r["cardsId"]) == "card_hero5"); }));
 		Assert.Equal(new[] { "Harvest Moon" }, Collections(m.claimedPanel));
+		Assert.False(m.claimedPanel.GetComponentsInChildren<CollectionDetail>(true).Single().claimButton.gameObject.activeSelf);
 	}
 
 	CardCollectionSubMenu OpenMissingCard(string cardMetaId)

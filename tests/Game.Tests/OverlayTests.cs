@@ -312,7 +312,7 @@ public class OverlayTests : BootedTest
 		Assert.True(RunUntil(() => { EngineHost.FastForward(1f); return Live<CardSpread>() != null && Live<CardSpread>().canDestroy; }));
 		Assert.Contains("CongratsText(Clone): level  2 rewards", Show());
 		Assert.Contains("goldText: " + Values.levelUpIncentives[2].levelUpGold, Show());
-		Tap("LevelUpBackdrop", "OnMouseDown");
+		Commands.Touch("Backdrop(Clone)"); // the backdrop behind the spread takes the touch
 		Assert.True(RunUntil(() => Live<LevelUp>().isComplete()));
 		Assert.Contains("goldAmt: " + (5 + Values.levelUpIncentives[2].levelUpGold), Show());
 		Tap("RewardsPF", "CloseRewardsWindow");
