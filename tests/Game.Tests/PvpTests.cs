@@ -137,11 +137,12 @@ public class PvpTests : GameTest
 		Attacked("pvp_tobias_vesper", "p_tobias", "Tobias", "card_hero4", -1);
 		OpenPvp();
 		Tap("PVPMain_Canvas", "Battle_Recent_OnPress");
-		Assert.True(RunUntil(() => Live<Recent_cardUI>() != null), "recent battles not listed");
+		// The row finds the screen's canvas, where its add-friend window opens, when it starts.
+		Assert.True(RunUntil(() => Live<Recent_cardUI>() != null && Field(Live<Recent_cardUI>(), "pvpMain_Canvas") != null), "recent battles not listed");
 		Assert.True(Shows("you were attacked by <color=#C12B05ff>Tobias</color>") && Shows("victoryText: you lost"));
 
 		Tap("Recent_cardUI", "OnButtonAddFriend");
-		Assert.True(RunUntil(() => Shows("you have added Tobias to your friend list")), "friend add not shown");
+		Assert.True(Shows("you have added Tobias to your friend list"));
 		Assert.True(RunUntil(() => Rows("friendsLists", r => (string)r["objectId"] == "fl_vesper" && ((List<object>)r["friendIds"]).Contains("p_tobias")).Any()), "friend not saved");
 
 		Tap("Recent_cardUI", "OnClick");
