@@ -71,7 +71,7 @@ public static partial class Scenes
 		{"Prefabs/Match3/symbolItem", O("symbolItem", typeof(SpriteRenderer), typeof(BoxCollider), typeof(ItemScript))},
 		// A battle card: touched by its collider.
 		{"Prefabs/cardObj", O("cardObj", typeof(BoxCollider), typeof(CardObj))},
-		// An artifact reward card takes the reward window card's place, and its taps.
+		// An artifact card: a battle's or match-3's; as a reward it takes the reward window card's place, and its taps.
 		{"Prefabs/artifactCardObj", O("artifactCardObj", typeof(BoxCollider), typeof(CardObj), typeof(BoxCollider2D), typeof(RewardCardButton), typeof(OpenCardDetail))},
 		// A power-up button: description, icon, count (read by child index).
 		{"Prefabs/PowerUps/PowerUpButton", O("PowerUpButton", new[]{ O("desc", typeof(Text)), O("icon", typeof(Image)), O("amount", typeof(Text)) }, typeof(Image), typeof(Button))},
