@@ -25,8 +25,10 @@ public class AnimateComponent : MonoBehaviour {
 		if(isPlaying){
 			animationDisplay.sprite = spriteList[sprtIdx];
 			// Dividing by timeScale makes frames advance in real time, so a slowed game still
-			// animates; timeScale 0 makes the timer infinite or NaN.
-			timer += Time.deltaTime / Time.timeScale;
+			// animates; while timeScale is 0 the timer holds.
+			if(Time.timeScale > 0f){
+				timer += Time.deltaTime / Time.timeScale;
+			}
 			
 			if(timer > frameDelay){				
 				timer = 0;

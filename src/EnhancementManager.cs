@@ -940,7 +940,10 @@ public class EnhancementManager : MonoBehaviour
         while (timer > 0)
         {
             // timer is a float, so the hour, minute and second parts below truncate toward zero.
-            timer -= Time.deltaTime / Time.timeScale;
+            if (Time.timeScale > 0f)
+            {
+                timer -= Time.deltaTime / Time.timeScale;
+            }
 
             if (timerText != null)
             {

@@ -1136,7 +1136,10 @@ public class EvolutionManager : MonoBehaviour {
 		{
 			// Dividing by timeScale turns scaled frame time back into real seconds, so the
 			// countdown keeps pace with the wall clock even when the game is slowed or sped up.
-			timer -= Time.deltaTime / Time.timeScale;
+			if(Time.timeScale > 0f)
+			{
+				timer -= Time.deltaTime / Time.timeScale;
+			}
 
 			if(timerText != null)
 			{
@@ -1172,7 +1175,10 @@ public class EvolutionManager : MonoBehaviour {
 	{
 		while(timer > 0)
 		{
-			timer -= Time.deltaTime / Time.timeScale;
+			if(Time.timeScale > 0f)
+			{
+				timer -= Time.deltaTime / Time.timeScale;
+			}
 			
 			if(timerText != null)
 			{
