@@ -243,7 +243,7 @@ public class CardCollectionsManager : MonoBehaviour
 			}
 		}
 
-		if (availableCollections.Count > 0) {
+		if (availableCollections.Count > 0 && !isTutorialModeOn) {
 			SortCollectionsByClaimStatus (availableCollections);
 		}
 

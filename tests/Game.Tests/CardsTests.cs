@@ -290,7 +290,7 @@ public class CardsTests : GameTest
 		CardCollectionsManager m;
 		try { m = OpenCollections(); } finally { Console.SetOut(was); }
 		Assert.DoesNotContain("Exception", log.ToString());
-		Assert.Equal(new[] { "Hunter's Kit", "Creatures of the Night", "Elemental Arts" }, Collections(m.availablePanel));
+		Assert.Equal(new[] { "Elemental Arts", "Creatures of the Night", "Hunter's Kit" }, Collections(m.availablePanel));
 		Assert.Contains("collectedText: 2/4 collected", Show());
 		Tap("CardCollectionsManager", "GoToLocked");
 		Assert.Equal(new[] { "The Midnight Court" }, Collections(m.lockedPanel));
