@@ -86,7 +86,7 @@ public class CardCollectionsPanelManager : MonoBehaviour
                 }
             }
 
-            if (cardMetaInfo.ContainsKey(collection.rewardCard))
+            if (collection.rewardCard != null && cardMetaInfo.ContainsKey(collection.rewardCard))
             {
                 if (!cardMetaInfo[collection.rewardCard].hasurl)
                 {
@@ -266,11 +266,10 @@ public class CardCollectionsPanelManager : MonoBehaviour
                     detail.UpdateCollectionState(detail.collectionState);
                 }
 
-                if (collection.rewardCard != null)
+                if (collection.rewardCard != null && cardMetaInfo.ContainsKey(collection.rewardCard))
                 {
 
-                    // The indexer throws KeyNotFoundException if the reward card id is not in
-                    // cardMetaInfo.
+                    // A reward card id that is not in cardMetaInfo is not shown on the panel.
                     CardMeta rewardCardMeta = cardMetaInfo[collection.rewardCard];
                     CardData rewardCardData = null;
                     if (detail.collectionState != CollectionState.CLAIMED)

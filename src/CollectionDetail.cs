@@ -136,7 +136,7 @@ public class CollectionDetail : MonoBehaviour {
         collection.collectedPercentage = (float)collectedCards / (float)totalCountInCollection;
 
 		//for the reward cards
-		if (collection.rewardCard != null) {
+		if (collection.rewardCard != null && ServerData.Instance.cardsMetaList.ContainsKey(collection.rewardCard)) {
 			CardMeta cardMeta = ServerData.Instance.cardsMetaList[collection.rewardCard];
 			CardData cardData = GetCardData(cardMeta);
 			CardInfo cardInfo = rewardCard.gameObject.GetComponent<CardInfo>();
