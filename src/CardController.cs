@@ -281,7 +281,9 @@ public class CardController : MonoBehaviour
             t.localRotation = Quaternion.identity;
             gc.IsAnimating = true;
             // Begins the show animation with the lock set, like BeginAnimation but without sound.
-            animState++;
+            time = 0f;
+            b.enabled = false;
+            gameOver = true;
         }
         else if (animState == 1)
         {
