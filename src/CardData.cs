@@ -92,6 +92,10 @@ public class CardData {
 		{
 			defense =p.Get<int>("defense");
 		}
+		if(p.ContainsKey("rarity"))
+		{
+			rarity = p.Get<int>("rarity");
+		}
 		
 		cardDataObjectId = p.ObjectId;
 		if(p.ContainsKey("cardsId"))

@@ -110,7 +110,7 @@ public class CardsTests : GameTest
 		OpenDetail("pc_rowan_5");
 		Tap("GetCard", "SetAvatar");
 		Assert.True(Saved("player", "p_rowan", r => Ptr(r["avatarCardId"]) == "pc_rowan_5" && Ptr(r["avatarCardMetaId"]) == "card_minion1"));
-		Assert.True(Saved("playerCards", "pc_rowan_1", r => !(bool)r["inDeck"]));
+		Assert.True(Saved("playerCards", "pc_rowan_1", r => !(bool)r["inDeck"] && N(r["rarity"]) == 10));
 		Assert.True(Saved("playerCards", "pc_rowan_5", r => (bool)r["inDeck"]));
 		Assert.Contains("mainMessage: This card has been set as your avatar card", Show());
 		Tap("OpenCardDetail", "CloseButton");
