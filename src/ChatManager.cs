@@ -141,6 +141,7 @@ public class ChatManager : MonoBehaviour {
 
 		if(keyboard != null && !keyboard.wasCanceled && keyboard.done){
 			SendMessage();
+			keyboard = null;
 		}		
 	}
 
@@ -149,6 +150,8 @@ public class ChatManager : MonoBehaviour {
 		chatRect = GetComponent<RectTransform>();
 
 		doneMovingChat = false;
+		// Waits one frame so that Start has placed the panel at its start position.
+		yield return null;
 		// MoveTowards lands exactly on zero, so this exact comparison does end the loop.
 		while(chatRect.offsetMax.y != 0){
 			chatRect.offsetMax = Vector2.MoveTowards(chatRect.offsetMax, Vector2.zero, 1000 * Time.deltaTime);
