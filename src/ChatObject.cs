@@ -15,6 +15,8 @@ public class ChatObject : MonoBehaviour {
 	public Image textBackground;
 
 	private CardMeta cardMeta;
+	private Texture2D avatarTexture;
+	private Sprite avatarSprite;
 
 	/// <summary>
 	/// Moderator styling is applied last, so it overrides the half-transparent background used for
@@ -68,11 +70,13 @@ public class ChatObject : MonoBehaviour {
 		newTexture.SetPixels(currentTex.GetPixels());
 		TextureScale.Bilinear(newTexture, 92,128);
 		Texture2D processedTexture = newTexture;
+		avatarTexture = newTexture;
 
 		Rect r = new Rect(0, 0, processedTexture.width, processedTexture.height);
 		Vector2 v = new Vector2();
 		v.Normalize();
 		Sprite mysprite = Sprite.Create(processedTexture, r, new Vector2(0.5f, 0.5f), 100);
+		avatarSprite = mysprite;
 		avatarImage.sprite = mysprite;
 
 		if(callback != null)
@@ -82,6 +86,12 @@ public class ChatObject : MonoBehaviour {
 	void OnDestroy(){
 		if(cardMeta != null){
 			cardMeta.sprites[0] = null;
+		}
+		if(avatarSprite != null){
+			Destroy(avatarSprite);
+		}
+		if(avatarTexture != null){
+			Destroy(avatarTexture);
 		}
 	}
 }
