@@ -9,7 +9,8 @@ public static partial class Scenes
 	static readonly Dictionary<string, Obj[]> Home = new Dictionary<string, Obj[]>
 	{
 		{"MainMenu", new[]{ O("Script", typeof(MainMenu)), O("mainPanel", new[]{ O("homeButton", typeof(Button)), O("subPanelButton", typeof(Button)) }), O("subPanel") }},
-		{"ChooseAvatar", new[]{ O("Script", new[]{ O("cardsPanelObject", AvatarCards()) }, typeof(ChooseAvatar)).List("rewardCards", 8, typeof(Image), typeof(Button), typeof(OpenCardDetail)) }},
+		// The avatar confirm panel holds the chosen card's picture, text and name.
+		{"ChooseAvatar", new[]{ O("Script", new[]{ O("cardsPanelObject", AvatarCards()), O("registerObject", new[]{ O("cardImage", typeof(Image)), O("flavorText", typeof(Text)), O("cardNameText", typeof(Text)) }) }, typeof(ChooseAvatar)).List("rewardCards", 8, typeof(Image), typeof(Button), typeof(OpenCardDetail)) }},
 		{"TestScreen", new Obj[0]},
 		// The help button carries a HelpButton, whose close of the FAQ enables it again. The bottom buttons in the order the tutorials index them.
 		{"HomeScreen", new[]{ O("Script", typeof(HomeScreenManager), typeof(OpenCardDetail)), O("Canvas", new[]{ NewsFeed(), O("loadingPanel", new[]{ O("loadingProgress", typeof(LoadingText)) }, typeof(Image)),

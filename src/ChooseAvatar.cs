@@ -631,7 +631,6 @@ public class ChooseAvatar : MonoBehaviour
         nameObject.SetActive(false);
         avatarSelectObject.SetActive(true);
         loginPanelBackgroundImage.gameObject.SetActive(true);
-		registerObject.SetActive(true);
 		Util.ResetPhysicalBackButton();
 		
 	}

@@ -91,8 +91,13 @@ public class ChooseAvatarHomeTests : HomeTestBase
 	[Fact]
 	public void AvatarAndNameAreSavedWithTheAvatarCardInTheDeck()
 	{
-		PickAvatar("card_hero2");
+		Tap("ChooseAvatar", "OnButtonGuestButton");
+		Tap("ChooseAvatar", "OnButtonSelectAvatar", "card_hero1");
+		Tap("ChooseAvatar", "OnButtonNo");
+		Assert.False(Screen.registerObject.activeSelf);
+		Tap("ChooseAvatar", "OnButtonSelectAvatar", "card_hero2");
 		Assert.Contains("cardNameText: Silas Crane", Show());
+		Tap("ChooseAvatar", "OnAvatarButtonYes");
 		Assert.Equal(Me.username, Screen.nameInputField.text);
 		Register("Wren");
 		var me = Row("player", Me.playerObjectId);
