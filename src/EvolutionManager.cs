@@ -1162,6 +1162,8 @@ public class EvolutionManager : MonoBehaviour {
 			timerText.gameObject.transform.parent.gameObject.SetActive(false);
 		}
 
+		ChangeEvolveStatus(evolvingCard, playerData);
+
 		LocalNotificationUtil.CancelLocalNotification(Values.ln_evolve);
 		Debug.Log("Done Evolving Card");
 	}

@@ -192,6 +192,20 @@ public class CardsTests : GameTest
 	}
 
 	[Fact]
+	public void AnEvolutionThatRunsOutOnTheEvolveScreenIsFinished()
+	{
+		CardData card = Player.myDeck.Cards["pc_rowan_2"];
+		card.isEvolving = true;
+		card.evolveDate = Player.serverDateTime.AddSeconds(ServerData.Instance.runningTime);
+		OpenDetail("pc_rowan_2");
+		Tap("GetCard", "LoadEvolveScreen");
+		Assert.True(RunUntil(() => Find<EvolutionManager>() != null && Find<EvolutionManager>().cardData != null));
+		Assert.True(Find<EvolutionManager>().speedUpButton.gameObject.activeSelf);
+		EngineHost.FastForward(EvolutionManager.GetTimer(card) + 1);
+		Assert.True(RunUntil(() => !card.isEvolving && !Find<EvolutionManager>().speedUpButton.gameObject.activeSelf));
+	}
+
+	[Fact]
 	public void EvolvingIsRefusedWithoutADuplicateOrEnoughSilver()
 	{
 		OpenDetail("pc_rowan_5");
