@@ -192,7 +192,7 @@ public class GameboardController : MonoBehaviour {
 		case 1:
 			break;
 		case 2:
-			AnimateLoseTurn ();
+			AnimateGameOverBackground ();
 			break;
 		case 3:
 			AnimateLoseTurn ();

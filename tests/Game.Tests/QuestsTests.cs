@@ -271,7 +271,8 @@ public class QuestsTests : GameTest
 		Assert.Single(Me.questsDict["q_s1e1_3"].rewardsArray);
 	}
 
-	// Turns two cards of the memory board (the Nth card laid out is the Nth on the board) and waits for them to settle.
+	// Turns two cards of the memory board (the Nth card laid out is the Nth on the board) and waits for them to settle
+	// (after the last turn is lost the board stays locked).
 	static void Turn(CardController a, CardController b)
 	{
 		foreach (CardController c in new[] { a, b })
@@ -279,7 +280,7 @@ public class QuestsTests : GameTest
 			Tap("CardController#" + (Live<GameboardController>().activeCards.IndexOf(c) + 1), "OnMouseDown");
 			Assert.True(RunUntil(() => !(bool)Field(c, "animateShowCard"), 10f));
 		}
-		Assert.True(RunUntil(() => !(bool)Field(a, "animateHideCard") && !(bool)Field(b, "animateHideCard") && !Live<GameboardController>().IsAnimating, 10f));
+		Assert.True(RunUntil(() => !(bool)Field(a, "animateHideCard") && !(bool)Field(b, "animateHideCard") && (!Live<GameboardController>().IsAnimating || Live<GameboardController>().totalTurns == 0), 10f));
 	}
 
 	// The ten cards, once dealt (the last lands about four seconds in).
@@ -304,9 +305,13 @@ public class QuestsTests : GameTest
 
 		Play(1, 0, "q_s1e1_2");
 		List<CardController> cards = Dealt();
+		GameboardController board = Live<GameboardController>();
+		board.loseColor = new Color(0.2f, 0f, 0f, 0.8f);
 		// Five misses spend the five turns.
 		for (int n = 0; n < 5 && Me.questsDict["q_s1e1_2"].numLoses == 0; n++) Turn(cards[0], cards.First(c => c != cards[0] && c.value != cards[0].value));
 		Assert.True(RunUntil(() => Me.questsDict["q_s1e1_2"].numLoses == 1));
+		// The game-over background fades in to the lose colour.
+		Assert.True(RunUntil(() => Math.Abs(board.gameOverBkg.color.a - 0.8f) < 0.01f));
 		Assert.Single(Me.questsDict["q_s1e1_2"].rewardsArray);
 	}
 
