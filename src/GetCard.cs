@@ -259,7 +259,7 @@ public class GetCard : MonoBehaviour {
 			int symType = 0;
 			symType = cardMetaInfo.symbolType-1;
 			// symbolType is 1-based. It is shifted to a 0-based index and kept at 0 or above.
-			if(symType > Values.symbolNames.Length) symType = Values.symbolNames.Length;
+			if(symType >= Values.symbolNames.Length) symType = Values.symbolNames.Length - 1;
 			if(symType < 0) symType = 0;
 			cardFamily.sprite = Resources.Load<Sprite>("Sprites/Match3Symbols/i_"+Values.symbolNames[symType]);
 		}else{
