@@ -86,7 +86,7 @@ public  class HelpButton : MonoBehaviour {
 
 	void ShowError(GameObject mainPanel){
 
-		helpButton.interactable = true;
+		CloseFAQ();
 		Util.hideLoading(mainPanel.gameObject.GetComponent<Canvas>());
 
 		// The error message only appears if a TopBar_Canvas object exists in the scene.
