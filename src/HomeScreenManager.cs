@@ -1435,10 +1435,10 @@ public class HomeScreenManager : MonoBehaviour{
 		System.DateTime currentDate = ServerData.Instance.GetCurrentServerTime();
 		dailyRewardButton.interactable = false;
 
-		// Each DailyRewardGiven call advances or resets consDailyReceived, so the silver call
-		// below sees the streak already changed by this one.
+		// DailyRewardGiven advances or resets consDailyReceived, so it is called once and silver
+		// is computed from the same streak.
 		int gold = DailyRewardGiven ("gold");
-		int silver = DailyRewardGiven ("silver");
+		int silver = ((player.consDailyReceived+1) * (int)(Values.dailySilver * Values.dailyRate));
 		
 		if (player.consDailyReceived >= 5) {
 			player.consDailyReceived = 0;
@@ -2156,6 +2156,9 @@ public class HomeScreenManager : MonoBehaviour{
 			yield return null;
 		}
 		
+		if(actionType < cs_specialAward || actionType > cs_regular){
+			ServerData.Instance.my_player.customerServiceMessageType = 0;
+		}
 		if(actionType == cs_specialAward){
 			blocker.SetActive(true);
 			topBar.blocker.SetActive(true);
