@@ -33,9 +33,9 @@ public class HourGlassScript : MonoBehaviour {
 			hourGlassRect.rotation = Quaternion.RotateTowards (hourGlassRect.rotation, curRot, 100 * Time.deltaTime);
 		}
 
-		// Exact float equality on z; runOnce makes sure only one sprite coroutine starts per half
+		// Approximate quaternion equality with the target; runOnce makes sure only one sprite coroutine starts per half
 		// turn.
-		if (hourGlassRect.rotation.eulerAngles.z == curRot.eulerAngles.z && runOnce) {
+		if (hourGlassRect.rotation == curRot && runOnce) {
 			canRotate =	false;
 			StartCoroutine (UpdateRotation ());
 			runOnce = false;		
