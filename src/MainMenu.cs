@@ -13,6 +13,7 @@ public class MainMenu : MonoBehaviour {
 
     private string version = "B 93";
     private bool isSubPanelOpen = true;
+    private Coroutine subPanelRoutine;
 
     void Start ()
     {
@@ -72,15 +73,15 @@ public class MainMenu : MonoBehaviour {
         isSubPanelOpen = !isSubPanelOpen;
         if (!isSubPanelOpen)
         {
-            // StopCoroutine by name matches only coroutines started by name; these are started by
-            // enumerator.
-            StopCoroutine("Close");
-            StartCoroutine(Open());
+            // StopCoroutine by name matches only coroutines started by name, so the running one is
+            // stopped by its handle.
+            if (subPanelRoutine != null) StopCoroutine(subPanelRoutine);
+            subPanelRoutine = StartCoroutine(Open());
         }
         else
         {
-            StopCoroutine("Open");
-            StartCoroutine(Close());
+            if (subPanelRoutine != null) StopCoroutine(subPanelRoutine);
+            subPanelRoutine = StartCoroutine(Close());
         }
     }
 
