@@ -1218,7 +1218,7 @@ public class PlayerData
     ///--- Tester function
     public void VerifyCardLocations()
     {
-        foreach (KeyValuePair<string, CardData> kvp in myCards.Cards)
+        foreach (KeyValuePair<string, CardData> kvp in new List<KeyValuePair<string, CardData>>(myCards.Cards))
         {
             if (kvp.Value.inDeck)
             {
@@ -1227,7 +1227,7 @@ public class PlayerData
             }
         }
 
-        foreach (KeyValuePair<string, CardData> kvp in myDeck.Cards)
+        foreach (KeyValuePair<string, CardData> kvp in new List<KeyValuePair<string, CardData>>(myDeck.Cards))
         {
             if (!kvp.Value.inDeck)
             {
@@ -1548,6 +1548,11 @@ public class PlayerData
                     }
                 }
             }
+        }
+
+        if (_playerCards.Count == 0)
+        {
+            return null;
         }
 
         CardData highestCard = _playerCards[0];
