@@ -467,14 +467,16 @@ public class PowerUpMenu : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Uses the player list lengths as bounds, so each list must be no longer than the text lists
-	/// built for it; otherwise indexing throws.
+	/// Uses the player list lengths as bounds. The side bar holds elite texts only for slots with an
+	/// action, so those are filled in their own order.
 	/// </summary>
 	public void UpdatePowerUpCount() {
 		if(gameType == Values.miniGameType.match3) {
-			for(int i = 0;i < player.m3ElitePowerUps.Count;i++) {
+			for(int i = 0, side = 0;i < player.m3ElitePowerUps.Count;i++) {
 				eliteAmountTexts[i].text = "x" + player.m3ElitePowerUps[i].ToString();
-				eliteTotalTexts[i].text = "x" + player.m3ElitePowerUps[i].ToString();
+				if(ButtonFunction(true,i) != null) {
+					eliteTotalTexts[side++].text = "x" + player.m3ElitePowerUps[i].ToString();
+				}
 			}
 
 			for(int i = 0;i < player.m3CommonPowerUps.Count;i++) {
@@ -484,9 +486,11 @@ public class PowerUpMenu : MonoBehaviour {
 		}
 
 		if(gameType == Values.miniGameType.memoryMatch) {
-			for(int i = 0;i < player.memElitePowerUps.Count;i++) {
+			for(int i = 0, side = 0;i < player.memElitePowerUps.Count;i++) {
 				eliteAmountTexts[i].text = "x" + player.memElitePowerUps[i].ToString();
-				eliteTotalTexts[i].text = "x" + player.memElitePowerUps[i].ToString();
+				if(ButtonFunction(true,i) != null) {
+					eliteTotalTexts[side++].text = "x" + player.memElitePowerUps[i].ToString();
+				}
 			}
 			
 			for(int i = 0;i < player.memCommonPowerUps.Count;i++) {
