@@ -29,7 +29,7 @@ public class powerUpsDropdown : MonoBehaviour
 	void Update () 
     {
         // create list if it hasnt been and if there are power ups in the player`s list
-        if(srvr.my_player.isValid && !isReady && srvr.my_player.elitePowerUps.Count > 0)
+        if(srvr.my_player.isValid && !isReady && (srvr.my_player.elitePowerUps.Count > 0 || srvr.my_player.commonPowerUps.Count > 0))
         {
             isReady = true;
             CreateDropDown();
