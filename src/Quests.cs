@@ -568,6 +568,7 @@ public class Quests : MonoBehaviour
 					// progress, unlock timer, then the earlier unfinished quest.
 					if (player.level <  Util.getSeasonLevelUnlockValue(player.seasonIdx) && player.seasonIdx > 1)
 					{	
+						msgSeasonLock = "Reach level " + Util.getSeasonLevelUnlockValue(player.seasonIdx) + " to unlock this season. To level up play Battle or Quest mode.";
 						genericMsgScr.init(msgSeasonLock, string.Empty);
 					}
 					else if (episodeLockIdx < srvr.my_player.episodeIdx)
