@@ -223,8 +223,9 @@ public class Recent_cardUI : MonoBehaviour {
         }
 
 
-        // The add-friend button is only hidden here, never shown. It is hidden for players already
+        // The add-friend button starts visible on each call. It is hidden for players already
         // on the friends list.
+        addFriendButton.gameObject.SetActive(true);
         foreach(CardData player in srvr.pvpServerData.pvpFriendsData)
         {
             if(targetId == player.playerObjectId)
