@@ -653,7 +653,7 @@ public class RestObject : Dictionary<string, object>
     {
         return new RestObject {
             { "__type", "Date" },
-            { "iso", time.ToString ("O").Substring (0, 23) + "Z" },
+            { "iso", time.ToUniversalTime ().ToString ("O").Substring (0, 23) + "Z" },
         };
     }
 }
