@@ -111,7 +111,8 @@ public class RewardsPF : MonoBehaviour {
 			sounds = GameObject.Find("soundObj").GetComponent<GameSound>();
 		}
 		// The flag is true only from the end of Starter until the window has gone back up.
-		isRewardScreenLoaded = false;
+		if(state == s_wait)
+			isRewardScreenLoaded = false;
 
 		questTutorial = PlayerPrefs.GetInt("questTutorial", questTutorial);
 	}
@@ -911,12 +912,13 @@ public class RewardsPF : MonoBehaviour {
 				BackButton.backButtonLogic();
 			}
 
-			// When the rating prompt is shown, replayFunction is not called in this pass.
+			// When the rating prompt is allowed, it is shown and replayFunction is still called.
 			if(replayPressed)
 			{
 				if(CanShowRating())
 				{
 					handleShowRatingDialog();
+					replayFunction();
 				}
 				else
 				{
