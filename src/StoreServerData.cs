@@ -105,8 +105,8 @@ public class StoreServerData
 						foreach(RestObject result in results) {
 							
 							// Entries missing a required key (priceType, packDesc, packId,
-							// packName, price, type, storeType) hit break, which ends the loop, so
-							// that entry and every result after it are dropped.
+							// packName, price, type, storeType) hit continue, so only that entry
+							// is skipped and later results are still read.
 							if(result.ContainsKey("isActive") && result.Get<bool>("isActive")) {
 								
 								StoreData data = new StoreData();
@@ -116,7 +116,7 @@ public class StoreServerData
 									data.priceType = (storePriceTypes)result.Get<int>("priceType");
 								}
 								else {
-									break;
+									continue;
 								}
 								
 								data.moneyType = result.Get<string>("moneyType");
@@ -144,21 +144,21 @@ public class StoreServerData
 									data.packDesc = result.Get<string>("packDesc");
 								}
 								else {
-									break;
+									continue;
 								}
 								
 								if(result.ContainsKey("packId")) {
 									data.packId = result.Get<string>("packId");
 								}
 								else {
-									break;
+									continue;
 								}
 								
 								if(result.ContainsKey("packName")) {
 									data.packName = result.Get<string>("packName");
 								}
 								else {
-									break;
+									continue;
 								}
 								
 								if(result.ContainsKey("platform")) {
@@ -169,21 +169,21 @@ public class StoreServerData
 									data.price = result.Get<float>("price");
 								}
 								else {
-									break;
+									continue;
 								}
 								
 								if(result.ContainsKey("type")) {
 									data.type = (storePackType)result.Get<int>("type");
 								}
 								else {
-									break;
+									continue;
 								}
 								if(result.ContainsKey("storeType")) {
 									// storeType is cast to the same enum as type.
 									data.storeType = (storePackType)result.Get<int>("storeType");
 								}
 								else {
-									break;
+									continue;
 								}
 								
 								data.itemValue = result.Get<int>("itemValue");

@@ -77,6 +77,13 @@ public class ServerRecordTests : BootedTest
 
 		store.SavePurchaseHistory(false, "gold_100", "100 gold", "unpaid", "");
 		Assert.True(RunUntil(() => Server.Store.ContainsKey("purchaseHistory") && Server.Store["purchaseHistory"].Count == 1));
+
+		// An entry without a price is left out and the entries after it are still read.
+		int active = store.storeData.Count;
+		lock (Server.Store) Server.Store["inAppStore"].First(r => r["isActive"] is true).Remove("price");
+		store.LoadStoreData();
+		Assert.True(RunUntil(() => store.storeData.Count == active - 1));
+		Assert.True(RunUntil(() => Server.Store.ContainsKey("purchaseHistory") && Server.Store["purchaseHistory"].Count == 1));
 		var h = Server.Store["purchaseHistory"][0];
 		Assert.Equal((false, "gold_100", "unpaid", Me.playerObjectId, (long)Me.GetCardTotal()),
 			((bool)h["saleSuccess"], (string)h["packId"], (string)h["errorMsg"], (string)((Dictionary<string, object>)h["playerId"])["objectId"], N(h, "totalPlayerCards")));
