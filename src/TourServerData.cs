@@ -75,6 +75,10 @@ public class TourServerData {
                         }
                         if (attrs != null)
                         {
+                            if (tourMeta == null)
+                            {
+                                tourMeta = new TournamentMeta();
+                            }
                             tourMeta.LoadTournamentMeta(attrs);
                         }
                     }
@@ -97,6 +101,10 @@ public class TourServerData {
 
                         if (userAttrs != null)
                         {
+                            if (tourUserMeta == null)
+                            {
+                                tourUserMeta = new TournamentUserMeta();
+                            }
                             tourUserMeta.LoadTournamentUser(userAttrs, srvr,true);
                         }
 
@@ -111,6 +119,7 @@ public class TourServerData {
                     if (_data.ContainsKey("pastTournaments"))
                     {
                         pastTourAttrs = _data["pastTournaments"] as List<object>;
+                        pastTourMeta.Clear();
                         for (int i = 0; i < pastTourAttrs.Count; i++)
                         {
                             RestObject pastattrs = new RestObject(pastTourAttrs[i] as Dictionary<string, object>);
@@ -128,6 +137,7 @@ public class TourServerData {
                     if (_data.ContainsKey("pastUserInfo"))
                     {
                         pastUserAttrs = _data["pastUserInfo"] as List<object>;
+                        pastTourUserMeta.Clear();
                         for (int i = 0; i < pastUserAttrs.Count; i++)
                         {
                             RestObject puserattrs = new RestObject(pastUserAttrs[i] as Dictionary<string, object>);
@@ -165,6 +175,12 @@ public class TourServerData {
                             {
                                 tourMeta.awardList.Remove(award);
                             }
+                        }
+                        else if (awardAttrs.Count > 0)
+                        {
+                            TournamentMeta awardHolder = new TournamentMeta();
+                            awardHolder.LoadTournamentAward(awardAttrs);
+                            latestAwardList.AddRange(awardHolder.awardList);
                         }
 
                         foreach (TournamentMeta pastTour in pastTourMeta)
@@ -380,7 +396,7 @@ public class TourServerData {
                         }
                     }
 
-                    if (blacklistEmpty)
+                    if (blacklistEmpty && tourUserMeta != null)
                     {
                         tourUserMeta.blackListedPlayerIds = new List<string>();
                     }
@@ -947,6 +963,7 @@ public class TournamentMeta
 
     public void LoadTournamentAward(List<object> awards)
     {
+        awardList.Clear();
         for (int i = 0; i < awards.Count; i++)
         {
             RestObject awardTable = new RestObject(awards[i] as Dictionary<string, object>);
