@@ -107,7 +107,7 @@ public class WheelOfFortune_Main : MonoBehaviour {
             sounds = GameObject.Find("soundObj").GetComponent<GameSound>();
         }
 
-        if (!srvr.my_player.spinnerTutDone && srvr.cardsMetaList[srvr.my_player.wheelCardSelectedId].rarity <= 30)
+        if (!srvr.my_player.spinnerTutDone && srvr.my_player.wheelCardSelectedId != null && srvr.cardsMetaList.ContainsKey(srvr.my_player.wheelCardSelectedId) && srvr.cardsMetaList[srvr.my_player.wheelCardSelectedId].rarity <= 30)
             TutorialStates();
 
     }
@@ -807,7 +807,7 @@ public class WheelOfFortune_Main : MonoBehaviour {
         isTryAgain = false;
         playingCardButton.interactable = false;
         wheelObject.transform.rotation = Quaternion.identity;
-        needleTransform.transform.Rotate(new Vector3(0, 0, needleStartPoint));
+        needleTransform.transform.eulerAngles = new Vector3(needleTransform.transform.eulerAngles.x, needleTransform.transform.eulerAngles.y, needleStartPoint);
         srvr.CleanUpImages();
 
     }
