@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The store scene (J56-J59) and buying from the home screen's featured carousel (J12).
+// The store scene and buying from the home screen's featured carousel.
 public class StoreTests : BootedTest
 {
 	public override void Dispose() { Billing.Store.Paid = false; base.Dispose(); }
