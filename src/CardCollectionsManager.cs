@@ -243,10 +243,6 @@ public class CardCollectionsManager : MonoBehaviour
 			}
 		}
 
-		if (availableCollections.Count > 0 && !isTutorialModeOn) {
-			SortCollectionsByClaimStatus (availableCollections);
-		}
-
 		if (limitedCollections.Count > 0) {
 			SortCollectionsByTimer (limitedCollections);
 		}

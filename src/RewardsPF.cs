@@ -918,12 +918,8 @@ public class RewardsPF : MonoBehaviour {
 				if(CanShowRating())
 				{
 					handleShowRatingDialog();
-					replayFunction();
 				}
-				else
-				{
-					replayFunction();
-				}
+				replayFunction();
 			}
 
 			if(Application.loadedLevelName == Values.scenes[Values.scn_homeScreen])
