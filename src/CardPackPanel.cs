@@ -195,9 +195,8 @@ public class CardPackPanel : MonoBehaviour {
     {
         if (canShowPowerUp)
         {
-            // The counter only advances for power-ups that were granted, so the sprite index
-            // follows how many icons have been shown, not the array position. With counts {0, 2,
-            // 1}, the icons use indices 0 and 1.
+            // The counter advances for every slot, so each icon takes the sprite of its own
+            // position in the list. With counts {0, 2, 1}, the icons use indices 1 and 2.
             int counter = 0;
             foreach(int powerUp in memCommon)
             {
@@ -211,8 +210,8 @@ public class CardPackPanel : MonoBehaviour {
                     obj.GetComponentInChildren<Image>().overrideSprite = Store_Canvas.PowerUpSprite(false, counter, true);
                     obj.transform.SetParent(memPowerUpObj.transform.parent.transform);
                     obj.transform.localScale = Vector3.one;
-                    counter++;
                 }
+                counter++;
             }
 
             counter = 0;
@@ -228,8 +227,8 @@ public class CardPackPanel : MonoBehaviour {
                     obj.GetComponentInChildren<Image>().overrideSprite = Store_Canvas.PowerUpSprite(true, counter, true);
                     obj.transform.SetParent(memPowerUpObj.transform.parent.transform);
                     obj.transform.localScale = Vector3.one;
-                    counter++;
                 }
+                counter++;
                 
             }
 
@@ -246,8 +245,8 @@ public class CardPackPanel : MonoBehaviour {
                     obj.GetComponentInChildren<Image>().overrideSprite = Store_Canvas.PowerUpSprite(false, counter, false);
                     obj.transform.SetParent(m3PowerUpObj.transform.parent.transform);
                     obj.transform.localScale = Vector3.one;
-                    counter++;
                 }
+                counter++;
                 
             }
 
@@ -264,8 +263,8 @@ public class CardPackPanel : MonoBehaviour {
                     obj.GetComponentInChildren<Image>().overrideSprite = Store_Canvas.PowerUpSprite(true, counter, false);
                     obj.transform.SetParent(m3PowerUpObj.transform.parent.transform);
                     obj.transform.localScale = Vector3.one;
-                    counter++;
                 }
+                counter++;
                 
             }
         }

@@ -271,9 +271,9 @@ public class PopupObj : MonoBehaviour {
 					srvr.my_player.SubtractEnergy (subLocationData.xp_req);
 					topBar.ChangeEnergy ();
 
-					// Starting the countdown only on this exact value means it begins when energy
-					// first drops below the maximum.
-					if (srvr.my_player.energy_current == srvr.my_player.energy_max - 1)
+					// The countdown starts when this game takes energy from full, the value at which
+					// SubtractEnergy resets the timer.
+					if (srvr.my_player.energy_current + subLocationData.xp_req == srvr.my_player.energy_max)
 					{
 					    topBar.TriggerEnergyCountDown();
 					}

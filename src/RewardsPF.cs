@@ -1075,9 +1075,8 @@ public class RewardsPF : MonoBehaviour {
 						if(topBarScr != null)
 						{
 							topBarScr.ChangeEnergy();
-							// The countdown starts only when the deduction leaves energy exactly
-							// one below max.
-							if(srvr.my_player.energy_current == srvr.my_player.energy_max - 1)
+							// The countdown starts when the deduction takes energy from full.
+							if(srvr.my_player.energy_current + srvr.getCurSubLocation().xp_req == srvr.my_player.energy_max)
 							{
 								topBarScr.TriggerEnergyCountDown();
 							}

@@ -769,7 +769,7 @@ public class Store_Canvas : MonoBehaviour
         {
             for (int i = 0; i < storeData.commonPowerUps; i++)
             {
-                if (1 % (i + 1) == 0)
+                if (i % 2 == 0)
                 {
                     int _indx=UnityEngine.Random.Range(0,srvr.my_player.memCommonPowerUps.Count);
                     memCommon[_indx]++;
@@ -788,7 +788,7 @@ public class Store_Canvas : MonoBehaviour
         {
             for (int i = 0; i < storeData.elitePowerUps; i++)
             {
-                if (1 % (i + 1) == 0)
+                if (i % 2 == 0)
                 {
                     int _indx = UnityEngine.Random.Range(0, srvr.my_player.memElitePowerUps.Count);
                     memElite[_indx]++;

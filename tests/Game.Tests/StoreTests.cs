@@ -102,12 +102,12 @@ public class StoreTests : BootedTest
 	public void LocksPowerUpsBloodPointsAndEnergyAreAdded()
 	{
 		OpenStore();
-		int powerUps = Sum(Me.m3CommonPowerUps, Me.m3ElitePowerUps, Me.memCommonPowerUps, Me.memElitePowerUps), locks = Me.locks;
+		int powerUps = Sum(Me.m3CommonPowerUps, Me.m3ElitePowerUps, Me.memCommonPowerUps, Me.memElitePowerUps), memCommons = Sum(Me.memCommonPowerUps), locks = Me.locks;
 		Buy(3, 1); // 3 locks for 15 gold
 		Assert.Equal((35, 3), (Me.gold, Me.locks - locks));
 		Assert.Contains("lockPanelText: 3", Show());
-		Buy(3, 2); // 4 power-ups for 300 silver
-		Assert.Equal((700, 4), (Me.silver, Sum(Me.m3CommonPowerUps, Me.m3ElitePowerUps, Me.memCommonPowerUps, Me.memElitePowerUps) - powerUps));
+		Buy(3, 2); // 4 power-ups for 300 silver; the 3 commons alternate between memory and match-3, memory first
+		Assert.Equal((700, 4, 2), (Me.silver, Sum(Me.m3CommonPowerUps, Me.m3ElitePowerUps, Me.memCommonPowerUps, Me.memElitePowerUps) - powerUps, Sum(Me.memCommonPowerUps) - memCommons));
 		Assert.Equal(4, Show().Where(l => l.StartsWith("amount: ")).Sum(l => int.Parse(l.Substring(l.LastIndexOf(' ')))));
 		Tap("Store_Canvas", "OnButtonPressClaim");
 
@@ -185,6 +185,23 @@ public class StoreTests : BootedTest
 		Assert.Equal("CLAIM", Find<CardPackPanel>().revealClaimText.text);
 		Tap("CardPackPanel", "RevealClaimButton");
 		Assert.Null(Find<CardPackPanel>());
+
+		// A pack's power-up icon takes the sprite of its own slot: packs are opened until one lands past a list's first slot.
+		StoreData offer = SD.store.storeData.First(s => s.objectId == "store_offer");
+		offer.extraCardPackId = null;
+		offer.commonPowerUps = 1;
+		for (int i = 0, slot = 0; i < 30 && slot == 0; i++)
+		{
+			List<int> mem = new List<int>(Me.memCommonPowerUps), m3 = new List<int>(Me.m3CommonPowerUps);
+			SD.OpenCardPackReward(offer);
+			Assert.True(RunUntil(() => Find<CardPackPanel>() != null));
+			bool isMem = Sum(Me.memCommonPowerUps) > Sum(mem);
+			List<int> was = isMem ? mem : m3, now = isMem ? Me.memCommonPowerUps : Me.m3CommonPowerUps;
+			slot = Enumerable.Range(0, now.Count).First(k => now[k] > was[k]);
+			Assert.Same(Store_Canvas.PowerUpSprite(false, slot, isMem), GameObject.Find((isMem ? "memPowerUpObj" : "m3PowerUpObj") + "(Clone)").GetComponentInChildren<UnityEngine.UI.Image>().overrideSprite);
+			Object.Destroy(Find<CardPackPanel>().gameObject);
+			Assert.True(RunUntil(() => Find<CardPackPanel>() == null));
+		}
 	}
 
 	[Fact]
